@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using Oblatix.CyveTor.Client;
+using Oblatix.CyveTor.Client.Plugins;
+using Oblatix.CyveTor.Common.Servers.Repositories;
+using Oblatix.CyveTor.Plugins;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Timelines;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    /// <summary>
+    /// Feeds activity searches for calendar timelines by fetching meetings from the mail service
+    /// for the requested range.
+    /// </summary>
+    public class ExchangeCalendarActivityFetcher : IActivityFetcher
+    {
+        private readonly ITimelineEntityFactory timelineEntityFactory;
+        private readonly IPasswordEncryptor iPasswordEncryptor;
+
+        public ExchangeCalendarActivityFetcher(
+            ITimelineEntityFactory timelineEntityFactory,
+            IPasswordEncryptor iPasswordEncryptor)
+        {
+            this.timelineEntityFactory = timelineEntityFactory;
+            this.iPasswordEncryptor = iPasswordEncryptor;
+        }
+
+        public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
+        {
+            // Throws InvalidCastException if handed any timeline other than an
+            // ExchangeCalendarTimeline.
+            var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+
+            // Dates arrive in CyveTor's integer format as UTC; the importer compares against
+            // local times, so they are converted first.
+            var calendarItems = ExchangeCalendarImporter.GetEvents(
+                exchangeCalendarTimeline.ExchangeUsername,
+                exchangeCalendarTimeline.EncryptedExchangePassword,
+                () => this.timelineEntityFactory.Create<Group>(timeline),
+                () => this.timelineEntityFactory.Create<Activity>(timeline),
+                startDate.AsUtcDateTimeFromCyveTorFormat().ToLocalTime(),
+                endDate.AsUtcDateTimeFromCyveTorFormat().ToLocalTime(),
+                this.iPasswordEncryptor.Decrypt);
+
+            // Iterator method, so nothing is fetched until the caller starts enumerating; the
+            // query and matchAdditionalData arguments do not filter the results here.
+            foreach (var activity in calendarItems)
+            {
+                yield return activity;
+            }
+        }
+    }
+}

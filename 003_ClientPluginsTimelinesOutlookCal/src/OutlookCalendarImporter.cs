@@ -1,0 +1,292 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Groups;
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    public static class OutlookCalendarImporter
+    {
+
+      /// <summary>
+      /// Reads appointments overlapping [from, to] from each listed calendar and turns them into
+      /// activities; every activity is clipped to that range, so activities never extend past from
+      /// or to.
+      /// </summary>
+      public static Activity[] GetEvents(List<OutlookCalendar> outlookCalendars, bool useCategories, Func<Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to)
+      {
+        object outlook = null;
+
+        try
+        {
+          try
+          {
+            try
+            {
+              // Attaching to a running instance is tried first; a COMException falls through to
+              // starting a new instance below.
+              outlook = Marshal.GetActiveObject("Outlook.Application");
+            }
+            catch (FileNotFoundException ex)
+            {
+              // Only this one assembly-load failure is treated as transient and retried once; any
+              // other FileNotFoundException propagates to the caller.
+              if (ex.Message != "Could not load file or assembly 'office, Version=12.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c' or one of its dependencies. The system cannot find the file specified.")
+              {
+                throw;
+              }
+              else
+              {
+                Trace.WriteLine(ex);
+                outlook = Marshal.GetActiveObject("Outlook.Application");
+              }
+            }
+          }
+          catch (COMException e)
+          {
+            Trace.WriteLine(e);
+            outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+          }
+
+          var session = Invoke(outlook, "Session", BindingFlags.GetProperty);
+
+          var activities = new List<Activity>();
+
+          var userGroup = new OutlookGroups();
+
+          var @namespace = Invoke(outlook, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
+          // Category groups are optional: a COMException while reading categories is swallowed,
+          // leaving userGroup without category entries.
+          try
+          {
+            var categories = (IEnumerable)Invoke(@namespace, "Categories", BindingFlags.GetProperty);
+            foreach (var category in categories)
+            {
+              var g = getNewGroup();
+              g.SetLabel(Convert.ToString(Invoke(category, "Name", BindingFlags.GetProperty)));
+              g.SetKey(g.GetLabel());
+              g.SetBinary(OutlookGroups.GetCategoryColor((int)Invoke(category, "Color", BindingFlags.GetProperty)));
+              g.SetSourceId(g.GetLabel());
+              userGroup.Add(g);
+            }
+            Marshal.ReleaseComObject(categories);
+          }
+          catch (COMException)
+          {
+          }
+
+          // The filter is built from the range as text in the current culture's short date and
+          // time format, so it keeps any overlapping appointment, including ones that start before
+          // from or end after to.
+          var restrictionFilter = "[Start] <= '" + to.ToString("g") + "' AND [End] >= '" + from.ToString("g") + "'";
+          foreach (var outlookCalendar in outlookCalendars)
+          {
+            object folder;
+            if (outlookCalendar.OutlookCalendarId == null)
+            {
+              // A null id means the default calendar folder; the 9 is passed straight through as
+              // the folder kind.
+              folder = Invoke(@namespace, "GetDefaultFolder", BindingFlags.InvokeMethod, 9);
+            }
+            else
+            {
+              folder = Invoke(session, "GetFolderFromID", BindingFlags.InvokeMethod, outlookCalendar.OutlookCalendarId);
+            }
+            var entries = Invoke(folder, "Items", BindingFlags.InvokeMethod, null);
+
+            var g = getNewGroup();
+            g.SetBinary(outlookCalendar.Color);
+            g.SetLabel(outlookCalendar.Name);
+            g.SetKey(g.GetLabel());
+            g.SetSourceId(outlookCalendar.OutlookCalendarId);
+            userGroup.SetCalendarGroup(g);
+
+            // Sorting by start and enabling recurrences must both happen before Restrict, so that
+            // recurring occurrences are expanded into the filtered result.
+            Invoke(entries, "Sort", BindingFlags.InvokeMethod, "[Start]", false);
+            Invoke(entries, "IncludeRecurrences", BindingFlags.SetProperty, true);
+            var filtered1 = Invoke(entries, "Restrict", BindingFlags.InvokeMethod, restrictionFilter);
+            var o = Invoke(filtered1, "GetFirst", BindingFlags.InvokeMethod, null);
+            var subjectGroups = new Dictionary<string, Group>();
+
+            while (o != null)
+            {
+              var start = (DateTime)Invoke(o, "Start", BindingFlags.GetProperty, null);
+              var end = (DateTime)Invoke(o, "End", BindingFlags.GetProperty, null);
+              var allDay = (bool)Invoke(o, "AllDayEvent", BindingFlags.GetProperty, null);
+              // Timed items must still overlap the range exactly and have a positive length,
+              // because the text filter is coarse; all-day items are kept only if they start on or
+              // before from's date.
+              if ((!allDay && start <= to && end >= from && start < end) || (allDay && !(start.Date > from.Date)))
+              {
+                var subject = Convert.ToString(Invoke(o, "Subject", BindingFlags.GetProperty, null));
+                var location = Convert.ToString(Invoke(o, "Location", BindingFlags.GetProperty, null));
+                var entryId = Convert.ToString(Invoke(o, "EntryID", BindingFlags.GetProperty, null));
+                var body = Convert.ToString(Invoke(o, "Body", BindingFlags.GetProperty, null));
+                var activity = getNewActivity();
+                activity.SetSourceId(entryId);
+                activity.SetInfo(subject + (!string.IsNullOrEmpty(location) ? (" (" + location + ")") : ""));
+                var itemCategories = Convert.ToString(Invoke(o, "Categories", BindingFlags.GetProperty, null));
+
+                if (useCategories)
+                {
+                  activity.SetGroup(userGroup.Find(itemCategories));
+                }
+                else
+                {
+                  Group customG;
+                  string groupName = subject;
+
+                  // Subject groups are keyed case-insensitively, so "Standup" and "standup" share
+                  // the group created by whichever came first, and that one's label is kept. The
+                  // dictionary is new for each calendar.
+                  if (!subjectGroups.ContainsKey(groupName.ToLowerInvariant()))
+                  {
+                    customG = getNewGroup();
+                    customG.SetLabel(groupName);
+                    customG.SetKey(customG.GetLabel());
+                    customG.SetBinary(OutlookGroups.GetColor(groupName));
+                    customG.SetSourceId(groupName);
+                    subjectGroups.Add(groupName.ToLowerInvariant(), customG);
+                  }
+
+                  activity.SetGroup(subjectGroups[groupName.ToLowerInvariant()]);
+
+                }
+
+                activity.SetComment(body);
+
+                if (!allDay)
+                {
+                  // Clipping example: with a range of 9:00 to 17:00, a meeting from 8:30 to 10:00
+                  // becomes 9:00 to 10:00.
+                  activity.SetStartTime(start < from ? from : start);
+                  activity.SetEndTime(end > to ? to : end);
+                }
+                else
+                {
+                  // All-day items cover the whole requested range and are kept from merging with
+                  // neighbouring activities of the same group.
+                  activity.SetStartTime(from);
+                  activity.SetEndTime(to);
+                  activity.SetCanMergeWithSame(false);
+                }
+
+
+                activities.Add(activity);
+              }
+              // Each item is released before moving on so COM references do not pile up while
+              // iterating large calendars.
+              Marshal.ReleaseComObject(o);
+              o = Invoke(filtered1, "GetNext", BindingFlags.InvokeMethod, null);
+            }
+            Marshal.ReleaseComObject(entries);
+            Marshal.ReleaseComObject(folder);
+          }
+          Marshal.ReleaseComObject(@namespace);
+          Marshal.ReleaseComObject(session);
+
+          return activities.ToArray();
+        }
+        finally
+        {
+          if (outlook != null)
+          {
+            Marshal.ReleaseComObject(outlook);
+          }
+        }
+      }
+
+      /// <summary>
+      /// Always starts a new Outlook instance here, unlike GetEvents, which first tries to attach
+      /// to a running one.
+      /// </summary>
+      public static List<OutlookCalendarFolder> GetAllCalendarFolders()
+      {
+        object outlook = null;
+        try
+        {
+          outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+
+          var ns = Invoke(outlook, "Session", BindingFlags.GetProperty);
+          var root = Invoke(ns, "Folders", BindingFlags.GetProperty);
+
+          var folders = new List<OutlookCalendarFolder>();
+          fill(folders, "", root, 0);
+          Marshal.ReleaseComObject(ns);
+          Marshal.ReleaseComObject(root);
+
+          return folders;
+        }
+        finally
+        {
+          if (outlook != null)
+          {
+            Marshal.ReleaseComObject(outlook);
+          }
+        }
+      }
+
+      /// <summary>
+      /// Walks the folder tree depth-first and collects calendar folders with a backslash-joined
+      /// path, such as "Mailbox\Calendar\Team".
+      /// </summary>
+      private static void fill(List<OutlookCalendarFolder> folders, string path, object parentFolders, int depth)
+      {
+        var subFolder = Invoke(parentFolders, "GetFirst", BindingFlags.InvokeMethod, null);
+        while (subFolder != null)
+        {
+          try
+          {
+            var subFolderFolderType = Invoke(subFolder, "DefaultItemType", BindingFlags.GetProperty);
+            var name = Invoke(subFolder, "Name", BindingFlags.GetProperty);
+            var id = Invoke(subFolder, "EntryID", BindingFlags.GetProperty);
+            string subpath = string.IsNullOrEmpty(path) ? Convert.ToString(name) : path + "\\" + name;
+
+            // The 1 is the DefaultItemType that marks a folder as a calendar.
+            if ((int)subFolderFolderType == 1)
+            {
+              folders.Add(new OutlookCalendarFolder
+              {
+                Name = subpath,
+                Id = Convert.ToString(id)
+              });
+            }
+
+            var subFolders = Invoke(subFolder, "Folders", BindingFlags.GetProperty);
+            // Recursion continues below calendar folders at any depth, but through other folders
+            // only at depth 0 and 1; deeper non-calendar branches are skipped.
+            if ((int)subFolderFolderType == 1 || depth <= 1)
+            {
+              fill(folders, subpath, subFolders, depth + 1);
+            }
+            Marshal.ReleaseComObject(subFolders);
+          }
+          catch (Exception e)
+          {
+            Trace.WriteLine(e);
+          }
+          finally
+          {
+            Marshal.ReleaseComObject(subFolder);
+            // GetNext runs in finally so the walk advances even when reading a folder threw, which
+            // keeps the loop from stopping on a bad folder.
+            subFolder = Invoke(parentFolders, "GetNext", BindingFlags.InvokeMethod, null);
+          }
+        }
+      }
+
+      /// <summary>
+      /// Late-bound member access, so the code compiles without Outlook interop assemblies.
+      /// </summary>
+      private static object Invoke(object target, string name, BindingFlags flags, params object[] args)
+      {
+        return target.GetType().InvokeMember(name, flags, null, target, args);
+      }
+  }
+}

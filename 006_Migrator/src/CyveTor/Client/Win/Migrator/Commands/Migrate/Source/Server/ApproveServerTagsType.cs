@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+using Shared.Storage;
+using Shared.Storage.Xml;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server
+{
+    /// <summary>
+    /// None is 0 and therefore the default for an unset field.
+    /// </summary>
+    public enum ApproveServerTagsType { None, Warn, Strict };
+}

@@ -1,0 +1,43 @@
+using Autofac;
+
+namespace CyveTor.Client.Win.Migrator
+{
+    public class MigratorModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<ApplicationController>().SingleInstance();
+
+            // Any request for the snapshot interface is served by the resolved GlobalAppSettings,
+            // so both names reach the same settings object.
+            builder.Register<Oblatix.CyveTor.Shared.AppSettings.IGlobalAppSettingsSnapshot>(
+                c => c.Resolve<Oblatix.CyveTor.Shared.AppSettings.GlobalAppSettings>());
+
+            // One shared SqlDocumentDatabase is built from the SQLite provider and sequence, so
+            // every store resolving it works against the same document database instance.
+            builder.Register<Shared.Storage.DocumentDb.SqlDocumentDatabase>(c => new Shared.Storage.DocumentDb.SqlDocumentDatabase(
+                c.Resolve<Shared.Storage.Sqlite.DocumentDb.SqliteDocumentDatabaseProvider>(),
+                c.Resolve<Shared.Storage.Sqlite.Sequences.SqliteSequence>()))
+                .SingleInstance(); // Important instance is shared
+
+            // Target stores are single instances, so every consumer within the container shares
+            // one per type.
+            builder.RegisterType<Commands.Migrate.Target.RecentSearch.RecentSearchesDatabase>().SingleInstance();
+            builder.RegisterType<Commands.Migrate.Target.Core.TargetCoreDatabase>().SingleInstance();
+            builder.RegisterType<Commands.Migrate.Target.ActiveTag.LastActiveTagDatabase>().SingleInstance();
+            builder.RegisterType<Commands.Migrate.Target.TagSource.TagSourceInstanceDatabase>().SingleInstance();
+            builder.RegisterType<Commands.Migrate.Target.TagSource.TagCombinationListDatabase>().SingleInstance();
+            builder.RegisterType<Commands.Migrate.Target.Statistics.StatisticsDatabase>().SingleInstance();
+            builder.RegisterType<Shared.Storage.Timesheets.TimesheetDatabase>().SingleInstance();
+            builder.RegisterType<Shared.Storage.QuickBooksSettings.QuickBooksSettingsDatabase>().SingleInstance();
+            builder.RegisterType<Shared.Storage.AppSettings.SettingsDatabase>().SingleInstance();
+
+            // Registered without SingleInstance, so each resolution gets a new SourceTagStore.
+            builder.RegisterType<SourceTagStore>().As<ISourceTagStore>();
+
+            // Exposed only through its interfaces, so consumers must depend on an interface, not
+            // ProgressReport itself.
+            builder.RegisterType<Commands.Migrate.ProgressReport>().AsImplementedInterfaces();
+        }
+    }
+}

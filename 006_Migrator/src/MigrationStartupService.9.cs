@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Oblatix.CyveTor.Shared.StartupServices;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Infrastructure;
+using Shared.Storage.Databases;
+using Shared.Storage.Timelines.ChangeLogs;
+
+internal partial class MigrationStartupService : IStartupService
+{
+    /// <summary>
+    /// Drains the change queue into batches and writes each one as the next numbered chunk. Returns
+    /// the last chunk number written and how many activity changes those chunks held.
+    /// </summary>
+    private async Task<Tuple<int, int>> WriteChangeLogChunksAsync(
+        IDatabaseTransaction transaction,
+        string connectionKey,
+        int lastChunkNumber,
+        ConcurrentQueue<Change> changes,
+        int batchSize,
+        bool isQueueComplete,
+        CancellationToken cancellationToken)
+    {
+        int chunkNumber = lastChunkNumber;
+        List<Change[]> batches = new List<Change[]>();
+        int activityChangeCount = 0;
+
+        // Before the queue is complete, only full batches are taken, so a partial tail waits for
+        // more changes. Once complete, everything is drained.
+        while (changes.Count >= (isQueueComplete ? 1 : batchSize))
+        {
+            // When fewer than batchSize remain, batches of one are taken. A final tail of 3 with
+            // batchSize 100 becomes three one-change chunks.
+            batches.Add(changes.DequeueRange(changes.Count >= batchSize ? batchSize : 1).ToArray());
+        }
+
+        // AsParallel does not keep batch order. The OrderBy is the only thing that fixes the order
+        // in which chunks get their numbers.
+        Triple<int, Change[], byte[]>[] chunks = batches
+            .Select((batch, index) => ActivityFilterCache.Instance.CreateChangeEntry(batch, index))
+            .AsParallel()
+            .Select(entry => ActivityFilterCache.Instance.BuildChangeBundle(entry))
+            .OrderBy(bundle => ActivityFilterCache.Instance.SerializeChangeBundle(bundle))
+            .ToArray();
+
+        foreach (Triple<int, Change[], byte[]> chunk in chunks)
+        {
+            // Chunk numbers continue from lastChunkNumber with no gaps, so a caller must pass back
+            // the returned number on the next call.
+            await targetCoreDatabase.SaveChangeLogChunkAsync(transaction, connectionKey, ++chunkNumber, chunk.Item3, cancellationToken).ConfigureAwait(false);
+            // The position records the timestamp of the last change in the chunk just saved. This
+            // relies on every batch holding at least one change.
+            await targetCoreDatabase.UpdateChangeLogPositionAsync(transaction, connectionKey, chunk.Item2.Last().Timestamp.UtcDateTime, chunkNumber, cancellationToken).ConfigureAwait(false);
+            activityChangeCount += chunk.Item2.Count(change => ActivityFilterCache.Instance.IsActivityChange(change));
+        }
+
+        return Tuple.Create(chunkNumber, activityChangeCount);
+    }
+
+    internal sealed partial class ComputerUsageContext
+    {
+        internal SourceGroup FindGroupByName(string name)
+        {
+            GroupNameFilter filter = new GroupNameFilter();
+            filter.targetName = name;
+            // First throws when no group has this name. When several share it, the first one in
+            // dictionary order is returned.
+            return GroupsById.Values.First(filter.MatchesTargetName);
+        }
+    }
+
+    internal sealed class GroupNameMatcher
+    {
+        public string expectedName;
+
+        internal bool MatchesExpectedName(SourceGroup group)
+        {
+            return group.Name == expectedName;
+        }
+    }
+
+    internal sealed class GroupNameFilter
+    {
+        public string targetName;
+
+        internal bool MatchesTargetName(SourceGroup group)
+        {
+            return string.Equals(group.Name, targetName);
+        }
+    }
+
+    internal sealed class FolderContext
+    {
+        public Dictionary<int, int> seenIds;
+
+        internal bool IsSeenId(int id)
+        {
+            // Returns true when the id is absent from seenIds, which is the reverse of what the
+            // name suggests.
+            return !seenIds.ContainsKey(id);
+        }
+    }
+
+    internal sealed class FolderFilterContext
+    {
+        public int[] allowedFolderIds;
+        public Func<SourceFolder, bool> folderFilter;
+
+        internal bool IsAllowedFolder(SourceFolder folder)
+        {
+            return allowedFolderIds.Contains(folder.Id);
+        }
+    }
+
+    internal sealed class ActivityMigrationContext
+    {
+        public Dictionary<int, int> seenGroupIds;
+        public Dictionary<int, SourceGroupList> groupListsById;
+        public Dictionary<int, int> groupListIdSet;
+        public Dictionary<int, SourceGroup> groupsById;
+        public Dictionary<int, int> folderIdSet;
+        public Dictionary<int, SourceFolder> foldersById;
+
+        /// <summary>
+        /// Like the other Has* checks here, this returns true when the id is NOT present.
+        /// </summary>
+        internal bool HasSeenGroupId(int id)
+        {
+            return !seenGroupIds.ContainsKey(id);
+        }
+
+        internal void AddGroupList(SourceGroupList groupList)
+        {
+            groupListsById[groupList.Id] = groupList;
+        }
+
+        internal bool HasGroupListId(int id)
+        {
+            return !groupListsById.ContainsKey(id);
+        }
+
+        internal bool HasListIdSeen(int id)
+        {
+            return !groupListIdSet.ContainsKey(id);
+        }
+
+        internal void AddGroup(SourceGroup group)
+        {
+            groupsById[group.Id] = group;
+        }
+
+        internal bool HasGroupId(int id)
+        {
+            return !groupsById.ContainsKey(id);
+        }
+
+        internal bool HasFolderIdSeen(int id)
+        {
+            return !folderIdSet.ContainsKey(id);
+        }
+
+        internal void AddFolder(SourceFolder folder)
+        {
+            foldersById[folder.Id] = folder;
+        }
+
+        internal bool HasFolderId(int id)
+        {
+            return !foldersById.ContainsKey(id);
+        }
+    }
+
+    internal sealed class KeyValueMatcher
+    {
+        public int expectedValue;
+
+        internal bool MatchesValue(KeyValuePair<int, int> pair)
+        {
+            return pair.Key == expectedValue;
+        }
+    }
+}
