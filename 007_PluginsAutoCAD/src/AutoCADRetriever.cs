@@ -21,6 +21,8 @@ namespace Plugins.AutoCAD
             return GetProcessName(application).Equals("acad", StringComparison.OrdinalIgnoreCase);
         }
 
+        protected override DocumentInfo RetrieveDocument(ApplicationInfo application) => GetDocumentFromExector();
+
         private DocumentInfo GetDocumentFromExector()
         {
             DocumentInfo result = null;
@@ -40,8 +42,8 @@ namespace Plugins.AutoCAD
                 result = new DocumentInfo();
                 // Caption is the file name without folder or extension, e.g. "C:\Plans\Floor1.dwg"
                 // gives "Floor1".
-                result.Caption = System.IO.Path.GetFileNameWithoutExtension(doc.FullName);
-                result.Path = doc.FullName;
+                result.Description = System.IO.Path.GetFileNameWithoutExtension(doc.FullName);
+                result.DocumentIdentifier = doc.FullName;
                 result.DocumentType = Oblatix.CyveTor.Shared.DocumentTracking.DocumentTypes.File;
             }
             finally

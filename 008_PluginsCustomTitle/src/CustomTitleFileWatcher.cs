@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Plugins.CustomTitle
 {
-	public class CustomTitleFileWatcher
+	public class CustomTitleFileWatcher : IDisposable
 	{
 		private readonly object syncRoot = new object();
 
@@ -83,6 +83,11 @@ namespace Plugins.CustomTitle
 					this.directoryWatcher = null;
 				}
 			}
+		}
+
+		public void Dispose()
+		{
+			this.Stop();
 		}
 
 		private void OnFileChanged(object sender, FileSystemEventArgs e)

@@ -1,8 +1,6 @@
 using Oblatix.CyveTor.Shared;
-using Interop.UIA;
 using CyveTor.Client.Tracker;
 using CyveTor.Client.Tracker.Win;
-using Plugins.Common;
 
 namespace Plugins.Skype
 {

@@ -27,6 +27,8 @@ namespace Plugins.AutoCAD
 			return string.Equals(application.ProcessName, "RobotStructProgram", StringComparison.OrdinalIgnoreCase);
 		}
 
+		protected override DocumentInfo RetrieveDocument(ApplicationInfo application) => DetectWindowTracking();
+
 		private DocumentInfo DetectWindowTracking()
 		{
 			dynamic activeObject = null;
@@ -48,10 +50,10 @@ namespace Plugins.AutoCAD
 					return null;
 				}
 				DocumentInfo defaultKey = new DocumentInfo();
-				defaultKey.SetFilePath(projetPath);
+				defaultKey.DocumentIdentifier = projetPath;
 				// Title is the file name only, e.g. "C:\x\beam.rtd" gives "beam.rtd".
-				defaultKey.SetTitle(Path.GetFileName(projetPath));
-				defaultKey.SetDocumentType(DocumentTypes.File);
+				defaultKey.Description = Path.GetFileName(projetPath);
+				defaultKey.DocumentType = DocumentTypes.File;
 				return defaultKey;
 			}
 			finally

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.AppSettings
+{
+    public interface IGlobalAppSettingsSnapshot
+    {
+        string TimelineDataPath { get; }
+    }
+}
