@@ -20,6 +20,8 @@ namespace PluginHost
         private class Snapshot : IGlobalAppSettingsSnapshot
         {
             public string TimelineDataPath { get; set; }
+
+            public T Get<T>(string key) => default(T);
         }
 
         public static int Main(string[] args)

@@ -19,6 +19,8 @@ namespace CyveTor.Tests.TrackerPlugins
         private class Snapshot : IGlobalAppSettingsSnapshot
         {
             public string TimelineDataPath { get; set; }
+
+            public T Get<T>(string key) => default(T);
         }
 
         public void Dispose()

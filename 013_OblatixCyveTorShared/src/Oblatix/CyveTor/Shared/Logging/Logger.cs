@@ -13,6 +13,16 @@ namespace Oblatix.CyveTor.Shared.Logging
             Trace.TraceError(exception.ToString());
         }
 
+        public static void Error(Exception exception)
+        {
+            Trace.TraceError(exception.ToString());
+        }
+
+        public static void Error(string message)
+        {
+            Trace.TraceError(message);
+        }
+
         public static void Info(string format, params object[] args)
         {
             Trace.TraceInformation(format, args);
