@@ -59,7 +59,10 @@ internal partial class MigrationStartupService : IStartupService
     }
   }
 
-  private async Task MigrateAsync(MigrationInfo migrationInfo, System.Threading.CancellationToken cancellationToken)
+  /// <summary>
+  /// Whether the requested subset includes the document or computer usage schema keys.
+  /// </summary>
+  private bool ShouldMigrateUsageLogs(MigrationInfo migrationInfo)
   {
     using (DebugTrace.Scope())
     {
@@ -68,9 +71,7 @@ internal partial class MigrationStartupService : IStartupService
                        Shared.Storage.Timelines.ChangeLogs.Schema.ChangeLogSchemas.Document.GetPackageSchemaUniqueKey(),
                        Shared.Storage.Timelines.ChangeLogs.Schema.ChangeLogSchemas.ComputerUsage.GetPackageSchemaUniqueKey()
                      };
-      // Returns unless the requested subset includes the document or computer usage schema keys.
-      if (!migrationInfo.Subset.IsRequested(required))
-        return;
+      return migrationInfo.Subset.IsRequested(required);
     }
   }
 

@@ -37,13 +37,19 @@ internal partial class MigrationStartupService : IStartupService
         // early without throwing, and the steps below still run.
         await RunStartupSteps(cancellationToken).ConfigureAwait(false);
 
+        // The settings servers taken over here are read by the timeline step.
+        await MigrateDynamicSettings(migrationInfo, cancellationToken).ConfigureAwait(false);
+
         await MigrateTagsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
 
         await LoadTimelinesAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
 
-        await ImportTimesheetsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+        // Timesheets, reports, last active tags and recent searches.
+        await MigrateAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
 
-        await ImportRecentSearchesAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await MigrateQuickBooksSettings(cancellationToken).ConfigureAwait(false);
+
+        progressReport.ReportCompleted();
 
         // This is reached only when every step above finished without throwing. An exception or a
         // cancellation leaves the result unset.

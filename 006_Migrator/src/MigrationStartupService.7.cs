@@ -22,7 +22,6 @@ internal partial class MigrationStartupService : IStartupService
         await ImportStatisticsGroupsAsync(cancellationToken).ConfigureAwait(false);
         await ImportLastActiveTagsAsync(cancellationToken).ConfigureAwait(false);
         await ImportRecentSearchesAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
-        await ImportPinnedTagsAsync(cancellationToken).ConfigureAwait(false);
     }
 
     private async Task ImportStatisticsGroupsAsync(CancellationToken cancellationToken)

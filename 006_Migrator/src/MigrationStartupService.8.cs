@@ -8,7 +8,7 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate;
 
 internal partial class MigrationStartupService : IStartupService
 {
-    private async Task MigrateRecentSearches(MigrationInfo migrationInfo, CancellationToken cancellationToken)
+    private async Task ImportRecentSearchesAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
         // The command scope spans both the read and the save.
         using (CommandFactory.Create(StringTable.Get(5277), null))
@@ -52,10 +52,10 @@ internal partial class MigrationStartupService : IStartupService
             // Each step fills the same settings object by ref, and everything is stored in one
             // save after the last step.
             var dynamicSettings = new DynamicSettings();
-            MigrateClockRectangles(migrationInfo, ref dynamicSettings, cancellationToken);
-            MigrateActiveTag(ref dynamicSettings, cancellationToken);
-            MigrateWorkComputer(ref dynamicSettings, cancellationToken);
-            MigrateTimesheetSettings(ref dynamicSettings, cancellationToken);
+            MigrateSettings(migrationInfo, ref dynamicSettings, cancellationToken);
+            UpdateSettingsFromDatabase(ref dynamicSettings, cancellationToken);
+            ApplyTagShortcuts(ref dynamicSettings, cancellationToken);
+            ApplyPinnedTags(ref dynamicSettings, cancellationToken);
 
             await settingsDatabase.Save(dynamicSettings, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
         }
@@ -65,7 +65,7 @@ internal partial class MigrationStartupService : IStartupService
     /// Tag source instances must be saved before combinations are read, because combinations are
     /// built from the map of old tag ids to the ids of the newly saved records.
     /// </summary>
-    private async Task MigrateCombinations(MigrationInfo migrationInfo, CancellationToken cancellationToken)
+    private async Task MigrateTagsAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
         using (CommandFactory.Create(StringTable.Get(5130), null))
         {

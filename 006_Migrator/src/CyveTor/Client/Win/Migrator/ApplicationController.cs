@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.CommandLineParsing;
 

@@ -7,7 +7,6 @@ using Autofac.Features.ResolveAnything;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Ioc;
-using Oblatix.CyveTor.Shared.Settings.Upload;
 using CyveTor.Client.Win.Migrator.CommandLineParsing;
 using Shared.Storage.Sqlite;
 

@@ -1,11 +1,56 @@
 using System;
 using System.Collections.Generic;
+using CyveTor.Client.Win.Migrator.CommandLineParsing;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 {
+    /// <summary>
+    /// What the migrate command works on: the old database, its password, and the folder of the
+    /// new database.
+    /// </summary>
+    public class MigrateConfiguration
+    {
+        /// <summary>
+        /// The latest time the migration reads from the old database.
+        /// </summary>
+        public static readonly DateTime MaximumDateTime = new DateTime(9999, 12, 31);
+
+        public MigrateConfiguration(string sourceDatabasePath, string sourceDatabasePassword, string targetFolder)
+        {
+            SourceDatabasePath = sourceDatabasePath;
+            SourceDatabasePassword = sourceDatabasePassword;
+            TargetFolder = targetFolder;
+        }
+
+        public string SourceDatabasePath { get; }
+
+        public string SourceDatabasePassword { get; }
+
+        /// <summary>
+        /// Null when not given: the current folder is used.
+        /// </summary>
+        public string TargetFolder { get; }
+
+        /// <summary>
+        /// Reads the options of "migrate --source file [--password text] [--target folder]".
+        /// </summary>
+        public static MigrateConfiguration FromCommandLine(CommandLineParserResult commandLine)
+        {
+            return new MigrateConfiguration(
+                commandLine.GetOption("source"),
+                commandLine.GetOption("password"),
+                commandLine.GetOption("target"));
+        }
+    }
+
     public class MigrationInfo
     {
+        /// <summary>
+        /// The migration of this process.
+        /// </summary>
+        public static MigrationInfo Current { get; } = new MigrationInfo();
+
         /// <summary>
         /// Keyed by source server id, and maps to the target server id in string form.
         /// </summary>
@@ -34,5 +79,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
         /// A process-wide flag shared through static state, not owned by any one migration.
         /// </summary>
         public static Boolean Completed { get; set; }
+
+        public static void SetSucceeded(bool succeeded)
+        {
+            Completed = succeeded;
+        }
     }
 }
