@@ -9,13 +9,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
     /// What the migrate command works on: the old database, its password, and the folder of the
     /// new database.
     /// </summary>
-    public class MigrateConfiguration
+    public partial class MigrateConfiguration
     {
-        /// <summary>
-        /// The latest time the migration reads from the old database.
-        /// </summary>
-        public static readonly DateTime MaximumDateTime = new DateTime(9999, 12, 31);
-
         public MigrateConfiguration(string sourceDatabasePath, string sourceDatabasePassword, string targetFolder)
         {
             SourceDatabasePath = sourceDatabasePath;
