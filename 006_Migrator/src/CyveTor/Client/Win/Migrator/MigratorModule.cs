@@ -15,9 +15,9 @@ namespace CyveTor.Client.Win.Migrator
 
             // One shared SqlDocumentDatabase is built from the SQLite provider and sequence, so
             // every store resolving it works against the same document database instance.
-            builder.Register<Shared.Storage.DocumentDb.SqlDocumentDatabase>(c => new Shared.Storage.DocumentDb.SqlDocumentDatabase(
-                c.Resolve<Shared.Storage.Sqlite.DocumentDb.SqliteDocumentDatabaseProvider>(),
-                c.Resolve<Shared.Storage.Sqlite.Sequences.SqliteSequence>()))
+            builder.Register<global::Shared.Storage.DocumentDb.SqlDocumentDatabase>(c => new global::Shared.Storage.DocumentDb.SqlDocumentDatabase(
+                c.Resolve<global::Shared.Storage.Sqlite.DocumentDb.SqliteDocumentDatabaseProvider>(),
+                c.Resolve<global::Shared.Storage.Sqlite.Sequences.SqliteSequence>()))
                 .SingleInstance(); // Important instance is shared
 
             // Target stores are single instances, so every consumer within the container shares
@@ -28,9 +28,9 @@ namespace CyveTor.Client.Win.Migrator
             builder.RegisterType<Commands.Migrate.Target.TagSource.TagSourceInstanceDatabase>().SingleInstance();
             builder.RegisterType<Commands.Migrate.Target.TagSource.TagCombinationListDatabase>().SingleInstance();
             builder.RegisterType<Commands.Migrate.Target.Statistics.StatisticsDatabase>().SingleInstance();
-            builder.RegisterType<Shared.Storage.Timesheets.TimesheetDatabase>().SingleInstance();
-            builder.RegisterType<Shared.Storage.QuickBooksSettings.QuickBooksSettingsDatabase>().SingleInstance();
-            builder.RegisterType<Shared.Storage.AppSettings.SettingsDatabase>().SingleInstance();
+            builder.RegisterType<global::Shared.Storage.Timesheets.TimesheetDatabase>().SingleInstance();
+            builder.RegisterType<global::Shared.Storage.QuickBooksSettings.QuickBooksSettingsDatabase>().SingleInstance();
+            builder.RegisterType<global::Shared.Storage.AppSettings.SettingsDatabase>().SingleInstance();
 
             // Registered without SingleInstance, so each resolution gets a new SourceTagStore.
             builder.RegisterType<SourceTagStore>().As<ISourceTagStore>();
