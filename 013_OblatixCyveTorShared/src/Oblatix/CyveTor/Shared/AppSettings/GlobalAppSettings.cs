@@ -55,14 +55,14 @@ namespace Oblatix.CyveTor.Shared.AppSettings
 
         public IGlobalAppSettingsSnapshot GetSnapshot()
         {
-            var merged = new DynamicSettings();
+            var merged = new Dictionary<string, object>(StringComparer.Ordinal);
             foreach (var source in GetSources())
             {
                 var settings = source.Settings;
                 if (settings == null)
                     continue;
                 foreach (var pair in settings)
-                    merged = merged.With(pair.Key, pair.Value);
+                    merged[pair.Key] = pair.Value;
             }
             return new GlobalAppSettingsSnapshot(merged);
         }

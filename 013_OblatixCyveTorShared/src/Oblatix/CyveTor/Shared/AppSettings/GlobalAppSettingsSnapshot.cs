@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Oblatix.CyveTor.Shared.AppSettings
 {
     /// <summary>
@@ -5,9 +7,9 @@ namespace Oblatix.CyveTor.Shared.AppSettings
     /// </summary>
     internal class GlobalAppSettingsSnapshot : IGlobalAppSettingsSnapshot
     {
-        private readonly DynamicSettings settings;
+        private readonly Dictionary<string, object> settings;
 
-        public GlobalAppSettingsSnapshot(DynamicSettings settings)
+        public GlobalAppSettingsSnapshot(Dictionary<string, object> settings)
         {
             this.settings = settings;
         }
