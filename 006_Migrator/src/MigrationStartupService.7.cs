@@ -4,8 +4,7 @@ using Oblatix.CyveTor.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics;
-using Shared.Other;
-using Shared.Services;
+using Oblatix.CyveTor.Shared.Logging;
 using Shared.Storage.Timesheets;
 
 internal partial class MigrationStartupService : IStartupService
