@@ -179,8 +179,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// <summary>
         /// GroupKey is aliased to Key, and an empty LegacyTagNames column is added, so
         /// AsSourceGroup sees the same column names it expects. A group with no GroupAspects row
-        /// still comes back, with null TagKeys and Colors. A group with several aspect rows comes
-        /// back once per row.
+        /// still comes back, with no TagKeys and null Colors. A group with several aspect rows comes
+        /// back once, with the tag keys of all its rows.
         /// </summary>
         public IEnumerable<SourceGroup> GetGroups(int[] groupIds, CancellationToken cancellationToken)
         {
@@ -197,8 +197,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             using (var connection = OpenConnection(cancellationToken))
             using (var reader = connection.ExecuteReader(FormatSqlWithParameters(selectStatement, parameters), parameters))
             {
-                while (reader.Read())
-                    yield return reader.AsSourceGroup();
+                foreach (var group in MergeAspectRows(reader))
+                    yield return group;
             }
         }
 
@@ -220,9 +220,32 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             using (var connection = OpenConnection(cancellationToken))
             using (var reader = connection.ExecuteReader(FormatSqlWithParameters(selectStatement, parameters), parameters))
             {
-                while (reader.Read())
-                    yield return reader.AsSourceGroup();
+                foreach (var group in MergeAspectRows(reader))
+                    yield return group;
             }
+        }
+
+        /// <summary>
+        /// The rows of one group follow each other (the queries order by the group), so each group is
+        /// yielded once its last row is read.
+        /// </summary>
+        private static IEnumerable<SourceGroup> MergeAspectRows(System.Data.SqlServerCe.SqlCeDataReader reader)
+        {
+            SourceGroup current = null;
+            while (reader.Read())
+            {
+                var group = reader.AsSourceGroup();
+                if (current != null && current.Id == group.Id)
+                {
+                    current.MergeAspects(group);
+                    continue;
+                }
+                if (current != null)
+                    yield return current;
+                current = group;
+            }
+            if (current != null)
+                yield return current;
         }
 
         /// <summary>
@@ -248,26 +271,24 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         }
 
         /// <summary>
-        /// The SQL is built with string.Format rather than parameters, so the value is inserted
-        /// into the text. The TOP 1 branch adds at most one row whose EndTime is '9999-12-31'.
-        /// UNION removes duplicate IDs, so an ID matched by both branches is counted once.
+        /// Counts the timeline's activities. The TOP 1 branch adds at most one row whose EndTime is
+        /// '9999-12-31'. UNION removes duplicate IDs, so an ID matched by both branches is counted once.
         /// </summary>
         public int CountActivities(int timelineId, CancellationToken cancellationToken)
         {
-            // The {0} placeholder is replaced by string.Format, so any braces added to this SQL
-            // must be doubled.
             const string statistics = @"
         SELECT COUNT(m.ID) FROM (
-            SELECT TOP 1 ID FROM Measurement WHERE EndTime = '9999-12-31'
+            SELECT TOP 1 ID FROM Measurement WHERE TimelineId = @timelineId AND EndTime = '9999-12-31'
             UNION
-            SELECT ID FROM Measurement WHERE EndTime < '{0}'
+            SELECT ID FROM Measurement WHERE TimelineId = @timelineId AND EndTime < @maxDate
         ) m";
             using (this.logger.AddToNdc("CountActivities"))
             using (var connection = OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                var statisticsSql = string.Format(statistics, timelineId);
-                return connection.ExecuteScalar<int>(statisticsSql);
+                return connection.ExecuteScalar<int>(statistics,
+                    new KeyValuePair<string, object>("timelineId", timelineId),
+                    new KeyValuePair<string, object>("maxDate", MigrateConfiguration.MaximumDateTime));
             }
         }
 
@@ -280,7 +301,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             const string selectStatement = @"
             SELECT m.Id, m.TimelineId, m.StartTime, m.RawEndTime, m.StartTimeZoneOffset, m.EndTimeZoneOffset, m.GroupListId, m.ModificationIndex, l.GroupIds, l.GroupListIds 
             FROM Measurement m 
-            LEFT JOIN GroupList l ON m.GroupListId = l.Id WHERE TimelineId = @timelineId
+            LEFT JOIN GroupList l ON m.GroupListId = l.Id WHERE m.TimelineId = @timelineId
             ORDER BY m.ID";
             var parameters = new Dictionary<string, object>
             {
@@ -289,7 +310,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
             };
 
-            using (logger.AddToNdc("GetTimelines"))
+            using (logger.AddToNdc("GetActivities"))
             using (var connection = OpenConnection(cancellationToken))
             using (var reader = connection.ExecuteReader(selectStatement, parameters))
             {

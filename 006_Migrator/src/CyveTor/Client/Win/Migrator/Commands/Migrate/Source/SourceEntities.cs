@@ -41,7 +41,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 	/// <summary>
 	/// Represents a source activity for transfer to new database
 	/// </summary>
-	public class SourceActivity
+	public partial class SourceActivity
 	{
 		/// <summary>
 		/// Immutable snapshot of one source row; all values are set once in the constructor.

@@ -4,7 +4,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 /// Immutable folder record read from the source database; values are stored exactly as passed, with
 /// no validation.
 /// </summary>
-public class SourceFolder
+public partial class SourceFolder
 {
 private readonly int _folderId;
 public int FolderId { get { return _folderId; } }

@@ -3,7 +3,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 /// <summary>
 /// Immutable group record; FolderId is nullable because a group need not belong to a folder.
 /// </summary>
-public class SourceGroup
+public partial class SourceGroup
 {
 private readonly int _groupId;
 public int GroupId { get { return _groupId; } }

@@ -3,7 +3,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 /// <summary>
 /// Immutable group-list record; Color is nullable, unlike the int colors on folders and groups.
 /// </summary>
-public class SourceGroupList
+public partial class SourceGroupList
 {
 private readonly int _groupListId;
 public int GroupListId { get { return _groupListId; } }

@@ -4,7 +4,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 /// Immutable timeline record; all nine values are stored as given, and null strings are accepted
 /// without checks.
 /// </summary>
-public class SourceTimeline
+public partial class SourceTimeline
 {
 private readonly int _timelineId;
 public int TimelineId { get { return _timelineId; } }

@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using Shared.Storage;
-using Shared.Storage.Xml;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server
 {

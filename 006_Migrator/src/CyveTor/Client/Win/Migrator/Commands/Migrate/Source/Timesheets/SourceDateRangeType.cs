@@ -1,5 +1,3 @@
-using Shared.Storage;
-using Shared.Storage.Xml;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
 {

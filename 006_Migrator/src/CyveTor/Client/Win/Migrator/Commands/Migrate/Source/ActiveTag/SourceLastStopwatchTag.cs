@@ -1,0 +1,6 @@
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag
+{
+    public class SourceLastStopwatchTag : SourceTagNoteCombination
+    {
+    }
+}

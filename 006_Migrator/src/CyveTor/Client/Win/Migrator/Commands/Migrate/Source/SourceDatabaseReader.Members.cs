@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyveTor.Shared.Logging;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
+{
+    public partial class SourceDatabaseReader
+    {
+        private readonly ScopeLog logger = new ScopeLog(nameof(SourceDatabaseReader));
+
+        private ScopeLog _log => logger;
+
+        /// <summary>
+        /// Fills the {0} of an IN list with the parameters' names: @folderId0, @folderId1, ...
+        /// </summary>
+        private static string FormatSqlWithParameters(string sql, Dictionary<string, object> parameters)
+        {
+            return string.Format(sql, string.Join(", ", parameters.Keys.Select(name => "@" + name)));
+        }
+    }
+}
