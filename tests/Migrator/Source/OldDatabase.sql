@@ -34,7 +34,7 @@ CREATE TABLE FreshBooksDailyTimeEntryPerProjectDocuments (Guid uniqueidentifier,
 CREATE TABLE Sequence (Name nvarchar(200), [Value] bigint);
 
 -- A small old database: two timelines with folders, groups, group lists and activities, and the settings rows.
-INSERT INTO DatabaseSettings VALUES ('DatabaseSettings', '{"DatabaseId":"db-1","InstanceName":null,"IsDefaultInstanceName":null}');
+INSERT INTO DatabaseSettings VALUES ('DatabaseSettings', '{"DatabaseId":"db-1","InstanceName":null,"IsDefaultInstanceName":null,"DatabasePath":"C:\\Data\\old.sdf","IsServerDatabase":false,"DatabaseName":"old"}');
 INSERT INTO Timeline (Id, CategoryField, Name, Description, Premade, Active, WeekStart, KeepDataForWeeks, IsDefaultTimeline, LastModifiedAt, SyncMode)
   VALUES (1, 'cat-work', 'Work', 'Work timeline', 0, 1, 1, 52, 1, '2020-01-06 09:00:00', 2),
          (2, 'cat-home', 'Home', NULL, 1, 0, 0, 0, 0, NULL, 0);

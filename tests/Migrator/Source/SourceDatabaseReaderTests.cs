@@ -110,7 +110,8 @@ namespace CyveTor.Tests.Migrator.Source
         [Fact]
         public void SettingsDocumentsAreReadAndAbsentOnesAreNull()
         {
-            Assert.Equal("db-1", reader.GetDatabaseSettings(none).DatabaseId);
+            var database = reader.GetSourceDatabaseSettings(none);
+            Assert.Equal(("db-1", @"C:\Data\old.sdf", false, "old"), (database.DatabaseId, database.DatabasePath, database.IsServerDatabase, database.DatabaseName));
             Assert.Equal(new[] { "tag-a1", "tag-b" }, reader.GetPinnedTags(none).Select(x => x.TagKey));
             Assert.Equal("Stopwatch", (string)reader.GetLastActiveTagController(none).Values["Mode"]);
             Assert.Equal("n", reader.GetLastStopwatchTag(none).Notes);

@@ -1,8 +1,8 @@
-using CyveTor.DataTransfer.Versions.V2;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
+using Oblatix.CyveTor.Shared.Database;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -18,24 +18,24 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             // placeholder.
             var query = string.Format(GetExternalTimerFoldersQuery, parentId);
 
-            using (CommandFactory.BeginScope("source-read", null))
+            using (CommandFactory.Create("source-read", null))
             using (var conn = OpenConnection(cancellationToken))
             {
                 // Checked once before the query runs, then again before every row, so cancellation
                 // stops between folders.
                 cancellationToken.ThrowIfCancellationRequested();
-                using (var reader = conn.Iterate(query).GetEnumerator())
+                using (var reader = conn.Query(query).GetEnumerator())
                 {
                     while (reader.MoveNext())
                     {
                         cancellationToken.ThrowIfCancellationRequested();
                         // Column order matches the SELECT: Id, Path, IdleGapMax,
-                        // FolderSampleLength; the fourth column is read as a string.
+                        // FolderSampleLength, given to the folder's id, name, color and key.
                         yield return new SourceFolder(
-                            id: (int)DbNumber(reader.Current[0]),
-                            path: DbString(reader.Current[1]),
-                            silenceTimeInSeconds: (int)DbNumber(reader.Current[2]),
-                            idealTimeInSeconds: DbString(reader.Current[3])
+                            folderId: (int)DbNumber(reader.Current[0]),
+                            displayName: DbString(reader.Current[1]),
+                            color: (int)DbNumber(reader.Current[2]),
+                            key: DbString(reader.Current[3])
                         );
                     }
                 }
@@ -50,20 +50,20 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
             var query = string.Format(GetExternalTimerFoldersQueryForSpecificFolders, folderIdsString);
             
-            using (CommandFactory.BeginScope("source-read", null))
+            using (CommandFactory.Create("source-read", null))
             using (var conn = OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                using (var reader = conn.Iterate(query).GetEnumerator())
+                using (var reader = conn.Query(query).GetEnumerator())
                 {
                     while (reader.MoveNext())
                     {
                         cancellationToken.ThrowIfCancellationRequested();
                         yield return new SourceFolder(
-                            id: (int)DbNumber(reader.Current[0]),
-                            path: DbString(reader.Current[1]),
-                            silenceTimeInSeconds: (int)DbNumber(reader.Current[2]),
-                            idealTimeInSeconds: DbString(reader.Current[3])
+                            folderId: (int)DbNumber(reader.Current[0]),
+                            displayName: DbString(reader.Current[1]),
+                            color: (int)DbNumber(reader.Current[2]),
+                            key: DbString(reader.Current[3])
                         );
                     }
                 }
@@ -84,7 +84,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             {
                 // Rows are grouped in memory, so every matching row is materialized before the
                 // connection is disposed by ToArray.
-                var reader = conn.Iterate(query);
+                var reader = conn.Query(query);
                 return reader
                     .Select(row => new
                         {

@@ -6,7 +6,7 @@ using System.IO;
 using System.Threading;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
 using Newtonsoft.Json;
-using Shared.Storage;
+using Oblatix.CyveTor.Shared.Database;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {

@@ -8,6 +8,7 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagShortcuts;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timesheets;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
 using Newtonsoft.Json;
+using Oblatix.CyveTor.Shared.Database;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -21,14 +22,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceTimeSheet> ReadTimeSheets(CancellationToken cancellationToken)
         {
             // Cancellation is checked only once, before the connection opens. After that, rows
-            // keep streaming unless OpenReadConnection or the caller reacts to the token.
+            // keep streaming unless OpenConnection or the caller reacts to the token.
             cancellationToken.ThrowIfCancellationRequested();
             using (CommandFactory.Create("ReadTimeSheets", null))
-            using (SqlCeConnection connection = OpenReadConnection(cancellationToken))
+            using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 string query = "SELECT Serialized FROM [Timesheet]";
 
-                foreach (object[] values in ReadHelper.GetSqlRows(connection, query))
+                foreach (object[] values in connection.Query(query))
                 {
                     // Each row holds a single JSON column. A DBNull value fails the string cast
                     // with an InvalidCastException.
@@ -42,11 +43,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             // Same deferred and one-time cancellation rules as ReadTimeSheets.
             cancellationToken.ThrowIfCancellationRequested();
             using (CommandFactory.Create("ReadTagShortcuts", null))
-            using (SqlCeConnection connection = OpenReadConnection(cancellationToken))
+            using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 string query = "SELECT Serialized FROM [TagShortcut]";
 
-                foreach (object[] values in ReadHelper.GetSqlRows(connection, query))
+                foreach (object[] values in connection.Query(query))
                 {
                     yield return JsonConvert.DeserializeObject<SourceTagShortcut>((string)values[0], JsonSettingsProvider.GetSettings());
                 }
@@ -58,11 +59,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             // Same deferred and one-time cancellation rules as ReadTimeSheets.
             cancellationToken.ThrowIfCancellationRequested();
             using (CommandFactory.Create("ReadTagSourceDocuments", null))
-            using (SqlCeConnection connection = OpenReadConnection(cancellationToken))
+            using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 string query = "SELECT Serialized FROM [Tag]";
 
-                foreach (object[] values in ReadHelper.GetSqlRows(connection, query))
+                foreach (object[] values in connection.Query(query))
                 {
                     // The JSON text is read from column 0 and goes through the shared serializer
                     // settings.

@@ -4,7 +4,7 @@ using System.Threading;
 using System.Data.SqlServerCe;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using Newtonsoft.Json;
-using Shared.Storage.Sqlite;
+using Oblatix.CyveTor.Shared.Database;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -25,9 +25,9 @@ WHERE TABLE_TYPE='BASE TABLE' AND TABLE_NAME='Document';
             // Declared before the connection, so it is disposed after the connection closes.
             using var disconnect = CommandFactory.Create(nameof(ReadServerDocuments), null);
             using var connection = OpenConnection(cancellationToken);
-            foreach (var row in SqlCeCommandExtension.ExecuteReader(connection, sql, Array.Empty<KeyValuePair<string, object>>()))
+            foreach (var row in connection.Query(sql, Array.Empty<KeyValuePair<string, object>>()))
             {
-                var document = JsonConvert.DeserializeObject<SourceServerDocument>(ExceptionDescriber.AsString(row[0]), JsonSettingsProvider.GetSettings());
+                var document = JsonConvert.DeserializeObject<SourceServerDocument>(Convert.ToString(row[0]), JsonSettingsProvider.GetSettings());
                 document.Id = Convert.ToString(row[1]);
                 yield return document;
             }
@@ -43,7 +43,7 @@ WHERE TABLE_TYPE='BASE TABLE' AND TABLE_NAME='Document';
             var sql = @"SELECT Id, UserName, AccessType, ViewModelId, CreationTimeUtc FROM TimelineUserConnection";
             using var disconnect = CommandFactory.Create(nameof(ReadLegacyServerTimelineShare), null);
             using var connection = OpenConnection(cancellationToken);
-            foreach (var row in SqlCeCommandExtension.ExecuteReader(connection, sql, Array.Empty<KeyValuePair<string, object>>()))
+            foreach (var row in connection.Query(sql, Array.Empty<KeyValuePair<string, object>>()))
             {
                 // A NULL column becomes an empty string through Convert.ToString, but a NULL
                 // CreationTimeUtc makes Convert.ToDateTime throw.

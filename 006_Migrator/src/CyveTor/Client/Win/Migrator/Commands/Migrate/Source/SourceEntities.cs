@@ -10,6 +10,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		private readonly string databaseId;
 		private readonly string instanceName;
 		private readonly bool? isDefaultInstanceName;
+		private readonly string databasePath;
+		private readonly bool? isServerDatabase;
+		private readonly string databaseName;
 
 		public string DatabaseId
 		{
@@ -26,15 +29,33 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 			get { return isDefaultInstanceName; }
 		}
 
+		public string DatabasePath
+		{
+			get { return databasePath; }
+		}
+
+		public bool? IsServerDatabase
+		{
+			get { return isServerDatabase; }
+		}
+
+		public string DatabaseName
+		{
+			get { return databaseName; }
+		}
+
 		/// <summary>
 		/// InstanceName and IsDefaultInstanceName are nullable, so they can be left unset when the
-		/// source is not SQL Server.
+		/// source is not SQL Server. The stored JSON fills the parameters by name.
 		/// </summary>
-		public SourceDatabaseSettings(string databaseId, string instanceName, bool? isDefaultInstanceName)
+		public SourceDatabaseSettings(string databaseId, string instanceName, bool? isDefaultInstanceName, string databasePath = null, bool? isServerDatabase = null, string databaseName = null)
 		{
 			this.databaseId = databaseId;
 			this.instanceName = instanceName;
 			this.isDefaultInstanceName = isDefaultInstanceName;
+			this.databasePath = databasePath;
+			this.isServerDatabase = isServerDatabase;
+			this.databaseName = databaseName;
 		}
 	}
 
