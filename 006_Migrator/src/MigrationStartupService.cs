@@ -83,7 +83,7 @@ internal partial class MigrationStartupService : IStartupService {
         // global app settings, combined with the resolved migration path, so the settings must
         // already hold that value when this constructor runs.
         sqlDatabase = SqlDatabaseFactory.Create(sqlDatabaseProvider, ConnectionStringBuilder2.Build(SettingsConverter.GetSnapshot(globalAppSettings).Get<string>(StringTable.GetString(6135)), MigrationPathResolver.Resolve(configuration)));
-        // The source reader opens the old database with the password the configuration gives for it.
+        // The source reader opens the old database with the password given for it.
         this.sourceReader = SourceReaderFactory.Create(SourceDatabasePathProvider.GetPath(configuration), configuration.SourceDatabasePassword);
     }
 
