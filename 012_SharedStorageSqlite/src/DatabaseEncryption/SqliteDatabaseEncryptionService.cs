@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.Database;
 using Oblatix.CyveTor.Shared.Logging;
 using Microsoft.Data.Sqlite;
 using Shared.Storage.DatabaseEncryption;

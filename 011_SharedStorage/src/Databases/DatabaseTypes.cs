@@ -1,0 +1,7 @@
+namespace Shared.Storage.Databases
+{
+    public enum DatabaseTypes
+    {
+        Other,
+    }
+}

@@ -1,0 +1,20 @@
+namespace Shared.Storage.Databases
+{
+    public class DbTable
+    {
+        public string Name { get; }
+
+        public DbColumn[] Columns { get; }
+
+        private DbTable(string name, DbColumn[] columns)
+        {
+            Name = name;
+            Columns = columns;
+        }
+
+        public static DbTable Create(string name, params DbColumn[] columns)
+        {
+            return new DbTable(name, columns);
+        }
+    }
+}

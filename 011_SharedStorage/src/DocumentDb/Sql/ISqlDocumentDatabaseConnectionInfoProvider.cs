@@ -1,0 +1,7 @@
+namespace Shared.Storage.DocumentDb.Sql
+{
+    public interface ISqlDocumentDatabaseConnectionInfoProvider
+    {
+        SqlConnectionInfo ConnectionInfo { get; }
+    }
+}

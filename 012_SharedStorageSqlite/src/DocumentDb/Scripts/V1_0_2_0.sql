@@ -1,0 +1,1 @@
+create index IX_Document_Key on Document (DocumentType, [Key]);

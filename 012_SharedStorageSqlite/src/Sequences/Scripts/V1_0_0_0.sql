@@ -1,0 +1,4 @@
+create table if not exists Sequences (
+    [name] text not null primary key,
+    [value] integer not null
+);

@@ -1,0 +1,69 @@
+using System;
+using System.Data.Common;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Data.Sqlite;
+using Shared.Storage.Databases.Sql;
+using Shared.Storage.DocumentDb.Sql;
+
+namespace Shared.Storage.Sqlite
+{
+    public class SqliteDatabaseProvider : ISqliteDatabaseProvider
+    {
+        private readonly ISqliteConnectionStringFactory _connectionStringFactory;
+
+        public SqliteDatabaseProvider(ISqliteConnectionStringFactory connectionStringFactory)
+        {
+            _connectionStringFactory = connectionStringFactory;
+        }
+
+        public string GetDatabasePath(string connectionString)
+        {
+            return new SqliteConnectionStringBuilder(connectionString).DataSource;
+        }
+
+        public SqlConnectionInfo GetConnectionInfoWithNewPath(SqlConnectionInfo connectionInfo, string newPath)
+        {
+            return new SqlConnectionInfo(_connectionStringFactory.CreateConnectionString(newPath, connectionInfo.Password), connectionInfo.Password);
+        }
+
+        /// <summary>
+        /// Creates an empty database file (and its folder); the first connection opened with a
+        /// password encrypts it.
+        /// </summary>
+        public void CreateDatabase(string databasePath)
+        {
+            var directory = Path.GetDirectoryName(Path.GetFullPath(databasePath));
+            Directory.CreateDirectory(directory);
+
+            using (var connection = new SqliteConnection(_connectionStringFactory.CreateConnectionString(databasePath, null, true)))
+            {
+                connection.Open();
+            }
+        }
+
+        public DbConnection CreateConnection(string connectionString)
+        {
+            return new SqliteConnection(connectionString);
+        }
+
+        public async Task<DbConnection> OpenAsync(DbConnection connection, string password, CancellationToken cancellationToken)
+        {
+            await ((SqliteConnection)connection).OpenAsync(password, false, cancellationToken).ConfigureAwait(false);
+            return connection;
+        }
+
+        public SqlDatabaseExceptionType? GetExceptionType(Exception ex)
+        {
+            switch ((ex as SqliteException)?.SqliteErrorCode)
+            {
+                case 26: return SqlDatabaseExceptionType.NotADatabase;
+                case 5: return SqlDatabaseExceptionType.Busy;
+                case 11: return SqlDatabaseExceptionType.Corrupt;
+                case 13: return SqlDatabaseExceptionType.Full;
+                default: return null;
+            }
+        }
+    }
+}
