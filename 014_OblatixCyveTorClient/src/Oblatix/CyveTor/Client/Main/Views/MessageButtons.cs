@@ -1,0 +1,11 @@
+namespace Oblatix.CyveTor.Client.Main.Views
+{
+    /// <summary>
+    /// The buttons a page shows under its content.
+    /// </summary>
+    public enum MessageButtons
+    {
+        Default,
+        Cancel
+    }
+}
