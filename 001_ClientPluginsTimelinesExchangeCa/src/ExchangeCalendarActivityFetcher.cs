@@ -4,6 +4,7 @@ using Oblatix.CyveTor.Client.Plugins;
 using Oblatix.CyveTor.Common.Servers.Repositories;
 using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Groups;
 using Oblatix.CyveTor.Plugins.Timelines;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
@@ -31,22 +32,25 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             // ExchangeCalendarTimeline.
             var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
 
-            // Dates arrive in CyveTor's integer format as UTC; the importer compares against
-            // local times, so they are converted first.
-            var calendarItems = ExchangeCalendarImporter.GetEvents(
-                exchangeCalendarTimeline.ExchangeUsername,
-                exchangeCalendarTimeline.EncryptedExchangePassword,
-                () => this.timelineEntityFactory.Create<Group>(timeline),
-                () => this.timelineEntityFactory.Create<Activity>(timeline),
-                startDate.AsUtcDateTimeFromCyveTorFormat().ToLocalTime(),
-                endDate.AsUtcDateTimeFromCyveTorFormat().ToLocalTime(),
-                this.iPasswordEncryptor.Decrypt);
-
-            // Iterator method, so nothing is fetched until the caller starts enumerating; the
-            // query and matchAdditionalData arguments do not filter the results here.
-            foreach (var activity in calendarItems)
+            // Both ends are inclusive local days, read one day at a time from the latest day back,
+            // so all-day meetings fill their own day only.
+            for (var date = endDate; date >= startDate; date--)
             {
-                yield return activity;
+                var calendarItems = ExchangeCalendarImporter.GetEvents(
+                    exchangeCalendarTimeline.Username,
+                    exchangeCalendarTimeline.EncryptedPassword,
+                    () => this.timelineEntityFactory.Create<Group>(timeline),
+                    () => this.timelineEntityFactory.Create<Activity>(timeline),
+                    date.ToDate(),
+                    date.ToDate().AddDays(1),
+                    this.iPasswordEncryptor.Decrypt);
+
+                // Iterator method, so nothing is fetched until the caller starts enumerating; the
+                // query and matchAdditionalData arguments do not filter the results here.
+                foreach (var activity in calendarItems)
+                {
+                    yield return activity;
+                }
             }
         }
     }

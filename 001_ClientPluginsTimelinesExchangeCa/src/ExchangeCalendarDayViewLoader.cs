@@ -6,6 +6,8 @@ using Oblatix.CyveTor.Client.Views.DayView;
 using Oblatix.CyveTor.Common.Servers.Repositories;
 using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Folders;
+using Oblatix.CyveTor.Plugins.Groups;
 using Oblatix.CyveTor.Plugins.Timelines;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
@@ -46,8 +48,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                             var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
 
                             var activities = ExchangeCalendarImporter.GetEvents(
-                                exchangeCalendarTimeline.ExchangeUsername,
-                                exchangeCalendarTimeline.EncryptedExchangePassword,
+                                exchangeCalendarTimeline.Username,
+                                exchangeCalendarTimeline.EncryptedPassword,
                                 () => this.timelineEntityFactory.Create<Group>(timeline),
                                 () => this.timelineEntityFactory.Create<Activity>(timeline),
                                 fromLocalTime,
@@ -57,10 +59,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                             // A successful load reports a one-entry dictionary with a null
                             // exception.
                             onLoadComplete(
-                                new []{ timeline }.ToDictionary(t => t, t => new DayViewLoadResult
-                                {
-                                    Activities = activities
-                                }),
+                                new []{ timeline }.ToDictionary(t => t, t => new DayViewLoadResult(activities, new Folder[0], null)),
                                 null);
                         }
                         catch (Exception loadException)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Oblatix.CyveTor.Client.Exchange365WebService;
+using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Groups;
 
@@ -25,14 +26,28 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             // The stored password is encrypted; it is decrypted only for the service call.
             var exchangePassword = decryptPassword(encryptedPassword);
 
-            var calendarItems = Exchange365WebService.GetCalendarItemsAsync(exchangeUserName, exchangePassword, from, to);
+            var calendarItems = ExchangeCalendarService.GetCalendarItems(exchangeUserName, exchangePassword, from, to);
 
+            return GetEvents(calendarItems, username, getNewGroup, getNewActivity, from, to);
+        }
+
+        /// <summary>
+        /// Turns the calendar items the service returned for from..to into activities, as described above.
+        /// </summary>
+        public static Activity[] GetEvents(
+            IEnumerable<CalendarItemType> calendarItems,
+            string username,
+            Func<Group> getNewGroup,
+            Func<Activity> getNewActivity,
+            DateTime from,
+            DateTime to)
+        {
             // One group instance is shared by every activity returned from this call.
             var rootGroup = getNewGroup();
-            rootGroup.Name = "Microsoft Exchange";
-            rootGroup.Image = rootGroup.GetImageBytes();
-            rootGroup.Color = new ColorDto(0, 149, 88);
-            rootGroup.ExternalId = "Microsoft Exchange";
+            rootGroup.SetLabel("Microsoft Exchange");
+            rootGroup.SetImage(rootGroup.GetImageBytes());
+            rootGroup.SetColor(ColorHelper.FromRgb(0, 149, 88));
+            rootGroup.SetSourceId("Microsoft Exchange");
 
             var activities = new List<Activity>();
 
@@ -44,29 +59,29 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                 var activity = getNewActivity();
 
-                activity.ExternalId = calendarItem.Id;
+                activity.SetSourceId(calendarItem.Id);
 
                 activity.SetExchangeUsernameData(username);
-                activity.Group = rootGroup;
+                activity.SetGroup(rootGroup);
                 
                 // Tag text is "Title [Location] (Description)"; for example "Standup [Room 4]
                 // (Daily sync)". The bracket and parenthesis parts are omitted when empty.
-                activity.Tags.Add(string.Format("{0}{1}{2}", calendarItem.Title, !string.IsNullOrEmpty(calendarItem.Location) ? " [" + calendarItem.Location + "]" : "", calendarItem.Description != null && calendarItem.Description.Length > 0 ? string.Format(" ({0})", calendarItem.Description) : ""));
+                activity.SetTitle(string.Format("{0}{1}{2}", calendarItem.Title, !string.IsNullOrEmpty(calendarItem.Location) ? " [" + calendarItem.Location + "]" : "", calendarItem.Description != null && calendarItem.Description.Length > 0 ? string.Format(" ({0})", calendarItem.Description) : ""));
 
                 if (!calendarItem.IsAllDayEvent)
                 {
                     // Clamp to the requested window: a 09:00-11:00 meeting loaded for a range
                     // starting 10:00 becomes 10:00-11:00.
-                    activity.StartTime = from >= calendarItem.Start.ToLocalTime() ? from : calendarItem.Start.ToLocalTime();
-                    activity.EndTime = to <= calendarItem.End.ToLocalTime() ? to : calendarItem.End.ToLocalTime();
+                    activity.SetStartTime(from >= calendarItem.Start.ToLocalTime() ? from : calendarItem.Start.ToLocalTime());
+                    activity.SetEndTime(to <= calendarItem.End.ToLocalTime() ? to : calendarItem.End.ToLocalTime());
                 }
                 else
                 {
                     // All-day events fill the whole requested range and are not locatable, since
                     // they have no real start or end time.
-                    activity.StartTime = from;
-                    activity.EndTime = to;
-                    activity.IsLocatable = false;
+                    activity.SetStartTime(from);
+                    activity.SetEndTime(to);
+                    activity.SetLocatable(false);
                 }
 
                 activities.Add(activity);

@@ -31,7 +31,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             // The display name is passed as a delegate, so it is translated each time it is read
             // rather than once at registration.
-            var timelineType = new TimelineType(pluginContext.Name, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, 
+            var timelineType = new TimelineType(pluginContext, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, 
                 () => this.translator.Translate(PluginNameKey), true);
 
             timelineTypeRegistry.RegisterTimelineType(timelineType);
@@ -47,11 +47,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             var dayViewLoader = objectBuilder.Build<ExchangeCalendarDayViewLoader>();
 
-            sourceTypeRegistry.AddTimelineSourceType(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, dayViewLoader);
+            sourceTypeRegistry.RegisterLoader(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, dayViewLoader);
 
             // A factory rather than an instance, so each opening of the setup page gets a view
             // model resolved from the service locator.
-            sourceTypeRegistry.AddSourceTypeConfigurationViewModel(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, 
+            sourceTypeRegistry.RegisterWizardFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, 
                 () => serviceLocator.GetInstance<AddExchangeCalendarSourceTimelineViewModel>());
 
             var sourceType = new SourceType(ExchangeCalendarLoaderPluginConstants.TimelineTypeName,

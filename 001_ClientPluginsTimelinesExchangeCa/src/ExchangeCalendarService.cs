@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.ServiceModel;
 using Oblatix.CyveTor.Client.Exchange365WebService;
 
@@ -13,7 +14,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// </summary>
         public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
         {
-            var remoteAddress = new Uri("https://outlook.office365.com/EWS/Services.wsdl");
+            // The setting Exchange365WebServiceUrl points the client at another server, e.g. a local replacement.
+            var remoteAddress = new Uri(ConfigurationManager.AppSettings["Exchange365WebServiceUrl"] ?? "https://outlook.office365.com/EWS/Services.wsdl");
             var basicBinding = new BasicHttpBinding();
             // Transport security sends the request over HTTPS, and Basic credentials are taken
             // from ClientCredentials.UserName.

@@ -12,13 +12,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         public int Color
         {
             get { return GetPropertyValueOrDefault<int>("color"); }
-            set { SetProperty("color", value); }
+            set { SetPropertyValue("color", value); }
         }
 
         public string Username 
         {
             get { return GetPropertyValueOrDefault<string>("username"); }
-            set { SetProperty("username", value); }
+            set { SetPropertyValue("username", value); }
         }
 
         /// <summary>
@@ -28,13 +28,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         public string EncryptedPassword
         {
             get { return GetPropertyValueOrDefault<string>("password"); }
-            set { SetProperty("password", value); }
+            set { SetPropertyValue("password", value); }
         }
 
         public string ExchangeCalendarId
         {
             get { return GetPropertyValueOrDefault<string>("exchangecalendarid"); }
-            set { SetProperty("exchangecalendarid", value); }
+            set { SetPropertyValue("exchangecalendarid", value); }
         }
 
         public ExchangeCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName)

@@ -35,10 +35,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 // stops early never triggers the next day's import.
                 foreach (
                     var t in
-                        _googleCalendarImporter.ImportTimeline(((GoogleCalendarTimeline) timeline).UserEmail,
+                        _googleCalendarImporter.GetEvents(((GoogleCalendarTimeline) timeline).CalendarKey,
                                 () => _timelineEntityFactory.Create<Group>(timeline),
                                 () => _timelineEntityFactory.Create<Activity>(timeline),
-                                ((GoogleCalendarTimeline) timeline).Calendar, date.ToDate(), date.ToDate().AddDays(1))
+                                ((GoogleCalendarTimeline) timeline).CalendarsToShow, date.ToDate(), date.ToDate().AddDays(1))
                             .ToArray())
                 {
                     yield return t;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Oblatix.CyveTor.Client.Views.DayView;
 using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Activities;
@@ -28,7 +29,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         {
             // Loading runs on a worker thread, so onLoadComplete is called off the caller's
             // thread, once per timeline.
-            ThreadPoolHelper.QueueUserWorkItem(() =>
+            Task.Run(() =>
             {
                 try
                 {
@@ -44,11 +45,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                         {
                             onLoadComplete(new[] {myTimeline}.ToDictionary(x => x,
                                 x =>
-                                    new DayViewLoadResult(_googleCalendarImporter.ImportTimeline(
-                                        ((GoogleCalendarTimeline) x).UserEmail,
+                                    new DayViewLoadResult(_googleCalendarImporter.GetEvents(
+                                        ((GoogleCalendarTimeline) x).CalendarKey,
                                         () => _timelineEntityFactory.Create<Group>(myTimeline),
                                         () => _timelineEntityFactory.Create<Activity>(myTimeline),
-                                        ((GoogleCalendarTimeline) x).Calendar,
+                                        ((GoogleCalendarTimeline) x).CalendarsToShow,
                                         fromLocalTime, toLocalTime), new Folder[0], null)),
                                 null);
                         }

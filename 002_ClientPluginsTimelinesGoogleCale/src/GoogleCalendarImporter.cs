@@ -20,12 +20,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
         public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
         {
-            return googleCalendarService.GetGroupedEvents(timelineKey, from, to, calendarIds)
+            return googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).GetAwaiter().GetResult()
                 .SelectMany(group =>
                 {
                     var timelineGroup = createGroup();
                     // Id is appended so calendars sharing a title stay distinguishable.
-                    timelineGroup.SetTitle($"{group.Title} ({group.Id})");
+                    timelineGroup.SetLabel($"{group.Title} ({group.Id})");
 
                     return group.CalendarEvents
                         .Where(e => e.IsAllDay || e.StartTime <= to &&
@@ -37,7 +37,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                             // Location goes on its own line only when non-empty, so an event
                             // without one keeps its description unchanged.
                             activity.SetDescription($"{e.Description}{(string.IsNullOrEmpty(e.Location) ? "" : $"{Environment.NewLine}Location: {e.Location}")}");
-                            activity.AddGroup(timelineGroup);
+                            activity.SetGroup(timelineGroup);
                             // Clips the activity to the range, e.g. an event 08:00-10:00 with from
                             // 09:00 becomes 09:00-10:00.
                             activity.SetStartTime(e.StartTime < from ? from : e.StartTime);

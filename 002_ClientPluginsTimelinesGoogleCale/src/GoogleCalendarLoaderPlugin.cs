@@ -34,12 +34,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 		{
 			// Importer and service are registered before the timeline and source types so the
 			// objects built after them can be resolved.
-			serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
-			GoogleCalendarService googleCalendarService = new GoogleCalendarService(objectBuilder.Build<GoogleCalendarFetcher>(pluginContext));
+			GoogleCalendarService googleCalendarService = new GoogleCalendarService(pluginContext.LocalPluginDataPath);
 			serviceRegistry.RegisterInstance(googleCalendarService);
+			serviceRegistry.RegisterInstance(new GoogleCalendarImporter(googleCalendarService));
 
 			var timelineType = new TimelineType(
-				PluginUtils.GetPluginImageUri(pluginContext),
+				pluginContext,
 				TimelineTypeName,
 				() => translator.Translate(NameTranslationKey),
 				true);
@@ -49,6 +49,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 				TimelineTypeName,
 				() => new GoogleCalendarTimeline(
 					timelineType,
+					TimelineTypeName,
 					"CyveTorGoogleCalendarGroup",
 					x => PluginUtils.Md5(x.TimelineKey)));
 			// Activities of this timeline type are created as single-group activities.
@@ -58,21 +59,17 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
 			// The same type name serves as source type, timeline type and wizard key, so these
 			// registrations must stay in step.
-			sourceTypeRegistry.RegisterSourceType(
+			sourceTypeRegistry.RegisterLoader(
 				TimelineTypeName,
 				dayViewLoader);
 			sourceTypeRegistry.RegisterWizardFactory(
 				TimelineTypeName,
 				serviceLocator.GetInstance<AddGoogleCalendarTimelineViewModel>);
-			sourceTypeRegistry.RegisterSourceTypeMetadata(new SourceTypeMetadata(
+			sourceTypeRegistry.RegisterSourceType(new SourceType(
 				TimelineTypeName,
-				() => translator.Translate(NameTranslationKey),
-				() => translator.Translate("CyveTor.Plugin.GoogleCalendar.DescriptionLong"),
-				true)
-			{
-				HelpUri = WebTopics.HelpAddGoogleTimeline,
-				HelpText = "?",
-			});
+				() => translator.Translate(NameTranslationKey))
+				.WithHelpTopic(WebTopics.HelpAddGoogleTimeline)
+				.WithDescription(() => translator.Translate("CyveTor.Plugin.GoogleCalendar.DescriptionLong")));
 			sourceTypeRegistry.RegisterActivityFetcher(
 				TimelineTypeName,
 				objectBuilder.Build<GoogleCalendarActivityFetcher>());

@@ -9,6 +9,7 @@ using Google.Apis.Calendar.v3;
 using Google.Apis.Calendar.v3.Data;
 using Google.Apis.Services;
 using Google.Apis.Util.Store;
+using Oblatix.CyveTor.Common;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
@@ -40,7 +41,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 				});
 
 			var colors = await service.Colors.Get().ExecuteAsync();
-			CalendarColors = colors.Event;
+			CalendarColors = colors.Calendar;
 		}
 
 		public async Task<UserCredential> GetCredentialsAsync(string timelineKey, CancellationToken cancellationToken)
@@ -108,11 +109,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
 				var group = new CalendarGroup
 				{
-					Name = calendarListItem.Id,
-					DisplayName = calendarListItem.Summary,
+					Id = calendarListItem.Id,
+					Title = calendarListItem.Summary,
 					Color = System.Drawing.ColorTranslator.FromHtml(
-						CalendarColors[calendarListItem.ColorId].Background),
-					Events = events.Items.Select(CalendarEvent.FromGoogleEvent).ToArray()
+						CalendarColors[calendarListItem.ColorId].Background).ToArgb(),
+					CalendarEvents = events.Items.Select(CalendarEvent.FromGoogleEvent).ToArray()
 				};
 
 				groups.Add(group);
@@ -137,9 +138,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
 			request.TimeMin = from;
 			request.TimeMax = to;
-			// Deleted events are included, so callers receive cancelled entries along with live
-			// ones.
-			request.ShowDeleted = true;
+			// Recurring events are listed as their occurrences in the range; deleted events are left
+			// out.
+			request.SingleEvents = true;
+			request.ShowDeleted = false;
 
 			var response = await request.ExecuteAsync();
 
@@ -180,9 +182,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			{
 				IsChecked = false,
 				Id = calendarListItem.Id,
-				DisplayName = calendarListItem.Summary,
-				OwnerDisplayName = calendarListItem.AccessRole,
-				IconColor = GetColorFromGoogleColor(calendarListItem.BackgroundColor)
+				Summary = calendarListItem.Summary,
+				Description = calendarListItem.AccessRole,
+				BackgroundColor = new System.Windows.Media.SolidColorBrush(GetColorFromGoogleColor(calendarListItem.BackgroundColor))
 			};
 		}
 	}

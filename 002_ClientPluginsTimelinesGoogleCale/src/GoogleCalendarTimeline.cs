@@ -30,6 +30,15 @@ namespace ClientPlugins.Timelines.GoogleCalendar
     }
 
     /// <summary>
+    /// The key the user's sign-in is stored under.
+    /// </summary>
+    public string CalendarKey
+    {
+      get { return GetPropertyValueOrDefault<string>("CalendarKey"); }
+      set { SetPropertyValue("CalendarKey", value); }
+    }
+
+    /// <summary>
     /// Constructor.
     /// </summary>
     public GoogleCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, System.Func<Timeline, string> getDefaultDisplayName) : base(timelineType, typeName, genericTypeName, getDefaultDisplayName) { }

@@ -4,7 +4,6 @@ using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Groups;
 using Oblatix.CyveTor.Plugins.Timelines;
-using Oblatix.CyveTor.Services;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -28,7 +27,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 var outlookTimeline = (OutlookCalendarTimeline)timeline;
                 // Each day covers date to date + 1, so a range of 3 days makes three separate
                 // calendar reads.
-                var activities = CalendarActivityEnumerable.GetActivities(outlookTimeline.GetCalendars(), outlookTimeline.AutomaticGroup, () => timelineEntityFactory.Create<Group>(outlookTimeline), () => timelineEntityFactory.Create<Activity>(outlookTimeline), DateHelper.ToDateTime(date), DateHelper.ToDateTime(date + 1));
+                var activities = OutlookCalendarImporter.GetEvents(outlookTimeline.OutlookCalendars, outlookTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(outlookTimeline), () => timelineEntityFactory.Create<Activity>(outlookTimeline), date.ToDate(), (date + 1).ToDate());
                 foreach (var activity in activities)
                 {
                     yield return activity;

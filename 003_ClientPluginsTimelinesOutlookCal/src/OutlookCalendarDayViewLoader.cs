@@ -1,4 +1,3 @@
-using Oblatix.CyveTor.Client.Services.Timelines;
 using Oblatix.CyveTor.Client.Views.DayView;
 using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Plugins;
@@ -6,6 +5,7 @@ using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Folders;
 using Oblatix.CyveTor.Plugins.Groups;
 using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Shared.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,11 +44,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             var outlookTimeline = (OutlookCalendarTimeline)timeline;
                             // The callback fires once per timeline with a single-entry dictionary,
                             // not once for the whole batch; no folders are returned.
-                            onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => { var groups = outlookTimeline.GetCalendars(); var automaticGroup = outlookTimeline.AutomaticGroup; return new DayViewLoadResult(CalendarActivityEnumerable.GetActivities(groups, automaticGroup, () => timelineEntityFactory.Create<Group>(outlookTimeline), () => timelineEntityFactory.Create<Activity>(outlookTimeline), fromLocalTime, toLocalTime), new Folder[] { }, null); }), null);
+                            onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => { var groups = outlookTimeline.OutlookCalendars; var automaticGroup = outlookTimeline.UseCategories; return new DayViewLoadResult(OutlookCalendarImporter.GetEvents(groups, automaticGroup, () => timelineEntityFactory.Create<Group>(outlookTimeline), () => timelineEntityFactory.Create<Activity>(outlookTimeline), fromLocalTime, toLocalTime), new Folder[] { }, null); }), null);
                         }
                         catch (Exception ex)
                         {
-                            Logger.Error(ex);
+                            Logger.Log(ex);
                             // The failed timeline is still reported, with a null result and the
                             // exception, so the caller is never left waiting on it.
                             onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => (DayViewLoadResult)null), ex);
@@ -57,7 +57,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 }
                 catch (Exception e)
                 {
-                    Logger.Error(e);
+                    Logger.Log(e);
                     // Reached only if the enumeration itself fails; every timeline is then
                     // reported as null, including ones already delivered above.
                     onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(t => t, t => (DayViewLoadResult)null), e);

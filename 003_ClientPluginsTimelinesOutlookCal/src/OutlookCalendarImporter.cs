@@ -53,153 +53,161 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
           }
 
-          var session = Invoke(outlook, "Session", BindingFlags.GetProperty);
-
-          var activities = new List<Activity>();
-
-          var userGroup = new OutlookGroups();
-
-          var @namespace = Invoke(outlook, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
-          // Category groups are optional: a COMException while reading categories is swallowed,
-          // leaving userGroup without category entries.
-          try
-          {
-            var categories = (IEnumerable)Invoke(@namespace, "Categories", BindingFlags.GetProperty);
-            foreach (var category in categories)
-            {
-              var g = getNewGroup();
-              g.SetLabel(Convert.ToString(Invoke(category, "Name", BindingFlags.GetProperty)));
-              g.SetKey(g.GetLabel());
-              g.SetBinary(OutlookGroups.GetCategoryColor((int)Invoke(category, "Color", BindingFlags.GetProperty)));
-              g.SetSourceId(g.GetLabel());
-              userGroup.Add(g);
-            }
-            Marshal.ReleaseComObject(categories);
-          }
-          catch (COMException)
-          {
-          }
-
-          // The filter is built from the range as text in the current culture's short date and
-          // time format, so it keeps any overlapping appointment, including ones that start before
-          // from or end after to.
-          var restrictionFilter = "[Start] <= '" + to.ToString("g") + "' AND [End] >= '" + from.ToString("g") + "'";
-          foreach (var outlookCalendar in outlookCalendars)
-          {
-            object folder;
-            if (outlookCalendar.OutlookCalendarId == null)
-            {
-              // A null id means the default calendar folder; the 9 is passed straight through as
-              // the folder kind.
-              folder = Invoke(@namespace, "GetDefaultFolder", BindingFlags.InvokeMethod, 9);
-            }
-            else
-            {
-              folder = Invoke(session, "GetFolderFromID", BindingFlags.InvokeMethod, outlookCalendar.OutlookCalendarId);
-            }
-            var entries = Invoke(folder, "Items", BindingFlags.InvokeMethod, null);
-
-            var g = getNewGroup();
-            g.SetBinary(outlookCalendar.Color);
-            g.SetLabel(outlookCalendar.Name);
-            g.SetKey(g.GetLabel());
-            g.SetSourceId(outlookCalendar.OutlookCalendarId);
-            userGroup.SetCalendarGroup(g);
-
-            // Sorting by start and enabling recurrences must both happen before Restrict, so that
-            // recurring occurrences are expanded into the filtered result.
-            Invoke(entries, "Sort", BindingFlags.InvokeMethod, "[Start]", false);
-            Invoke(entries, "IncludeRecurrences", BindingFlags.SetProperty, true);
-            var filtered1 = Invoke(entries, "Restrict", BindingFlags.InvokeMethod, restrictionFilter);
-            var o = Invoke(filtered1, "GetFirst", BindingFlags.InvokeMethod, null);
-            var subjectGroups = new Dictionary<string, Group>();
-
-            while (o != null)
-            {
-              var start = (DateTime)Invoke(o, "Start", BindingFlags.GetProperty, null);
-              var end = (DateTime)Invoke(o, "End", BindingFlags.GetProperty, null);
-              var allDay = (bool)Invoke(o, "AllDayEvent", BindingFlags.GetProperty, null);
-              // Timed items must still overlap the range exactly and have a positive length,
-              // because the text filter is coarse; all-day items are kept only if they start on or
-              // before from's date.
-              if ((!allDay && start <= to && end >= from && start < end) || (allDay && !(start.Date > from.Date)))
-              {
-                var subject = Convert.ToString(Invoke(o, "Subject", BindingFlags.GetProperty, null));
-                var location = Convert.ToString(Invoke(o, "Location", BindingFlags.GetProperty, null));
-                var entryId = Convert.ToString(Invoke(o, "EntryID", BindingFlags.GetProperty, null));
-                var body = Convert.ToString(Invoke(o, "Body", BindingFlags.GetProperty, null));
-                var activity = getNewActivity();
-                activity.SetSourceId(entryId);
-                activity.SetInfo(subject + (!string.IsNullOrEmpty(location) ? (" (" + location + ")") : ""));
-                var itemCategories = Convert.ToString(Invoke(o, "Categories", BindingFlags.GetProperty, null));
-
-                if (useCategories)
-                {
-                  activity.SetGroup(userGroup.Find(itemCategories));
-                }
-                else
-                {
-                  Group customG;
-                  string groupName = subject;
-
-                  // Subject groups are keyed case-insensitively, so "Standup" and "standup" share
-                  // the group created by whichever came first, and that one's label is kept. The
-                  // dictionary is new for each calendar.
-                  if (!subjectGroups.ContainsKey(groupName.ToLowerInvariant()))
-                  {
-                    customG = getNewGroup();
-                    customG.SetLabel(groupName);
-                    customG.SetKey(customG.GetLabel());
-                    customG.SetBinary(OutlookGroups.GetColor(groupName));
-                    customG.SetSourceId(groupName);
-                    subjectGroups.Add(groupName.ToLowerInvariant(), customG);
-                  }
-
-                  activity.SetGroup(subjectGroups[groupName.ToLowerInvariant()]);
-
-                }
-
-                activity.SetComment(body);
-
-                if (!allDay)
-                {
-                  // Clipping example: with a range of 9:00 to 17:00, a meeting from 8:30 to 10:00
-                  // becomes 9:00 to 10:00.
-                  activity.SetStartTime(start < from ? from : start);
-                  activity.SetEndTime(end > to ? to : end);
-                }
-                else
-                {
-                  // All-day items cover the whole requested range and are kept from merging with
-                  // neighbouring activities of the same group.
-                  activity.SetStartTime(from);
-                  activity.SetEndTime(to);
-                  activity.SetCanMergeWithSame(false);
-                }
-
-
-                activities.Add(activity);
-              }
-              // Each item is released before moving on so COM references do not pile up while
-              // iterating large calendars.
-              Marshal.ReleaseComObject(o);
-              o = Invoke(filtered1, "GetNext", BindingFlags.InvokeMethod, null);
-            }
-            Marshal.ReleaseComObject(entries);
-            Marshal.ReleaseComObject(folder);
-          }
-          Marshal.ReleaseComObject(@namespace);
-          Marshal.ReleaseComObject(session);
-
-          return activities.ToArray();
+          return GetEvents(outlook, outlookCalendars, useCategories, getNewGroup, getNewActivity, from, to);
         }
         finally
         {
           if (outlook != null)
           {
-            Marshal.ReleaseComObject(outlook);
+            Release(outlook);
           }
         }
+      }
+
+      /// <summary>
+      /// Reads the appointments from the given Outlook application object, as described above.
+      /// </summary>
+      public static Activity[] GetEvents(object outlook, List<OutlookCalendar> outlookCalendars, bool useCategories, Func<Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to)
+      {
+        var session = Invoke(outlook, "Session", BindingFlags.GetProperty);
+
+        var activities = new List<Activity>();
+
+        var userGroup = new OutlookGroups();
+
+        var @namespace = Invoke(outlook, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
+        // Category groups are optional: a COMException while reading categories is swallowed,
+        // leaving userGroup without category entries.
+        try
+        {
+          var categories = (IEnumerable)Invoke(@namespace, "Categories", BindingFlags.GetProperty);
+          foreach (var category in categories)
+          {
+            var g = getNewGroup();
+            g.SetLabel(Convert.ToString(Invoke(category, "Name", BindingFlags.GetProperty)));
+            g.SetKey(g.GetLabel());
+            g.SetColor(OutlookGroups.MapOutlookColorToColor((int)Invoke(category, "Color", BindingFlags.GetProperty)));
+            g.SetSourceId(g.GetLabel());
+            userGroup.Add(g);
+          }
+          Release(categories);
+        }
+        catch (COMException)
+        {
+        }
+
+        // The filter is built from the range as text in the current culture's short date and
+        // time format, so it keeps any overlapping appointment, including ones that start before
+        // from or end after to.
+        var restrictionFilter = "[Start] <= '" + to.ToString("g") + "' AND [End] >= '" + from.ToString("g") + "'";
+        foreach (var outlookCalendar in outlookCalendars)
+        {
+          object folder;
+          if (outlookCalendar.OutlookCalendarId == null)
+          {
+            // A null id means the default calendar folder; the 9 is passed straight through as
+            // the folder kind.
+            folder = Invoke(@namespace, "GetDefaultFolder", BindingFlags.InvokeMethod, 9);
+          }
+          else
+          {
+            folder = Invoke(session, "GetFolderFromID", BindingFlags.InvokeMethod, outlookCalendar.OutlookCalendarId);
+          }
+          var entries = Invoke(folder, "Items", BindingFlags.GetProperty, null);
+
+          var g = getNewGroup();
+          g.SetColor(outlookCalendar.Color);
+          g.SetLabel(outlookCalendar.Name);
+          g.SetKey(g.GetLabel());
+          g.SetSourceId(outlookCalendar.OutlookCalendarId);
+          userGroup.SetDefaultGroup(g);
+
+          // Sorting by start and enabling recurrences must both happen before Restrict, so that
+          // recurring occurrences are expanded into the filtered result.
+          Invoke(entries, "Sort", BindingFlags.InvokeMethod, "[Start]", false);
+          Invoke(entries, "IncludeRecurrences", BindingFlags.SetProperty, true);
+          var filtered1 = Invoke(entries, "Restrict", BindingFlags.InvokeMethod, restrictionFilter);
+          var o = Invoke(filtered1, "GetFirst", BindingFlags.InvokeMethod, null);
+          var subjectGroups = new Dictionary<string, Group>();
+
+          while (o != null)
+          {
+            var start = (DateTime)Invoke(o, "Start", BindingFlags.GetProperty, null);
+            var end = (DateTime)Invoke(o, "End", BindingFlags.GetProperty, null);
+            var allDay = (bool)Invoke(o, "AllDayEvent", BindingFlags.GetProperty, null);
+            // Timed items must still overlap the range exactly and have a positive length,
+            // because the text filter is coarse; all-day items are kept only if they start on or
+            // before from's date and end after from (one ending at from belongs to the day before).
+            if ((!allDay && start < to && end > from && start < end) || (allDay && !(start.Date > from.Date) && end > from))
+            {
+              var subject = Convert.ToString(Invoke(o, "Subject", BindingFlags.GetProperty, null));
+              var location = Convert.ToString(Invoke(o, "Location", BindingFlags.GetProperty, null));
+              var entryId = Convert.ToString(Invoke(o, "EntryID", BindingFlags.GetProperty, null));
+              var body = Convert.ToString(Invoke(o, "Body", BindingFlags.GetProperty, null));
+              var activity = getNewActivity();
+              activity.SetSourceId(entryId);
+              activity.SetTitle(subject + (!string.IsNullOrEmpty(location) ? (" (" + location + ")") : ""));
+              var itemCategories = Convert.ToString(Invoke(o, "Categories", BindingFlags.GetProperty, null));
+
+              if (useCategories)
+              {
+                activity.SetGroup(userGroup.GetGroup(itemCategories));
+              }
+              else
+              {
+                Group customG;
+                string groupName = subject;
+
+                // Subject groups are keyed case-insensitively, so "Standup" and "standup" share
+                // the group created by whichever came first, and that one's label is kept. The
+                // dictionary is new for each calendar.
+                if (!subjectGroups.ContainsKey(groupName.ToLowerInvariant()))
+                {
+                  customG = getNewGroup();
+                  customG.SetLabel(groupName);
+                  customG.SetKey(customG.GetLabel());
+                  customG.SetColor(OutlookGroups.GetColor(groupName));
+                  customG.SetSourceId(groupName);
+                  subjectGroups.Add(groupName.ToLowerInvariant(), customG);
+                }
+
+                activity.SetGroup(subjectGroups[groupName.ToLowerInvariant()]);
+
+              }
+
+              activity.SetDescription(body);
+
+              if (!allDay)
+              {
+                // Clipping example: with a range of 9:00 to 17:00, a meeting from 8:30 to 10:00
+                // becomes 9:00 to 10:00.
+                activity.SetStartTime(start < from ? from : start);
+                activity.SetEndTime(end > to ? to : end);
+              }
+              else
+              {
+                // All-day items cover the whole requested range and are kept from merging with
+                // neighbouring activities of the same group.
+                activity.SetStartTime(from);
+                activity.SetEndTime(to);
+                activity.SetCanMergeWithSame(false);
+              }
+
+
+              activities.Add(activity);
+            }
+            // Each item is released before moving on so COM references do not pile up while
+            // iterating large calendars.
+            Release(o);
+            o = Invoke(filtered1, "GetNext", BindingFlags.InvokeMethod, null);
+          }
+          Release(entries);
+          Release(folder);
+        }
+        Release(@namespace);
+        Release(session);
+
+        return activities.ToArray();
       }
 
       /// <summary>
@@ -218,8 +226,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
           var folders = new List<OutlookCalendarFolder>();
           fill(folders, "", root, 0);
-          Marshal.ReleaseComObject(ns);
-          Marshal.ReleaseComObject(root);
+          Release(ns);
+          Release(root);
 
           return folders;
         }
@@ -227,7 +235,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         {
           if (outlook != null)
           {
-            Marshal.ReleaseComObject(outlook);
+            Release(outlook);
           }
         }
       }
@@ -265,7 +273,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             {
               fill(folders, subpath, subFolders, depth + 1);
             }
-            Marshal.ReleaseComObject(subFolders);
+            Release(subFolders);
           }
           catch (Exception e)
           {
@@ -273,11 +281,22 @@ namespace ClientPlugins.Timelines.OutlookCalendar
           }
           finally
           {
-            Marshal.ReleaseComObject(subFolder);
+            Release(subFolder);
             // GetNext runs in finally so the walk advances even when reading a folder threw, which
             // keeps the loop from stopping on a bad folder.
             subFolder = Invoke(parentFolders, "GetNext", BindingFlags.InvokeMethod, null);
           }
+        }
+      }
+
+      /// <summary>
+      /// Releases an object of Outlook's COM object model; objects that are not COM objects hold nothing to release.
+      /// </summary>
+      private static void Release(object o)
+      {
+        if (Marshal.IsComObject(o))
+        {
+          Marshal.ReleaseComObject(o);
         }
       }
 

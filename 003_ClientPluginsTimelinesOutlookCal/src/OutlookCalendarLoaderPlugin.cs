@@ -52,7 +52,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     () => _translator.Translate(TranslationNameKey)),
                     SourceTypeName,
                     "OutlookCalendarTimeline",
-                    timeline => _translator.Translate(timeline.Name)));
+                    timeline => _translator.Translate(timeline.DisplayName)));
 
             // Each timeline entity is a SingleGroupActivity, matching the importer's assignment of
             // exactly one group per activity.
@@ -64,20 +64,18 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 SourceTypeName,
                 dayViewLoader);
 
-            sourceTypeRegistry.RegisterSourceSettingsControlFactory(
+            sourceTypeRegistry.RegisterWizardFactory(
                 SourceTypeName,
                 serviceLocator.GetInstance<AddOutlookCalendarSourceTimelineViewModel>);
 
-            sourceTypeRegistry.RegisterSourceInformation(
-                SourceTypeName,
-                new SourceInformation(
-                    new SourceType(
-                        SourceTypeName,
-                        () => _translator.Translate(TranslationNameKey),
-                        4),
-                    WebTopics.HelpAddOutlookTimeline,
-                    StandardSourceCategories.Connectivity,
-                    () => translator.Translate(TranslationNameKey)));
+            sourceTypeRegistry.RegisterSourceType(
+                new SourceType(
+                    SourceTypeName,
+                    () => _translator.Translate(TranslationNameKey),
+                    4)
+                    .WithHelpTopic(WebTopics.HelpAddOutlookTimeline)
+                    .WithCategory(StandardSourceCategories.Connectivity)
+                    .WithDescription(() => translator.Translate(TranslationNameKey)));
 
             sourceTypeRegistry.RegisterActivityFetcher(
                 SourceTypeName,

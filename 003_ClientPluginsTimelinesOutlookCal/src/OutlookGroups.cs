@@ -105,6 +105,19 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             throw new ArgumentOutOfRangeException("outlookColor");
         }
 
+        /// <summary>
+        /// A colour of Outlook's palette for a group name: the same name always gets the same colour.
+        /// </summary>
+        public static int GetColor(string groupName)
+        {
+            var hash = 0;
+            foreach (var c in groupName ?? "")
+            {
+                hash = unchecked(hash * 31 + c);
+            }
+            return MapOutlookColorToColor((hash & int.MaxValue) % 26);
+        }
+
         #endregion
 
         #region Utility
@@ -129,7 +142,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             var category = categories.Split(',').First().Trim();
             // Title comparison is exact and case-sensitive; when titles repeat, the earliest group
             // in the list wins.
-            var groupOrNull = this.FirstOrDefault(x => x.Title == (category));
+            var groupOrNull = this.FirstOrDefault(x => x.GetLabel() == (category));
 
             // An unknown category falls back to the default group, so an appointment always gets a
             // group.

@@ -96,7 +96,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         public AddExchangeCalendarSourceTimelineViewModel(IPasswordEncryptor iPasswordEncryptor, ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory)
         {
             this.passwordEncryptor = iPasswordEncryptor;
-            DisplayName = _U("%0LK");
+            PageTitle = _U("%0LK");
             HelpTopic = WebTopics.HelpAddExchangeTimeline;
             Title = _U("%0MK");
             UpdateInterval = _U("%0OK");
@@ -111,12 +111,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
             // Entity is null when adding a new timeline, so the defaults from the constructor stay
             // in place.
-            if (Document.Entity != null)
+            if (State.Timeline != null)
             {
                 // An empty saved display name falls back to the default title.
-                Title = string.IsNullOrEmpty(Document.Entity.DisplayName) ? _U("%0MK") : Document.Entity.DisplayName;
+                Title = string.IsNullOrEmpty(State.Timeline.DisplayName) ? _U("%0MK") : State.Timeline.DisplayName;
 
-                var timeline = (ExchangeCalendarTimeline)Document.Entity;
+                var timeline = (ExchangeCalendarTimeline)State.Timeline;
                 Username = timeline.Username;
                 // The interval is shown in whole or fractional minutes as text; CanMoveToNextPage
                 // expects an integer.

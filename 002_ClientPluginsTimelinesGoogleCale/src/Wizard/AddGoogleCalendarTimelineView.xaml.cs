@@ -6,10 +6,8 @@ using Google.Apis.Auth.OAuth2;
 using Google.Apis.Calendar.v3;
 using Oblatix.CyveTor.Client.Main.Views;
 using System.Windows.Media;
-using Oblatix.CyveTor.Common.IO;
 using Google.Apis.Calendar.v3.Data;
 using System.Windows;
-using Oblatix.CyveTor.Client.Main.Dialogs;
 
 
 

@@ -8,7 +8,6 @@ using Oblatix.CyveTor.Client.Main.Views;
 using Oblatix.CyveTor.Client.Views;
 using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Common.Core;
-using Oblatix.CyveTor.Shared.Contracts;
 using Oblatix.CyveTor.Shared.Helpers;
 using Google.Apis.Auth.OAuth2;
 
@@ -57,7 +56,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 					return;
 				}
 				title = value;
-				Notify(nameof(Title));
+				OnPropertyChanged(nameof(Title));
 			}
 		}
 
@@ -74,10 +73,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 					return;
 				}
 				connectionStatusVisible = value;
-				Notify(nameof(ConnectionStatusVisible));
+				OnPropertyChanged(nameof(ConnectionStatusVisible));
 				// ConnectionSuccessful is derived, so it is refreshed whenever the status
 				// indicator changes.
-				Notify(nameof(ConnectionSuccessful));
+				OnPropertyChanged(nameof(ConnectionSuccessful));
 			}
 		}
 
@@ -97,7 +96,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				// Every assigned error, including a new validation error, is passed to
 				// ErrorHandler before bound views are notified.
 				ErrorHandler.Handle(error, null);
-				Notify(nameof(Error));
+				OnPropertyChanged(nameof(Error));
 			}
 		}
 
@@ -114,7 +113,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 					return;
 				}
 				calendarList = value;
-				Notify(nameof(CalendarList));
+				OnPropertyChanged(nameof(CalendarList));
 			}
 		}
 
@@ -131,7 +130,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 					return;
 				}
 				calendarListVisible = value;
-				Notify(nameof(CalendarListVisible));
+				OnPropertyChanged(nameof(CalendarListVisible));
 			}
 		}
 
@@ -153,7 +152,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 		{
 			this.timelineFactory = timelineFactory;
 			this.googleCalendarService = googleCalendarService;
-			HelpPage = WebTopics.HelpAddGoogleTimeline;
+			HelpTopic = WebTopics.HelpAddGoogleTimeline;
 			Title = LanguageMessages.AddGoogleTimelineDefaultName;
 			PageTitle = LanguageMessages.AddGoogleTimelineDefaultName;
 			AuthorizeCommand = new DelegateCommand(Authorize);
@@ -165,7 +164,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			bool isNewTimeline = State.Timeline == null;
 			if (!isNewTimeline)
 			{
-				Title = string.IsNullOrEmpty(State.Timeline.Name) ? LanguageMessages.AddGoogleTimelineDefaultName : State.Timeline.Name;
+				Title = string.IsNullOrEmpty(State.Timeline.DisplayName) ? LanguageMessages.AddGoogleTimelineDefaultName : State.Timeline.DisplayName;
 				await LoadCalendars();
 			}
 			// Going back is allowed only when adding; editing starts on this page.
@@ -207,7 +206,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			{
 				Error = ex;
 			}
-			Notify(nameof(ConnectionSuccessful));
+			OnPropertyChanged(nameof(ConnectionSuccessful));
 			IsNextEnabled = true;
 		}
 
@@ -223,11 +222,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				CalendarList = await googleCalendarService.GetCalendarList(timeline.CalendarKey);
 				// Stored ids with no match in the loaded list are dropped on the next save, since
 				// only checked list items are written back.
-				if (timeline.CalendarIds != null)
+				if (timeline.CalendarsToShow != null)
 				{
 					EnumerableHelper.Each(CalendarList, delegate(GoogleCalendarListItem i)
 					{
-						if (timeline.CalendarIds.Contains(i.CalendarId))
+						if (timeline.CalendarsToShow.Contains(i.Id))
 						{
 							i.IsChecked = true;
 						}
@@ -246,7 +245,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 		private async Task<bool> AuthorizeUser(CancellationToken cancellationToken)
 		{
-			userCredential = await googleCalendarService.LaunchAuthorizationPage(ApplicationId, cancellationToken);
+			userCredential = await googleCalendarService.GetCredentialsAsync(ApplicationId, cancellationToken);
 			return userCredential != null;
 		}
 
@@ -263,8 +262,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				{
 					return false;
 				}
-				timeline = (GoogleCalendarTimeline)timelineFactory.Create("GoogleCalendar", "Google Calendar");
-				timeline.TypeName = "GoogleCalendar";
+				timeline = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarLoaderPlugin.TimelineTypeName, "Google Calendar");
+				timeline.TypeName = GoogleCalendarLoaderPlugin.TimelineTypeName;
 				timeline.CalendarKey = ApplicationId;
 				timeline.Description = "";
 			}
@@ -272,8 +271,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			{
 				timeline = (GoogleCalendarTimeline)State.Timeline;
 			}
-			timeline.Name = string.IsNullOrEmpty(Title) ? LanguageMessages.AddGoogleTimelineDefaultName : Title;
-			timeline.RefreshInterval = TimeSpan.FromMinutes(15);
+			timeline.DisplayName = string.IsNullOrEmpty(Title) ? LanguageMessages.AddGoogleTimelineDefaultName : Title;
+			timeline.UpdateInterval = TimeSpan.FromMinutes(15);
 			// CalendarList is still null if loading never finished, and Where would then throw.
 			GoogleCalendarListItem[] selectedCalendars = CalendarList.Where(i => i.IsChecked).ToArray();
 			if (!selectedCalendars.Any())
@@ -282,7 +281,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				IsNextEnabled = true;
 				return false;
 			}
-			timeline.CalendarIds = selectedCalendars.Select(i => i.CalendarId).ToArray();
+			timeline.CalendarsToShow = selectedCalendars.Select(i => i.Id).ToArray();
 			// New and edited timelines go to separate state lists, so one save adds the timeline
 			// to exactly one of them.
 			if (State.Timeline == null)

@@ -123,7 +123,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 			this.PageTitle = Tr._("Calendar");
 			this.Title = Tr._("Calendar");
 			this.UpdateInterval = "2";
-			this.HelpLink = WebTopics.HelpAddOutlookTimeline;
+			this.HelpTopic = WebTopics.HelpAddOutlookTimeline;
 
 			this.UseCategories = true;
 		}
@@ -131,7 +131,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 		public override void OnViewLoaded(bool isReloaded) {
 			base.OnViewLoaded(isReloaded);
 
-			var outlookCalendars = OutlookCalendarFolderRetrieval.GetFolders();
+			var outlookCalendars = OutlookCalendarImporter.GetAllCalendarFolders();
 
 			this.OutlookCalendars = outlookCalendars.Select(f => {
 				var item = new OutlookCalendarModelItem();
@@ -149,7 +149,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 			if (State.Timeline != null) {
 				this.OutlookCalendars.Where(o => IsOutlookCalendarModelItemSelected(o)).Each(o => o.IsChecked = true);
 
-				this.Title = string.IsNullOrEmpty(State.Timeline.CustomTitle) ? Tr._("Calendar") : State.Timeline.CustomTitle;
+				this.Title = string.IsNullOrEmpty(State.Timeline.DisplayName) ? Tr._("Calendar") : State.Timeline.DisplayName;
 				// Whole minutes are expected here, since saving parses the text back as an int.
 				this.UpdateInterval = State.Timeline.UpdateInterval.TotalMinutes.ToString();
 				this.UseCategories = ((OutlookCalendarTimeline) State.Timeline).UseCategories;
@@ -166,7 +166,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 
 		private int GetCalendarColor(string calendarName) {
 			if (this.State.Timeline == null)
-				return ColorHelper.ToInt(128, 128, 128);
+				return ColorHelper.FromRgb(128, 128, 128);
 
 			// Colors are matched by display name, so an existing calendar keeps its color; a name
 			// not found falls back to gray. SingleOrDefault throws if two saved calendars share a
@@ -174,7 +174,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 			var selectedCalendar = ((OutlookCalendarTimeline) this.State.Timeline).OutlookCalendars
 					.SingleOrDefault(c => c.Name == calendarName);
 
-			return selectedCalendar != null ? selectedCalendar.Color : ColorHelper.ToInt(128, 128, 128);
+			return selectedCalendar != null ? selectedCalendar.Color : ColorHelper.FromRgb(128, 128, 128);
 		}
 
 		private bool SaveTimeline() {
@@ -191,13 +191,13 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 				OutlookCalendarTimeline timeline;
 				if (this.State.Timeline == null) {
 					timeline = (OutlookCalendarTimeline) this.timelineFactory.Create(
-						"OutlookCalendarSource",
+						OutlookCalendarLoaderPlugin.SourceTypeName,
 						"OutlookCalendarSource");
-					timeline.SourceTypeName = "OutlookCalendarSource";
+					timeline.TypeName = OutlookCalendarLoaderPlugin.SourceTypeName;
 				} else
 					timeline = (OutlookCalendarTimeline) this.State.Timeline;
 
-				timeline.CustomTitle = (!string.IsNullOrEmpty(this.Title)) ? this.Title : Tr._("Calendar");
+				timeline.DisplayName = (!string.IsNullOrEmpty(this.Title)) ? this.Title : Tr._("Calendar");
 				timeline.UpdateInterval = TimeSpan.FromMinutes(string.IsNullOrEmpty(this.UpdateInterval) ? 1 : int.Parse(this.UpdateInterval));
 
 				timeline.OutlookCalendars = calendars;
@@ -207,7 +207,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 				// Test-reads the next day of entries with the chosen calendars so a read failure
 				// surfaces here, through the catch, before the timeline is added to the wizard
 				// state.
-				OutlookCalendarReader.ReadActivities(
+				OutlookCalendarImporter.GetEvents(
 					calendars,
 					this.UseCategories,
 					() => this.timelineEntityFactory.Create<Group>(timeline),
@@ -216,11 +216,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 					Clock.Now().AddDays(1).DateTime);
 
 				// Only reached when the test read succeeded; an edited timeline goes to
-				// UpdatedTimelines, a new one to NewTimelines.
+				// ChangedTimelines, a new one to NewTimelines.
 				if (this.State.Timeline == null)
 					this.State.NewTimelines.Add(timeline);
 				else
-					this.State.UpdatedTimelines.Add(timeline);
+					this.State.ChangedTimelines.Add(timeline);
 
 			} catch (Exception ex) {
 				// Any failure, including the test read, is kept in Error and returns false;
@@ -245,7 +245,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 			// Selection is matched on display name, not entry id, so a renamed folder appears
 			// unchecked when editing.
 			return ((OutlookCalendarTimeline) this.State.Timeline).OutlookCalendars
-				.Any(c => { return c.Name == item.OutlookCalendarFolder.DisplayName; });
+				.Any(c => { return c.Name == item.OutlookCalendarFolder.Name; });
 		}
 
 		private bool ValidateOnUiThread() {
@@ -274,9 +274,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 
 		private OutlookCalendar GetOutlookCalendar(OutlookCalendarModelItem item) {
 			var outlookCalendar = new OutlookCalendar();
-			outlookCalendar.Id = item.OutlookCalendarFolder.EntryId;
-			outlookCalendar.Name = item.OutlookCalendarFolder.DisplayName;
-			outlookCalendar.Color = GetCalendarColor(item.OutlookCalendarFolder.DisplayName);
+			outlookCalendar.OutlookCalendarId = item.OutlookCalendarFolder.Id;
+			outlookCalendar.Name = item.OutlookCalendarFolder.Name;
+			outlookCalendar.Color = GetCalendarColor(item.OutlookCalendarFolder.Name);
 			return outlookCalendar;
 		}
 	}
