@@ -39,7 +39,7 @@ namespace Oblatix.CyveTor.Client.ActivityTimelines
 
         public Func<object> GetWizardFactory(string typeName) => wizardFactories[typeName];
 
-        public SourceType GetSourceType(string typeName) => sourceTypes[typeName];
+        public IEnumerable<SourceType> SourceTypes => sourceTypes.Values;
 
         public IActivityFetcher GetActivityFetcher(string typeName) => activityFetchers[typeName];
     }
