@@ -51,7 +51,7 @@ namespace CyveTor.Client.ServerCommunication {
             var result = await httpClient.AuthenticateNtlmAsync(credentials, cancellationToken).ConfigureAwait(false);
 
             switch (result.Status) {
-                case HttpAuthenticationStatus.Authenticated:
+                case HttpAuthenticationStatus.Success:
                     // NTLM keeps the password and stores no token.
                     return CreateSettingsServer(url, username, password, null);
                 case HttpAuthenticationStatus.InvalidCredentials:
@@ -69,7 +69,7 @@ namespace CyveTor.Client.ServerCommunication {
             var result = await httpClient.AuthenticateOAuthAsync(username, password, cancellationToken).ConfigureAwait(false);
 
             switch (result.Status) {
-                case HttpAuthenticationStatus.Authenticated:
+                case HttpAuthenticationStatus.Success:
                     // OAuth drops the password and stores only the access token the server
                     // returned.
                     return CreateSettingsServer(url, username, null, result.AccessToken);
@@ -87,7 +87,7 @@ namespace CyveTor.Client.ServerCommunication {
             var result = await httpClient.TestOAuthAsync(existingAuthenticationToken, cancellationToken).ConfigureAwait(false);
 
             switch (result.Status) {
-                case HttpAuthenticationStatus.Authenticated:
+                case HttpAuthenticationStatus.Success:
                     // The token returned by the server is stored, which may differ from the one
                     // tested.
                     return CreateSettingsServer(url, username, null, result.AccessToken);

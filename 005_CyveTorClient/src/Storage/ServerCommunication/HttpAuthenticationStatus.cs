@@ -1,0 +1,8 @@
+namespace CyveTor.Client.Storage.ServerCommunication {
+    public enum HttpAuthenticationStatus {
+        Success,
+        InvalidCredentials,
+        Failed,
+        UnsupportedAuthenticationMethod
+    }
+}

@@ -1,0 +1,5 @@
+namespace CyveTor.Client.Storage.ServerCommunication.V3.Resources {
+    public class ScreenshotsResource {
+        public ScreenshotResource[] Screenshots { get; set; }
+    }
+}
