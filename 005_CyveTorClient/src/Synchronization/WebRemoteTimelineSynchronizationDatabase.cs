@@ -94,6 +94,10 @@ namespace CyveTor.Client.Synchronization {
                     // from the start of the log.
                     var result = await httpClient.GetChangesAsync(timelineKey, afterChangeId?.Format(), maxChangeCount, cancellationToken)
                                                  .ConfigureAwait(false);
+                    // 409: the server no longer holds the change to continue after.
+                    if (result.StatusCode == System.Net.HttpStatusCode.Conflict) {
+                        throw new TimelineSynchronizationException("Server timeline '" + timelineKey + "' holds no change " + afterChangeId?.Format() + " to continue after.");
+                    }
 
                     // Changes are copied to an array so the result does not depend on the response
                     // enumerable after the client is disposed.

@@ -270,8 +270,7 @@ namespace CyveTor.Client.ServerCommunication.V3
 
         public async Task<ServerHttpResponse<TimelineResource>> GetChangesAsync(string timelineKey, string afterChangeId, int? maxChangeCount, CancellationToken cancellationToken)
         {
-            // The cache is only read here. The fallback path below does not store the getchanges
-            // link, so each call without a cached entry repeats the lookup.
+            // A cached getchanges link skips the timeline lookup; the fallback path below stores it.
             var cachedUrl = _urlCache.GetTimelineUrl(_serverUrl, timelineKey, "cyvetor/getchanges");
             if (cachedUrl != null)
             {
@@ -291,6 +290,7 @@ namespace CyveTor.Client.ServerCommunication.V3
             cachedUrl = timelineResponse.Resource.Links.Url("cyvetor/getchanges");
             if (cachedUrl == null) throw new InvalidOperationException("Timeline '" + timelineKey + "' does not contain get changes link.");
 
+            _urlCache.AddTimelineUrl(_serverUrl, timelineKey, "cyvetor/getchanges", cachedUrl);
             return await GetChangesFromUrlAsync(timelineResponse.Resource.Links.Url("cyvetor/getchanges"), afterChangeId, maxChangeCount, cancellationToken)
                        .ConfigureAwait(false);
         }
@@ -304,7 +304,8 @@ namespace CyveTor.Client.ServerCommunication.V3
                 {
                     return await _sender.SendAsync<TimelineResource>(CreateApiRequest(HttpMethod.Post, cachedUrl, changes), cancellationToken).ConfigureAwait(false);
                 }
-                catch (Exception e)
+                // A turned-down batch (409) or a cancelled send is not sent again through the lookup.
+                catch (Exception e) when (!(e is OperationCanceledException) && (e as HttpStatusCodeException)?.StatusCode != HttpStatusCode.Conflict)
                 {
                     ApplicationLog.WriteError(e);
                 }
