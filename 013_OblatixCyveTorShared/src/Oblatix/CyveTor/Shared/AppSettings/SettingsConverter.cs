@@ -19,6 +19,8 @@ namespace Oblatix.CyveTor.Shared.AppSettings
                 return default(T);
             if (value is T typed)
                 return typed;
+            if (value is Newtonsoft.Json.Linq.JToken token)
+                return token.ToObject<T>();
 
             var targetType = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             if (targetType.IsEnum)

@@ -6,7 +6,7 @@ namespace Oblatix.CyveTor.Shared.Logging
     /// <summary>
     /// The application log, written to the trace listeners.
     /// </summary>
-    public static class ApplicationLog
+    public static partial class ApplicationLog
     {
         public static void WriteInfo(string message)
         {

@@ -1,0 +1,17 @@
+namespace Oblatix.CyveTor.Client.AppSettings
+{
+    /// <summary>
+    /// The settings of this computer's user, kept in the local settings folder.
+    /// </summary>
+    public class LocalSettings
+    {
+        /// <summary>
+        /// The themes the client ships, each as Themes/{name}Theme/Main.xaml.
+        /// </summary>
+        public static readonly string[] ThemeNames = { "Light", "Dark" };
+
+        public string Theme { get; set; } = "Light";
+
+        public bool HardwareAccelerationDisabled { get; set; }
+    }
+}
