@@ -3,6 +3,7 @@ using Autofac;
 using Shared.Storage.Databases;
 using Shared.Storage.DocumentDb;
 using Shared.Storage.Sqlite.Sequences;
+using Shared.Storage.Sqlite.Timelines;
 
 namespace Shared.Storage.Sqlite.DocumentDb
 {
@@ -21,6 +22,9 @@ namespace Shared.Storage.Sqlite.DocumentDb
             builder.RegisterSqliteDocumentDatabase(c => c.Resolve<SqliteDocumentDatabaseConnectionInfoProvider>().ConnectionInfo);
 
             builder.RegisterType<SqliteDocumentDatabaseConnectionInfoProvider>().SingleInstance();
+
+            // The change logs of the timelines live in the core database too.
+            builder.RegisterSqliteTimelines(c => c.Resolve<SqliteDocumentDatabaseConnectionInfoProvider>().ConnectionInfo);
 
             // The document database is a single instance for the whole container, built over the
             // SQLite SQL provider and the SQLite sequence.
