@@ -14,6 +14,14 @@ namespace Oblatix.CyveTor.Shared.Profiling
             return new Scope(name);
         }
 
+        /// <summary>
+        /// Times a task that starts a flow of its own (e.g. a background job), timed the same way.
+        /// </summary>
+        public static IDisposable NewTask(string name)
+        {
+            return new Scope(name);
+        }
+
         private sealed class Scope : IDisposable
         {
             private readonly string _name;
