@@ -14,6 +14,7 @@ using CyveTor.Client.Storage.ServerCommunication;
 using CyveTor.Client.Storage.Synchronization;
 using CyveTor.Client.Storage.Synchronization.Screenshots;
 using CyveTor.Client.Synchronization;
+using CyveTor.Client.TagCombinations;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DeviceInformation;
@@ -180,6 +181,36 @@ namespace CyveTor.Tests.Server
             Assert.Equal("device-a", screenshot.EnvironmentId);
             Assert.Equal(new[] {3, 2}, new[] {screenshot.Width, screenshot.Height});
             Assert.Equal("png", screenshot.Format);
+        }
+
+        [Fact]
+        public async Task ATagCombinationListIsStoredPublishedAndReadBack()
+        {
+            var server = StartServer("bearer");
+            var device = CreateDevice("device-a");
+            var settingsServer = await LoginAsync(device, server.Url, "secret");
+            var database = device.Resolve<ITagCombinationListDatabase>();
+            var saved = await database.SaveTagCombinationListAsync(new TagCombinationList
+            {
+                TagCombinations = new[] {new TagCombination {Tags = new[] {"client", "meeting"}, Notes = "weekly"}}
+            }, None);
+
+            using (var client = device.Resolve<ServerHttpClientFactory>().CreateHttpClient(server.Url, settingsServer.Credentials, null))
+            {
+                var published = await client.PublishTagCombinationListAsync(saved.TagCombinations.Select(c => string.Join(",", c.Tags)).ToArray(), None);
+                var read = await client.GetTagCombinationListAsync(null, None);
+                Assert.Equal(new[] {"client,meeting"}, read.Resource.TagCombinations);
+                Assert.Equal(HttpStatusCode.NotModified, (await client.GetTagCombinationListAsync(published.Resource.ETag, None)).StatusCode);
+
+                // The list remembers the server's version it matches; a save from an older revision is refused.
+                saved.CacheTimestamp = read.Resource.ETag;
+                var updated = await database.SaveTagCombinationListAsync(saved, None);
+                Assert.Equal(published.Resource.ETag, (await database.GetTagCombinationListAsync(updated.TagCombinationListId, None)).CacheTimestamp);
+                await Assert.ThrowsAsync<System.Data.DBConcurrencyException>(() => database.SaveTagCombinationListAsync(new TagCombinationList
+                {
+                    TagCombinationListId = updated.TagCombinationListId, Timestamp = RandomSequence.Create().Format()
+                }, None));
+            }
         }
 
         private class Device : IDeviceInfoReader

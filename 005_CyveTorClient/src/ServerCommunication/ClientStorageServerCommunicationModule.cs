@@ -2,6 +2,7 @@ using Autofac;
 using CyveTor.Client.HttpRequestSending;
 using CyveTor.Client.Storage.Synchronization;
 using CyveTor.Client.Storage.Synchronization.Screenshots;
+using CyveTor.Client.TagCombinations;
 using Oblatix.CyveTor.Shared.DeviceInformation;
 
 namespace CyveTor.Client.ServerCommunication {
@@ -23,6 +24,7 @@ namespace CyveTor.Client.ServerCommunication {
             builder.RegisterType<ScreenshotSynchronizationFactory>().SingleInstance();
             builder.RegisterType<ScreenshotSynchronizationService>().SingleInstance();
             builder.RegisterType<ServerSynchronizationService>().SingleInstance();
+            builder.RegisterType<TagCombinationListDatabase>().As<ITagCombinationListDatabase>().SingleInstance();
         }
     }
 }
