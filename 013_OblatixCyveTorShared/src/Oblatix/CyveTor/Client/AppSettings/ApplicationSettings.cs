@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.UserSettings.Dto;
 
 namespace Oblatix.CyveTor.Client.AppSettings
 {

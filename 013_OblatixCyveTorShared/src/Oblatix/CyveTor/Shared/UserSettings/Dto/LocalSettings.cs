@@ -1,7 +1,7 @@
-namespace Oblatix.CyveTor.Client.AppSettings
+namespace Oblatix.CyveTor.Shared.UserSettings.Dto
 {
     /// <summary>
-    /// The settings of this computer's user, kept in the local settings folder.
+    /// The settings of this computer's user, as kept in the local settings file.
     /// </summary>
     public class LocalSettings
     {
