@@ -24,9 +24,9 @@ namespace Shared.Storage.Sqlite
         {
             builder.RegisterType<SqliteConnectionStringFactory>().As<ISqliteConnectionStringFactory>().SingleInstance().IfNotRegistered(typeof(ISqliteConnectionStringFactory));
             builder.RegisterType<SqliteDatabaseProvider>().AsSelf().As<ISqliteDatabaseProvider>().SingleInstance().IfNotRegistered(typeof(ISqliteDatabaseProvider));
-            builder.RegisterType<SqliteSqlDatabaseProvider>().AsSelf().As<ISqlDatabaseProvider>().SingleInstance().IfNotRegistered(typeof(SqliteSqlDatabaseProvider));
+            builder.RegisterType<SqliteSqlDatabaseProvider>().AsSelf().As<ISqlDatabaseProvider>().SingleInstance().IfNotRegistered(typeof(ISqlDatabaseProvider));
             builder.RegisterType<TempFileHandler>().SingleInstance().IfNotRegistered(typeof(TempFileHandler));
-            builder.RegisterType<SqliteDatabaseUpdateProviderFactory>().AsSelf().As<ISqlDatabaseUpdaterProviderFactory>().SingleInstance().IfNotRegistered(typeof(SqliteDatabaseUpdateProviderFactory));
+            builder.RegisterType<SqliteDatabaseUpdateProviderFactory>().AsSelf().As<ISqlDatabaseUpdaterProviderFactory>().SingleInstance().IfNotRegistered(typeof(ISqlDatabaseUpdaterProviderFactory));
             builder.RegisterType<SqliteDatabaseRegistryTableProvider>().As<IDatabaseRegistryTableProvider>().SingleInstance().IfNotRegistered(typeof(IDatabaseRegistryTableProvider));
             builder.RegisterType<DatabaseRegistryTable>().SingleInstance().IfNotRegistered(typeof(DatabaseRegistryTable));
             builder.RegisterType<DatabaseUpdater>().SingleInstance().IfNotRegistered(typeof(DatabaseUpdater));

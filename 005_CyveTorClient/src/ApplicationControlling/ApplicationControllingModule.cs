@@ -11,7 +11,7 @@ namespace CyveTor.Client.ApplicationControlling
 	{
 		protected override void Load(ContainerBuilder builder)
 		{
-			builder.RegisterType<ApplicationController>().As<IApplicationController>().SingleInstance();
+			builder.RegisterType<ClientApplicationController>().As<IApplicationController>().SingleInstance();
 			builder.RegisterType<ServerSynchronizationStartupService>().SingleInstance();
 		}
 	}

@@ -15,7 +15,7 @@ namespace Shared.Storage.Sqlite.Sequences
         /// </summary>
         public static void RegisterSqliteSequence(this ContainerBuilder builder, Func<IComponentContext, SqlConnectionInfo> getConnectionInfo)
         {
-            builder.RegisterType<SqliteSequence>().AsSelf().As<ISequence>().SingleInstance().IfNotRegistered(typeof(SqliteSequence));
+            builder.RegisterType<SqliteSequence>().AsSelf().As<ISequence>().SingleInstance().IfNotRegistered(typeof(ISequence));
 
             builder.RegisterDatabaseUpdater(getConnectionInfo, @"Sequence", new ISqlDatabaseVersionUpdater[]
             {

@@ -11,13 +11,13 @@ namespace CyveTor.Client.ApplicationControlling
 	/// them all. Every await leaves the caller's context, because the application blocks its UI
 	/// thread on RunAsync and ExitAsync.
 	/// </summary>
-	public class ApplicationController : IApplicationController
+	public class ClientApplicationController : IApplicationController
 	{
 		private static readonly TimeSpan StopTimeout = TimeSpan.FromSeconds(10);
 		private readonly StartupServiceController _startupServiceController;
 		private readonly IStartupServiceRegistry _startupServiceRegistry;
 
-		public ApplicationController(StartupServiceController startupServiceController, IStartupServiceRegistry startupServiceRegistry)
+		public ClientApplicationController(StartupServiceController startupServiceController, IStartupServiceRegistry startupServiceRegistry)
 		{
 			_startupServiceController = startupServiceController;
 			_startupServiceRegistry = startupServiceRegistry;
