@@ -131,7 +131,8 @@ namespace CyveTor.Tests.Client
             var controller = bare.GetInstance<CyveTor.Client.ApplicationControlling.IApplicationController>();
             Assert.True(await controller.RunAsync(new string[0]));
             Assert.True(await controller.RunAsync(new string[0]));
-            Assert.Equal(new[] { typeof(ServerSynchronizationStartupService) }, bare.GetInstance<IStartupServiceRegistry>().Services);
+            Assert.Equal(new[] { typeof(DatabaseUpdateStartupService), typeof(ServerSynchronizationStartupService) }, bare.GetInstance<IStartupServiceRegistry>().Services);
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(folder, "Local2", "Data")));
             await controller.ExitAsync();
         }
 

@@ -12,6 +12,7 @@ namespace CyveTor.Client.ApplicationControlling
 		protected override void Load(ContainerBuilder builder)
 		{
 			builder.RegisterType<ClientApplicationController>().As<IApplicationController>().SingleInstance();
+			builder.RegisterType<DatabaseUpdateStartupService>().SingleInstance();
 			builder.RegisterType<ServerSynchronizationStartupService>().SingleInstance();
 		}
 	}

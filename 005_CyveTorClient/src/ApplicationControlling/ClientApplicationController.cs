@@ -25,6 +25,7 @@ namespace CyveTor.Client.ApplicationControlling
 
 		public async Task<bool> RunAsync(string[] args)
 		{
+			_startupServiceRegistry.RegisterOrUpdate<DatabaseUpdateStartupService>();
 			_startupServiceRegistry.RegisterOrUpdate<ServerSynchronizationStartupService>();
 
 			ApplicationLog.WriteInfo("Starting with arguments: " + string.Join(" ", args ?? new string[0]));
