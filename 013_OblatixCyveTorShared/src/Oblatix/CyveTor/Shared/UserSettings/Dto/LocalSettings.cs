@@ -6,10 +6,8 @@ namespace Oblatix.CyveTor.Shared.UserSettings.Dto
     public class LocalSettings
     {
         /// <summary>
-        /// The themes the client ships, each as Themes/{name}Theme/Main.xaml.
+        /// Light or Dark: the themes the client ships, each as Themes/{name}Theme/Main.xaml.
         /// </summary>
-        public static readonly string[] ThemeNames = { "Light", "Dark" };
-
         public string Theme { get; set; } = "Light";
 
         public bool HardwareAccelerationDisabled { get; set; }
