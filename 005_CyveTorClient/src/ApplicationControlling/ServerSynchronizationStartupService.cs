@@ -25,7 +25,9 @@ namespace CyveTor.Client.ApplicationControlling
 
 		public async Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
 		{
-			await _serverSynchronizationService.SynchronizeAsync(() => _globalAppSettings.GetSnapshot().GetServer()).ConfigureAwait(false);
+			// Started on the thread pool: the application blocks its UI thread until the start
+			// ends, and the jobs must not wait for that thread.
+			await Task.Run(() => _serverSynchronizationService.SynchronizeAsync(() => _globalAppSettings.GetSnapshot().GetServer())).ConfigureAwait(false);
 			return StartupServiceStartResult.Success;
 		}
 
