@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
@@ -106,7 +107,7 @@ internal partial class MigrationStartupService : IStartupService
                      };
 
         // Ensure all folders are present
-        var notFoundKeys = folderKeys.Where(x => !local2.SourceFoldersMap.Values.Any(y => y.Key == x)).Select(DocumentFolderKeys.GetDisplayKeyFromKeyHash).ToArray();
+        var notFoundKeys = folderKeys.Where(x => !local2.SourceFoldersMap.Values.Any(y => y.Key == x)).Select(x => DocumentFolderKeys.GetDisplayKeyFromKeyHash(DocumentFolderKeys.GetKeyHashFromKey(x))).ToArray();
         // Every expected folder key must resolve to a source folder before any change is built, so
         // a missing folder fails the whole transfer instead of leaving a partial change list.
         if (notFoundKeys.Any())
@@ -121,7 +122,7 @@ internal partial class MigrationStartupService : IStartupService
         // Iterates in folderKeys order (web sites, then files) rather than map order, so the
         // generated change identities follow a fixed sequence between runs.
         foreach (var folder in folderKeys.Select(x => local2.SourceFoldersMap.Values.First(y => y.Key == x)))
-          this.TryAddFolderChanges(tableName, folder.Id, local.SourceGroupsMap, local2.SourceFoldersMap, Result, ref identitySequence, ref identity);
+          TryAddFolderChanges(tableName, folder.Id, local.SourceGroupsMap, local2.SourceFoldersMap, Result, ref identitySequence, ref identity);
 
         return Result.ToArray();
       }
@@ -141,7 +142,7 @@ internal partial class MigrationStartupService : IStartupService
                      };
 
         // Ensure all groups are present
-        var notFoundKeys = groupKeys.Where(x => !local4.SourceGroupsMap.Values.Any(y => y.Key == x)).Select(ComputerUsageKeys.GetDisplayKeyFromKeyHash).ToArray();
+        var notFoundKeys = groupKeys.Where(x => !local4.SourceGroupsMap.Values.Any(y => y.Key == x)).Select(x => ComputerUsageKeys.GetDisplayKeyFromKeyHash(ComputerUsageKeys.GetKeyHashFromKey(x))).ToArray();
         // As with document folders, all four usage groups (active, away, session locked, power
         // off) must exist or the migration stops here with their display names listed.
         if (notFoundKeys.Any())
@@ -162,7 +163,7 @@ internal partial class MigrationStartupService : IStartupService
         // Processes groups in groupKeys order so output identities are deterministic; the First
         // lookup cannot fail because missing keys were rejected above.
         foreach (var group in groupKeys.Select(x => local4.SourceGroupsMap.Values.First(y => y.Key == x)))
-          this.TryAddGroupChanges(tableName, changeLogSchema, group.Id, local.SourceGroupsMap, localDocumentsMap, localSchemasMap, local4.SourceGroupsMap, local5, Result, localGroupIdToPluginMap, ref identitySequence, ref identity);
+          this.TryAddGroupChange(tableName, changeLogSchema, group.Id, local.SourceGroupsMap, localDocumentsMap, localSchemasMap, local4.SourceGroupsMap, local5, Result, localGroupIdToPluginMap, ref identitySequence, ref identity);
 
         return Result.ToArray();
       }
@@ -173,8 +174,8 @@ internal partial class MigrationStartupService : IStartupService
   }
 
   private Shared.Storage.Timelines.ChangeLogs.Change[] GetFolderChanges(
-    string tableName,
-    int folderId,
+    string deviceId,
+    int timelineId,
     Dictionary<int, int> localFoldersMap,
     Shared.Storage.RandomSequence identitySequence,
     int identity,
@@ -188,26 +189,26 @@ internal partial class MigrationStartupService : IStartupService
 
     using (DebugTrace.Scope())
     {
-      SourceFolder[] folders = this.sourceReader.GetFolders(folderId, cancellationToken).ToArray();
+      SourceFolder[] folders = this.sourceReader.GetFolders(timelineId, cancellationToken).ToArray();
 
-      // AllowedFolderIds drops duplicate ids from the source rows before filtering by the local
-      // map.
+      // AllowedFolderIds drops duplicate ids from the source rows and the folders already in the
+      // local map.
       var local2 = new
                    {
-                     AllowedFolderIds = folders.Select(x => x.Id).Distinct().Where(x => local.SourceFoldersMap.ContainsKey(x)).ToArray()
+                     AllowedFolderIds = folders.Select(x => x.Id).Distinct().Where(x => !local.SourceFoldersMap.ContainsKey(x)).ToArray()
                    };
 
-      // When none of the fetched folders appears in the local folder map there is nothing to
-      // translate, so an empty array is returned early.
+      // When every fetched folder is in the local folder map already there is nothing to add, so
+      // an empty array is returned early.
       if (!local2.AllowedFolderIds.Any())
         return new Shared.Storage.Timelines.ChangeLogs.Change[] { };
 
       var Result = new List<Shared.Storage.Timelines.ChangeLogs.Change>();
 
-      // Every fetched folder is visited, but only folders whose ids are in the local map are
-      // handed over as the lookup, keeping unmapped folders out of the changes.
+      // Every fetched folder is visited, but only folders whose ids are not in the local map yet
+      // are handed over as the lookup, keeping mapped folders out of the changes.
       foreach (var folder in folders)
-        this.TryAddFolderChanges(tableName, folder.Id, local.SourceFoldersMap, folders.Where(x => local2.AllowedFolderIds.Contains(x.Id)).ToDictionary(x => x.Id), Result, ref identitySequence, ref identity);
+        TryAddFolderChanges(deviceId, folder.Id, local.SourceFoldersMap, folders.Where(x => local2.AllowedFolderIds.Contains(x.Id)).ToDictionary(x => x.Id), Result, ref identitySequence, ref identity);
 
       return Result.ToArray();
     }

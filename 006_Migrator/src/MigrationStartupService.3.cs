@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Properties;
@@ -50,7 +51,7 @@ internal partial class MigrationStartupService : IStartupService
         if (ignored.Any() == true)
         {
           // Source group lists errors.
-          MessageLogger.Log(ExceptionReporter.Create(string.Format(Resources.SourceGroupListsIgnored, string.Join(separator: ", ", values: ignored), Environment.NewLine)));
+          Logger.Error((string.Format(Resources.SourceGroupListsIgnored, string.Join(separator: ", ", values: ignored), Environment.NewLine)));
         }
       }
 
@@ -88,7 +89,7 @@ internal partial class MigrationStartupService : IStartupService
         if (ignored.Any() == true)
         {
           // Source group errors.
-          MessageLogger.Log(ExceptionReporter.Create(string.Format(Resources.SourceGroupsIgnored, string.Join(separator: ", ", values: ignored), Environment.NewLine)));
+          Logger.Error((string.Format(Resources.SourceGroupsIgnored, string.Join(separator: ", ", values: ignored), Environment.NewLine)));
         }
       }
 
@@ -115,7 +116,7 @@ internal partial class MigrationStartupService : IStartupService
         if (ignored.Any() == true)
         {
           // Source folder errors.
-          MessageLogger.Log(ExceptionReporter.Create(string.Format(Resources.SourceFoldersIgnored, string.Join(separator: ", ", values: ignored), Environment.NewLine)));
+          Logger.Error((string.Format(Resources.SourceFoldersIgnored, string.Join(separator: ", ", values: ignored), Environment.NewLine)));
         }
       }
 
@@ -151,14 +152,14 @@ internal partial class MigrationStartupService : IStartupService
           continue;
         }
 
-        random = random.Clone();
+        random = random?.Next() ?? RandomSequence.Create();
 
         var change = CreateChange(random, EntityTypes.Activity, ++timerId, entityValues);
 
         changes.Add(item: change); // Push to the queue.
 
         // Only the application timeline records the mapping from old to new activity ids.
-        if (string.Equals(changeLogSchema.Timeline.Type, ChangeLogSchemas.Application.Timeline.Type) == false)
+        if (string.Equals(changeLogSchema.Type.Name, ChangeLogSchemas.Application.Type.Name) == false)
         {
           continue;
         }
@@ -209,9 +210,9 @@ internal partial class MigrationStartupService : IStartupService
         return true;
       }
 
-      // The sequence is cloned before every change and passed by ref, so the caller continues from
-      // the advanced state.
-      random = random.Clone();
+      // The sequence advances before every change (the first one starts it) and is passed by ref,
+      // so the caller continues from the advanced state.
+      random = random?.Next() ?? RandomSequence.Create();
       // The pre-increment gives each change its own timer value, one higher than the last; ref
       // carries the counter back to the caller.
       var change = CreateChange(random, EntityTypes.GroupList, ++timerId, entityValues);
@@ -235,7 +236,7 @@ internal partial class MigrationStartupService : IStartupService
         return folderIdMap.ContainsKey(key: sourceFolderId);
       }
 
-      random = random.Clone();
+      random = random?.Next() ?? RandomSequence.Create();
 
       var change = CreateChange(random, EntityTypes.Folder, ++timerId, BuildFolderValues(deviceId, sourceFolder));
 
@@ -250,11 +251,11 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     public static EntityKeyItem BuildEntityKey(Change change, ChangeLogSchema changeLogSchema)
     {
-      var keyPropertyName = changeLogSchema.Entities[change.Type].KeyPropertyName;
+      var keyPropertyName = changeLogSchema.Entities[change.EntityType].KeyPropertyName;
       if (keyPropertyName != null)
       {
         // LocalId must have a value here, or .Value throws.
-        return new EntityKeyItem(change.Type, ToDisplayText(change.Values.GetValue<object>(keyPropertyName)), change.LocalId.Value, change.EntityId);
+        return new EntityKeyItem(change.EntityType, ToDisplayText(change.NewValues.GetValue<object>(keyPropertyName)), change.LocalId.Value, change.EntityId);
       }
       // Not supported.
       return null;
@@ -263,5 +264,119 @@ internal partial class MigrationStartupService : IStartupService
     {
       // The key value is shown as trimmed text.
       return Convert.ToString(value).Trim();
+    }
+    /// <summary>
+    /// Creates the change for one group after making sure its folder exists, and records the new
+    /// id in groupIdMap and groupKeyIds. Returns false when the group or its folder cannot be
+    /// resolved.
+    /// </summary>
+    private bool TryAddGroupChange(string deviceId, ChangeLogSchema changeLogSchema, int groupId, Dictionary<int, int> folderIdMap, Dictionary<int, int> groupIdMap, Dictionary<int, string> tagImport, Dictionary<int, SourceGroup> groups, Dictionary<int, SourceFolder> folders, List<Change> changes, Dictionary<string, int> groupKeyIds, ref RandomSequence random, ref int timerId)
+    {
+      if (groups.TryGetValue(key: groupId, value: out var sourceGroup) == false)
+      {
+        // Source group missing or already migrated.
+        return groupIdMap.ContainsKey(key: groupId);
+      }
+
+      if (sourceGroup.FolderId.HasValue && TryAddFolderChanges(deviceId, sourceGroup.FolderId.Value, folderIdMap, folders, changes, ref random, ref timerId) == false)
+      {
+        return false;
+      }
+
+      var entityValues = new ChangeValues(new Dictionary<string, object>
+      {
+        { "Key", sourceGroup.Key },
+        { "Name", sourceGroup.Name },
+        { "FolderId", sourceGroup.FolderId.HasValue ? folderIdMap[sourceGroup.FolderId.Value] : (int?)null },
+        { "TagKeys", sourceGroup.TagKeys },
+        { "Color", sourceGroup.Color },
+        { "DeviceId", deviceId },
+      });
+      var key = ToDisplayText(entityValues.GetValue<object>(changeLogSchema.Entities[EntityTypes.Group].KeyPropertyName));
+
+      if (groupKeyIds.TryGetValue(key, out var existingId))
+      {
+        // A group with the same key exists already.
+        groupIdMap[key: sourceGroup.Id] = existingId;
+        groups.Remove(key: sourceGroup.Id);
+        return true;
+      }
+
+      random = random?.Next() ?? RandomSequence.Create();
+      var change = CreateChange(random, EntityTypes.Group, ++timerId, entityValues);
+
+      groupKeyIds[key: key] = change.EntityId;
+      groupIdMap[key: sourceGroup.Id] = change.EntityId;
+      // The group's tags, by the new group id, for the activities of the group.
+      tagImport[key: change.EntityId] = string.Join(",", sourceGroup.TagKeys ?? new string[0]);
+      changes.Add(item: change); // Push to the queue.
+      groups.Remove(key: sourceGroup.Id);
+
+      return true;
+    }
+    /// <summary>
+    /// The values of an activity: its times and name, its group or group list under their new ids,
+    /// the tags of its group, and the values of its text data. Null when its group or group list
+    /// was not migrated.
+    /// </summary>
+    private static ChangeValues BuildActivityValues(string deviceId, SourceActivity sourceActivity, Dictionary<int, string> tagImport, Dictionary<int, int> groupIdMap, Dictionary<int, int> groupListIdMap, Dictionary<int, int> activityIdMap)
+    {
+      int groupId = 0, groupListId = 0;
+      if (sourceActivity.GroupId.HasValue && groupIdMap.TryGetValue(sourceActivity.GroupId.Value, out groupId) == false)
+      {
+        return null;
+      }
+
+      if (sourceActivity.GroupListId.HasValue && groupListIdMap.TryGetValue(sourceActivity.GroupListId.Value, out groupListId) == false)
+      {
+        return null;
+      }
+
+      var values = new Dictionary<string, object>
+      {
+        { "StartTime", sourceActivity.StartTime },
+        { "EndTime", sourceActivity.EndTime },
+        { "DisplayName", sourceActivity.DisplayName },
+        { "GroupId", sourceActivity.GroupId.HasValue ? groupId : (int?)null },
+        { "GroupListId", sourceActivity.GroupListId.HasValue ? groupListId : (int?)null },
+        { "Tags", sourceActivity.GroupId.HasValue ? tagImport.GetValueOrDefault(groupId) : null },
+        { "DeviceId", deviceId },
+      };
+      foreach (var value in SourceEntityTextDataHelper.GetMappedValuesFromTextData(sourceActivity.TextData, activityIdMap))
+      {
+        values[value.Key] = value.Value;
+      }
+
+      return new ChangeValues(values);
+    }
+    /// <summary>
+    /// The values of a group list: its groups under their new ids, in stored order.
+    /// </summary>
+    private static ChangeValues BuildGroupListValues(SourceGroupList sourceGroupList, Dictionary<int, int> groupIdMap)
+    {
+      return new ChangeValues(new Dictionary<string, object>
+      {
+        { "GroupIds", sourceGroupList.GroupIds.Select(x => groupIdMap[x]).ToArray() },
+      });
+    }
+    /// <summary>
+    /// The values of a folder: its key, name and parent folder's key.
+    /// </summary>
+    private static ChangeValues BuildFolderValues(string deviceId, SourceFolder sourceFolder)
+    {
+      return new ChangeValues(new Dictionary<string, object>
+      {
+        { "Key", sourceFolder.Key },
+        { "Name", sourceFolder.Name },
+        { "ParentKey", sourceFolder.ParentFolderKey },
+        { "DeviceId", deviceId },
+      });
+    }
+    /// <summary>
+    /// A change that creates an entity: the entity id is also its local id.
+    /// </summary>
+    private static Change CreateChange(RandomSequence random, string entityType, int id, ChangeValues values)
+    {
+      return new Change(random, ChangeType.Create, entityType, id, id, DateTimeOffset.UtcNow, values, null);
     }
 }

@@ -95,7 +95,7 @@ internal partial class MigrationStartupService : IStartupService
 
             // The source name is recorded in the target inside a transaction of its own. If
             // SetSourceDatabaseAsync throws, Commit is never reached.
-            using (IDatabaseTransaction databaseTransaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
+            using (IDatabaseTransaction databaseTransaction = await sqlDatabase.StartTransactionAsync(cancellationToken).ConfigureAwait(false))
             {
                 await targetCoreDatabase.SetSourceDatabaseAsync(databaseTransaction, sourceDatabase.DatabaseName, cancellationToken).ConfigureAwait(false);
                 databaseTransaction.Commit();
@@ -156,22 +156,22 @@ internal partial class MigrationStartupService : IStartupService
         }
 
         /// <summary>
-        /// SelectChangeKey, SelectChangeOrder and SelectChangeGroup all return ChangeId, so keying,
+        /// SelectChangeKey, SelectChangeOrder and SelectChangeGroup all return the entity id (the running counter), so keying,
         /// ordering and grouping changes all use the same value.
         /// </summary>
         internal int SelectChangeKey(Change change)
         {
-            return change.ChangeId;
+            return change.EntityId;
         }
 
         internal int SelectChangeOrder(Change change)
         {
-            return change.ChangeId;
+            return change.EntityId;
         }
 
         internal int SelectChangeGroup(Change change)
         {
-            return change.ChangeId;
+            return change.EntityId;
         }
 
         internal bool IsServerSettingsMissing(SettingsServerDto serverSettings)

@@ -20,81 +20,81 @@ internal partial class MigrationStartupService : IStartupService
     {
         internal int CountFolderItems(SourceFolder folder)
         {
-            return FolderIdOf.dxn(folder);
+            return folder.FolderId;
         }
 
         internal int CountFolderEntries(SourceFolder folder)
         {
-            return FolderIdOf.dxn(folder);
+            return folder.FolderId;
         }
 
         internal Pair<int, Change[]> CreateChangeEntry(Change[] changes, int index)
         {
-            return td.efh(index, changes);
+            return new Pair<int, Change[]>(index, changes);
         }
 
         internal Triple<int, Change[], byte[]> BuildChangeBundle(Pair<int, Change[]> entry)
         {
             // The bundle keeps the entry's index and changes and adds a serialized form of those
             // same changes as DTOs, so all three parts describe one batch.
-            return th.efp(te.efj(entry), tf.efl(entry),
-                tg.efn(tf.efl(entry).Select<Change, ChangeDto>(ChangeDto.CreateFrom).ToArray()));
+            return new Triple<int, Change[], byte[]>(entry.Item1, entry.Item2,
+                ChangeDto.SerializeChunk(entry.Item2.Select<Change, ChangeDto>(ChangeDto.CreateFrom).ToArray()));
         }
 
         internal int SerializeChangeBundle(Triple<int, Change[], byte[]> bundle)
         {
-            return ti.efr(bundle);
+            return bundle.Item1;
         }
 
         internal bool IsActivityChange(Change change)
         {
-            return NameComparer.dwx(rm.ebz(change), EntityTypes.Activity);
+            return string.Equals(change.EntityType, EntityTypes.Activity);
         }
 
         internal bool IsActivityMapped(SourceActivity activity)
         {
-            int? id = qe.dzj(activity);
-            return oo.dwf(ref id);
+            int? id = activity.GroupListId;
+            return id.HasValue;
         }
 
         internal int GetActivityMappingId(SourceActivity activity)
         {
-            int? id = qe.dzj(activity);
-            return oq.dwj(ref id);
+            int? id = activity.GroupListId;
+            return id.Value;
         }
 
         internal bool IsTimelineActivityMapped(SourceActivity activity)
         {
-            int? id = qd.dzh(activity);
-            return oo.dwf(ref id);
+            int? id = activity.GroupId;
+            return id.HasValue;
         }
 
         internal int GetTimelineActivityId(SourceActivity activity)
         {
-            int? id = qd.dzh(activity);
-            return oq.dwj(ref id);
+            int? id = activity.GroupId;
+            return id.Value;
         }
 
         internal IEnumerable<int> GetGroupIds(SourceGroupList groups)
         {
-            return qp.eaf(groups);
+            return groups.GroupIds;
         }
 
         internal bool IsGroupMapped(SourceGroup group)
         {
-            int? id = ra.ebb(group);
-            return oo.dwf(ref id);
+            int? id = group.FolderId;
+            return id.HasValue;
         }
 
         internal int GetGroupMappingId(SourceGroup group)
         {
-            int? id = ra.ebb(group);
-            return oq.dwj(ref id);
+            int? id = group.FolderId;
+            return id.Value;
         }
 
         internal int GetTimelineStatus(SourceTimeline timeline)
         {
-            if (ValueComparer.dkl(tj.eft(timeline), StringTable.das(5745)))
+            if (string.Equals(timeline.SourceTypeName, StringTable.das(5745)))
             {
                 return ResourceTables.GetInt(0);
             }
@@ -104,7 +104,7 @@ internal partial class MigrationStartupService : IStartupService
 
         internal int GetTimelineApplicationStatus(SourceTimeline timeline)
         {
-            if (ValueComparer.dkl(sy.eex(timeline), ox.dwv(ow.dwt(ChangeLogSchemas.Application))))
+            if (string.Equals(timeline.TypeName, ChangeLogSchemas.Application.StoragePackageTableName))
             {
                 return ResourceTables.GetInt(0);
             }
@@ -126,7 +126,7 @@ internal partial class MigrationStartupService : IStartupService
 
     /// <summary>
     /// Holds the state of one change-log write: the pending queue, the entity keys for activity
-    /// changes, and the running change and byte totals.
+    /// changes, the last chunk number written and the count of activity changes written.
     /// </summary>
     internal sealed class ChangeLogWriteContext
     {
@@ -134,11 +134,11 @@ internal partial class MigrationStartupService : IStartupService
 
         public List<EntityKeyItem> EntityKeys;
 
-        public int ChangeCount;
+        public int LastChunkNumber;
 
         public SqlChangeLog SqlChangeLog;
 
-        public int ProcessedBytes;
+        public int ActivityCount;
 
         public Action<long> ProgressCallback;
 
@@ -154,34 +154,33 @@ internal partial class MigrationStartupService : IStartupService
         {
             PendingChanges.Enqueue(change);
 
-            if (StringEquality.eeb(rm.ebz(change), EntityTypes.Activity))
+            if (string.Equals(change.EntityType, EntityTypes.Activity))
             {
                 // Only activity changes get an entity key, tagged with the current timeline, so
                 // the entity-key index covers activities alone while every change is still queued
                 // for writing.
-                EntityKeys.Add(vm.ejz(change, vl.ejx(Context.Timeline)));
+                EntityKeys.Add(BuildEntityKey(change, Context.Timeline.Schema));
             }
         }
 
         internal async Task WriteChangesAsync()
         {
-            using (CommandFactory.dul(StringTable.das(5562), null))
+            using (CommandFactory.Create(StringTable.das(5562), null))
             {
-                // The whole pending queue, the current change count and the change log's targets
-                // are written in one call under the context's transaction, and the context's
-                // cancellation token is passed through.
-                var result = await vq.ekh(Context.Owner, Context.Transaction, PendingChanges, ChangeCount,
-                        vo.ekd(SqlChangeLog), uu.eip(vp.ekf(SqlChangeLog)), ResourceTables.GetInt(0) != 0,
+                // The full batches of the pending queue are written as the chunks after the last
+                // one under the context's transaction, and the context's cancellation token is
+                // passed through.
+                var result = await Context.Owner.WriteChangeLogChunksAsync(Context.Transaction, SqlChangeLog.ChangeLog.Key,
+                        LastChunkNumber, PendingChanges, ChangeChunkSize, ResourceTables.GetInt(0) != 0,
                         Context.Cancellation)
                     .ConfigureAwait(ResourceTables.GetInt(0) != 0);
 
-                // The count returned by the write replaces ChangeCount rather than adding to it,
-                // so the next write starts from the value the store reports.
-                ChangeCount = vs.ekl(result);
-                // Bytes accumulate across writes and the running total, not the batch size, is
-                // reported: batches of 400 then 250 bytes report 400 and then 650.
-                ProcessedBytes = ProcessedBytes + vt.ekn(result);
-                ProgressCallback(ProcessedBytes);
+                // The chunk number returned by the write replaces LastChunkNumber, so the next
+                // write continues from it.
+                LastChunkNumber = result.Item1;
+                // Activity changes accumulate across writes and the running total is reported.
+                ActivityCount = ActivityCount + result.Item2;
+                ProgressCallback(ActivityCount);
             }
         }
     }

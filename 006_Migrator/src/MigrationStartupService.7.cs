@@ -30,11 +30,11 @@ internal partial class MigrationStartupService : IStartupService
         {
             Logger.Log("Reports");
 
-            StatisticsGroupDto[] statisticsGroups = sourceReader.GetStatisticsGroups(cancellationToken);
+            StatisticsGroupDto[] statisticsGroups = StatisticsMigrator.ReadStatisticsGroups(sourceReader, cancellationToken);
             // Groups are saved one at a time in source order; an empty array saves nothing but
             // still writes the log entry.
             foreach (var statisticsGroup in statisticsGroups)
-                await statisticsDatabase.SaveStatisticsGroupAsync(statisticsGroup, cancellationToken)
+                await statisticsDatabase.SaveAsync(statisticsGroup, cancellationToken)
                     .ConfigureAwait(false);
         }
     }
@@ -45,7 +45,7 @@ internal partial class MigrationStartupService : IStartupService
         {
             Logger.Log("Timesheets");
 
-            Timesheet[] timesheets = sourceReader.GetTimesheets(migrationInfo, cancellationToken);
+            Timesheet[] timesheets = TimesheetMigration.ConvertTimesheets(sourceReader, migrationInfo, cancellationToken);
             // Sequential saves keep the timesheet order of the source and let cancellation stop
             // between timesheets, leaving earlier ones already stored.
             foreach (var timesheet in timesheets)
@@ -61,24 +61,24 @@ internal partial class MigrationStartupService : IStartupService
 
             // Each of the four values is optional in the source; a null one is skipped rather than
             // saved, so the target keeps whatever it already holds for that slot.
-            LastActiveTagController lastActiveTag = sourceReader.GetLastActiveTag(cancellationToken);
+            LastActiveTagController lastActiveTag = LastActiveTagConverter.Convert(sourceReader.GetLastActiveTagController(cancellationToken));
             if (lastActiveTag != null)
-                await lastActiveTagDatabase.SaveLastActiveTagAsync(lastActiveTag, cancellationToken)
+                await lastActiveTagDatabase.UpdateLastActiveTagControllerAsync(lastActiveTag, cancellationToken)
                     .ConfigureAwait(false);
 
-            LastStopwatchTag lastStopwatchTag = sourceReader.GetLastStopwatchTag(cancellationToken);
+            LastStopwatchTag lastStopwatchTag = LastActiveTagConverter.Convert(sourceReader.GetLastStopwatchTag(cancellationToken));
             if (lastStopwatchTag != null)
-                await lastActiveTagDatabase.SaveLastStopwatchTagAsync(lastStopwatchTag, cancellationToken)
+                await lastActiveTagDatabase.UpdateLastStopwatchTagAsync(lastStopwatchTag, cancellationToken)
                     .ConfigureAwait(false);
 
-            LastTimerDurations lastTimerDurations = sourceReader.GetLastTimerDurations(cancellationToken);
+            LastTimerDurations lastTimerDurations = LastActiveTagConverter.Convert(sourceReader.GetLastTimerDurations(cancellationToken));
             if (lastTimerDurations != null)
-                await lastActiveTagDatabase.SaveLastTimerDurationsAsync(lastTimerDurations, cancellationToken)
+                await lastActiveTagDatabase.UpdateLastTimerDurationsAsync(lastTimerDurations, cancellationToken)
                     .ConfigureAwait(false);
 
-            LastPomodoroTag lastPomodoroTag = sourceReader.GetLastPomodoroTag(cancellationToken);
+            LastPomodoroTag lastPomodoroTag = LastActiveTagConverter.Convert(sourceReader.GetLastPomodoroTag(cancellationToken));
             if (lastPomodoroTag != null)
-                await lastActiveTagDatabase.SaveLastPomodoroTagAsync(lastPomodoroTag, cancellationToken)
+                await lastActiveTagDatabase.UpdateLastPomodoroTagAsync(lastPomodoroTag, cancellationToken)
                     .ConfigureAwait(false);
         }
     }

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
 
 internal partial class MigrationStartupService : IStartupService
 {
@@ -15,7 +16,7 @@ internal partial class MigrationStartupService : IStartupService
         {
             Console.WriteLine("Converting 'RecentSearches' to new format.");
 
-            var recentSearches = sourceReader.GetRecentSearches(migrationInfo, cancellationToken);
+            var recentSearches = sourceReader.GetRecentSearches(cancellationToken);
             // A null result means there is nothing to move, so nothing is saved.
             if (recentSearches == null)
                 return;
@@ -32,7 +33,7 @@ internal partial class MigrationStartupService : IStartupService
         {
             Console.WriteLine("Converting QuickBooks Settings to new format.");
 
-            var quickBooksSettings = sourceReader.GetQuickBooksSettings(cancellationToken);
+            var quickBooksSettings = QuickBooksSettingsBuilder.Create(sourceReader, cancellationToken);
 
             if (quickBooksSettings == null)
                 return;
@@ -71,28 +72,28 @@ internal partial class MigrationStartupService : IStartupService
         {
             Console.WriteLine("Converting Tag Combinations to new format.");
 
-            var tagSourceInstances = sourceReader.GetTagSourceInstances(migrationInfo, cancellationToken);
+            var tagSourceInstances = TagSourceHelper.CreateTagSourceInstanceDocuments(sourceReader, migrationInfo, cancellationToken);
             var dictionary = new Dictionary<int, int>();
 
             foreach (var tagSourceInstance in tagSourceInstances)
             {
                 var tagId = tagSourceInstance.Item1;
                 var savedInstance =
-                    await tagSourceInstanceDatabase.Save(
+                    await tagSourceInstanceDatabase.SaveAsync(
                         tagSourceInstance.Item2,
                         cancellationToken).ConfigureAwait(false);
                 // Indexer assignment lets a repeated old tag id overwrite the earlier mapping, so
                 // the last saved instance wins.
-                dictionary[tagId] = savedInstance.Id;
+                dictionary[tagId] = savedInstance.TagSourceInstanceId;
             }
 
             // Combinations receive only the old-to-new id map, so any tag id missing from it has
             // no new record to point to.
-            var tagCombinations = sourceReader.GetTagCombinations(dictionary, cancellationToken);
+            var tagCombinations = TagSourceHelper.CreateTagSourceInstanceCacheDocuments(sourceReader, dictionary, cancellationToken);
 
             foreach (var tagCombination in tagCombinations)
             {
-                await tagCombinationListDatabase.Save(
+                await tagCombinationListDatabase.SaveTagCombinationListAsync(
                     tagCombination,
                     cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
             }

@@ -13,6 +13,11 @@ using Shared.Storage.Timelines.ChangeLogs;
 internal partial class MigrationStartupService : IStartupService
 {
     /// <summary>
+    /// Changes per chunk of a change log: the size of the activity batches they are built from.
+    /// </summary>
+    private static readonly int ChangeChunkSize = ResourceTables.GetInt(17);
+
+    /// <summary>
     /// Drains the change queue into batches and writes each one as the next numbered chunk. Returns
     /// the last chunk number written and how many activity changes those chunks held.
     /// </summary>
@@ -33,9 +38,8 @@ internal partial class MigrationStartupService : IStartupService
         // more changes. Once complete, everything is drained.
         while (changes.Count >= (isQueueComplete ? 1 : batchSize))
         {
-            // When fewer than batchSize remain, batches of one are taken. A final tail of 3 with
-            // batchSize 100 becomes three one-change chunks.
-            batches.Add(changes.DequeueRange(changes.Count >= batchSize ? batchSize : 1).ToArray());
+            // When fewer than batchSize remain, the rest is taken as one last batch.
+            batches.Add(changes.DequeueRange(Math.Min(batchSize, changes.Count)).ToArray());
         }
 
         // AsParallel does not keep batch order. The OrderBy is the only thing that fixes the order
@@ -51,10 +55,9 @@ internal partial class MigrationStartupService : IStartupService
         {
             // Chunk numbers continue from lastChunkNumber with no gaps, so a caller must pass back
             // the returned number on the next call.
-            await targetCoreDatabase.SaveChangeLogChunkAsync(transaction, connectionKey, ++chunkNumber, chunk.Item3, cancellationToken).ConfigureAwait(false);
-            // The position records the timestamp of the last change in the chunk just saved. This
-            // relies on every batch holding at least one change.
-            await targetCoreDatabase.UpdateChangeLogPositionAsync(transaction, connectionKey, chunk.Item2.Last().Timestamp.UtcDateTime, chunkNumber, cancellationToken).ConfigureAwait(false);
+            await targetCoreDatabase.CreateContentRowAsync(transaction, connectionKey, ++chunkNumber, chunk.Item3, cancellationToken).ConfigureAwait(false);
+            // The change row puts the chunk just saved at its place in the log.
+            await targetCoreDatabase.CreateChangeRowAsync(transaction, connectionKey, chunkNumber, chunkNumber, cancellationToken).ConfigureAwait(false);
             activityChangeCount += chunk.Item2.Count(change => ActivityFilterCache.Instance.IsActivityChange(change));
         }
 
@@ -63,6 +66,8 @@ internal partial class MigrationStartupService : IStartupService
 
     internal sealed partial class ComputerUsageContext
     {
+        public Dictionary<int, SourceGroup> GroupsById;
+
         internal SourceGroup FindGroupByName(string name)
         {
             GroupNameFilter filter = new GroupNameFilter();

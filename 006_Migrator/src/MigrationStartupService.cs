@@ -16,7 +16,7 @@ using Shared.Storage.Databases.Sql;
 using Shared.Storage.QuickBooksSettings;
 using Shared.Storage.Sqlite;
 using Shared.Storage.Timelines;
-using Shared.Storage.Timelines.ChangeLogs .Indexes.EntityKey;
+using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 using Shared.Storage.Timesheets;
 using System.Linq;
 using System.Threading;
@@ -95,7 +95,7 @@ internal partial class MigrationStartupService : IStartupService {
     /// </summary>
     private void ApplyTagShortcuts(ref DynamicSettings settings, CancellationToken cancellationToken) {
         using (CommandFactory.Create(StringTable.GetString(6045), null)) {
-            TagShortcut[] tagShortcuts = TagShortcutLoader.Load(this.sourceReader, cancellationToken);
+            TagShortcut[] tagShortcuts = TagShortcutMapper.ConvertTagShortcuts(this.sourceReader, cancellationToken);
             // An empty shortcut list leaves the settings untouched rather than writing an empty
             // array over whatever value is already stored.
             if (tagShortcuts.Any()) {

@@ -88,7 +88,7 @@ static class StatisticsMigrator {
                     // one entry per id.
                     var parentTokens = folderTokens.Select(x => folders.GetValueOrDefault(x)).ToArray();
 
-                    items.Add(new StatisticsDto(
+                    items.Add(StatisticsDto.CreateGroupStatisticsDto(
                         Guid.NewGuid().ToString(),
                         statistics.Name,
                         statistics.Type,
@@ -110,10 +110,10 @@ static class StatisticsMigrator {
                                             ? GetFolderPathToken(basePath,
                                                                  reader.ReadFolders(new[] {topStatistics.FolderId.Value}, cancelToken).Single())
                                             : null;
-                    items.Add(new StatisticsDto(
+                    items.Add(StatisticsDto.CreateTopStatisticsDto(
                         statistics.Name,
                         statistics.Type,
-                        GetTimelineNameWithoutExtension(timeline),
+                        basePath,
                         statistics.Title,
                         topStatistics.Count,
                         StatisticsItemTypes.FromSource(topStatistics.ItemType),
@@ -136,8 +136,8 @@ static class StatisticsMigrator {
                     (bool?)null));
             }
 
-            // The group id is passed as 0, and the creation time is the local time of this run,
-            // not a value from the source.
+            // The group id is passed as 0, and the update time is the UTC time of this run, not a
+            // value from the source.
             var @group = new StatisticsGroupDto(
                 0,
                 statisticsGroup.Name,
@@ -146,7 +146,7 @@ static class StatisticsMigrator {
                 statisticsGroup.Color,
                 statisticsGroup.Order,
                 null,
-                DateTime.Now,
+                DateTime.UtcNow,
                 items);
             result.Add(@group);
         }

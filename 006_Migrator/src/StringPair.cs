@@ -1,5 +1,5 @@
 /// <summary>
-/// Holds two strings as a pair; the names say nothing about their meaning.
+/// Holds two strings as a pair: a name and its value (an environment document, the recorded source database).
 /// </summary>
 internal class StringPair
 {

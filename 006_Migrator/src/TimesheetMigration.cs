@@ -7,8 +7,6 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate.Target;
 using Shared.Storage.Timesheets;
 using Autofac;
 using System;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Highlights;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Tags;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timesheets;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
 

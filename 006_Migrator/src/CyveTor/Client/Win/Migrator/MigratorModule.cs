@@ -8,6 +8,28 @@ namespace CyveTor.Client.Win.Migrator
         {
             builder.RegisterType<ApplicationController>().SingleInstance();
 
+            // The storage of the target: the SQLite document database with its sequences, the
+            // change logs (timeline service, content and change tables, entity-key index) and the
+            // DocumentDatabase the stores write through, all in the one target database file.
+            global::Shared.Storage.Databases.DatabaseServiceProviderAttribute.RegisterServices(builder,
+                typeof(global::Shared.Storage.Sqlite.DocumentDb.SqliteDocumentDatabaseServiceProvider).Assembly, "SQLite");
+            // Any concrete type counts as registered in this container, so the storage's
+            // registrations made only "if not registered" are skipped for these three: they and
+            // their interfaces are registered here.
+            builder.RegisterType<global::Shared.Storage.Sqlite.SqliteSqlDatabaseProvider>().AsSelf()
+                .As<global::Shared.Storage.Databases.Sql.ISqlDatabaseProvider>().SingleInstance();
+            builder.RegisterType<global::Shared.Storage.Sqlite.DatabaseInitialization.SqliteDatabaseUpdateProviderFactory>().AsSelf()
+                .As<global::Shared.Storage.DatabaseInitialization.Sql.ISqlDatabaseUpdaterProviderFactory>().SingleInstance();
+            builder.RegisterType<global::Shared.Storage.Sqlite.Sequences.SqliteSequence>().AsSelf()
+                .As<global::Shared.Storage.Sequences.ISequence>().SingleInstance();
+            builder.RegisterType<Oblatix.CyveTor.Shared.DeviceInformation.DeviceInfoReader>()
+                .As<Oblatix.CyveTor.Shared.DeviceInformation.IDeviceInfoReader>().SingleInstance();
+
+            // The migration; the target database is created (or brought to its newest version)
+            // before the migration that writes it is built.
+            builder.RegisterType<MigrationStartupService>()
+                .OnPreparing(e => e.Context.Resolve<global::Shared.Storage.DatabaseInitialization.DatabaseUpdater>().UpdateDatabases());
+
             // Any request for the snapshot interface is served by the resolved GlobalAppSettings,
             // so both names reach the same settings object.
             builder.Register<Oblatix.CyveTor.Shared.AppSettings.IGlobalAppSettingsSnapshot>(
@@ -33,7 +55,7 @@ namespace CyveTor.Client.Win.Migrator
             builder.RegisterType<global::Shared.Storage.AppSettings.SettingsDatabase>().SingleInstance();
 
             // Registered without SingleInstance, so each resolution gets a new SourceTagStore.
-            builder.RegisterType<SourceTagStore>().As<ISourceTagStore>();
+            builder.RegisterType<Commands.Migrate.Source.SourceTagStore>().As<Commands.Migrate.Source.ISourceTagStore>();
 
             // Exposed only through its interfaces, so consumers must depend on an interface, not
             // ProgressReport itself.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CyveTor.Client.Win.Migrator.CommandLineParsing;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
 
@@ -60,11 +61,63 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
         {
             SourceTimelineIdToTargetTimelineMap = new Dictionary<int, ViewTimeline>();
             SourceServerIdToTargetServerIdMap = new Dictionary<int, string>();
+            MigratedTimelineNames = new Dictionary<int, int>();
+            DeletedProjectIds = new List<string>();
+            DeletedTagIds = new List<string>();
+            Subset = new MigrationSubset();
+        }
+
+        /// <summary>
+        /// The migrated timelines by source timeline id.
+        /// </summary>
+        public Dictionary<int, ViewTimeline> Timelines => SourceTimelineIdToTargetTimelineMap;
+
+        public IEnumerable<ViewTimeline> ViewTimelines => SourceTimelineIdToTargetTimelineMap.Values;
+
+        /// <summary>
+        /// Source timeline id to the id of the timeline it became.
+        /// </summary>
+        public Dictionary<int, int> MigratedTimelineNames { get; }
+
+        /// <summary>
+        /// Source server id to target server id: the "port" of a server timeline's address.
+        /// </summary>
+        public Dictionary<int, string> MigratedPorts => SourceServerIdToTargetServerIdMap;
+
+        /// <summary>
+        /// The id of the source database (its account), set when the source is read.
+        /// </summary>
+        public string SourceDatabase { get; set; }
+
+        public List<string> DeletedProjectIds { get; }
+
+        public List<string> DeletedTagIds { get; }
+
+        public MigrationSubset Subset { get; }
+
+        public int? TotalSettingsCount { get; private set; }
+
+        public void SetTotalSettingsCount(int? totalSettingsCount)
+        {
+            TotalSettingsCount = totalSettingsCount;
         }
 
         public void SetPrimaryServer(int? primarySourceServerId)
         {
             PrimarySourceServerId = primarySourceServerId;
+        }
+    }
+
+    /// <summary>
+    /// The parts of the migration asked for, by package schema key; all when none is named.
+    /// </summary>
+    public class MigrationSubset
+    {
+        public string[] RequestedKeys { get; set; }
+
+        public bool IsRequested(string[] keys)
+        {
+            return RequestedKeys == null || keys.Any(RequestedKeys.Contains);
         }
     }
 

@@ -200,6 +200,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             timeSheet.IsActive = reader.Value<bool>("IsActive");
             timeSheet.LockGroupsAndTags = reader.Value<bool>("LockGroupsAndTags");
             timeSheet.Name = timeSheet.Name ?? timeSheet.Key;
+            // A timesheet saved without these parts shows every timeline, no date formula and the
+            // default data selection.
+            timeSheet.TimelinesViewSave = timeSheet.TimelinesViewSave ?? new SourceTimelineSelectViewSave { IncludeAllTimelines = true };
+            timeSheet.TimelinesViewSave.Timelines = timeSheet.TimelinesViewSave.Timelines ?? new string[0];
+            timeSheet.FormulaViewSave = timeSheet.FormulaViewSave ?? new SourceFormulaViewSave();
+            timeSheet.FormulaViewSave.SelectedDateFormula = timeSheet.FormulaViewSave.SelectedDateFormula ?? new string[0];
+            timeSheet.DataSelection = timeSheet.DataSelection ?? new SourceDataSelection();
             return timeSheet;
         }
 

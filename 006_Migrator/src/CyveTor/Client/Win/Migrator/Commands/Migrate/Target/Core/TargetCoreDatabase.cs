@@ -8,6 +8,8 @@ using Shared.Storage.DocumentDb;
 using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Databases.Sql.Timelines.Dto;
+using Oblatix.CyveTor.Shared.Profiling;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 {
@@ -19,6 +21,57 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         private readonly SqlDocumentDatabase coreDocumentDatabase;
         private readonly ISqlTimelineDatabaseProvider coreTimelineDatabaseProvider;
 
+        public TargetCoreDatabase(SqlDocumentDatabase coreDocumentDatabase, ISqlTimelineDatabaseProvider coreTimelineDatabaseProvider)
+        {
+            this.coreDocumentDatabase = coreDocumentDatabase;
+            this.coreTimelineDatabaseProvider = coreTimelineDatabaseProvider;
+
+            coreDocumentDatabase.Configure(ChangeLogDto.CreateConfiguration());
+            coreDocumentDatabase.Configure(DocumentConfiguration.Create<ViewTimeline>()
+                .SetDocumentType("ViewTimeline")
+                .SetId(x => x.TimelineId, true)
+                .SetUpdatedUtcTime(x => x.UpdatedUtcTime, false)
+                .SetComputedTimestamp(x => x.Timestamp, t => global::Shared.Storage.RandomSequence.Parse(t).Next().Format())
+                .DoNotSerialize(x => x.Timestamp)
+                .SetUpdateDocumentMetadata((x, metadata) =>
+                {
+                    x.TimelineId = Convert.ToInt32(metadata.Id);
+                    x.Timestamp = metadata.Timestamp;
+                    return x;
+                }));
+            // Environment documents and the recorded source database: a name and a value each.
+            coreDocumentDatabase.Configure(DocumentConfiguration.Create<StringPair>()
+                .SetDocumentType("Environment")
+                .SetId(x => x.FirstValue, false)
+                .DisableSequence());
+        }
+
+        /// <summary>
+        /// Creates the change log of a new timeline: its content and change tables and its
+        /// ChangeLog document, empty.
+        /// </summary>
+        public async Task<SqlChangeLog> CreateChangeLogAsync(IDatabaseTransaction transaction, string changeLogKey, CancellationToken cancellationToken)
+        {
+            using (Profiler.Task("CreateChangeLogAsync"))
+            {
+                await transaction.ExecuteScriptAsync(this.coreTimelineDatabaseProvider.CreateChangeLogTablesSql(changeLogKey), cancellationToken).ConfigureAwait(false);
+                var changeLog = new SqlChangeLog(new global::Shared.Storage.Timelines.ChangeLog(changeLogKey, null, null, null, 0), 0);
+                return await this.coreDocumentDatabase.CreateAsync<ChangeLogDto>(transaction, changeLog, cancellationToken).ConfigureAwait(false);
+            }
+        }
+
+        /// <summary>
+        /// Records the name of the database the target was migrated from.
+        /// </summary>
+        public Task SetSourceDatabaseAsync(IDatabaseTransaction transaction, string databaseName, CancellationToken cancellationToken)
+        {
+            var sourceDatabase = new StringPair();
+            sourceDatabase.FirstValue = "SourceDatabase";
+            sourceDatabase.SecondValue = databaseName;
+
+            return coreDocumentDatabase.CreateAsync<StringPair>(transaction, sourceDatabase, cancellationToken);
+        }
+
         /// <summary>
         /// Gets change log.
         /// </summary>
@@ -28,9 +81,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         /// <returns>Task that gets change log.</returns>
         public async Task<SqlChangeLog> GetChangeLogAsync(IDatabaseTransaction transaction, string changeLogKey, CancellationToken cancellationToken)
         {
-            using (MtStopwatch.Measure("GetChangeLogAsync"))
+            using (Profiler.Task("GetChangeLogAsync"))
             {
-                var changeLogs = await this.coreDocumentDatabase.GetAsync<ChangeLogDto>(transaction, DocumentQuery.All.ById(changeLogKey), cancellationToken).ConfigureAwait(false);
+                var changeLogs = await this.coreDocumentDatabase.GetAsync<ChangeLogDto>(transaction, DocumentQuery.All.WithIds(changeLogKey), cancellationToken).ConfigureAwait(false);
                 // Returns null when no change log has this key. Throws if the query yields more
                 // than one, since ids are expected to be unique.
                 var result = changeLogs.SingleOrDefault();
@@ -50,7 +103,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         {
             // Returns the change log as stored after the update, which may differ from the
             // argument passed in.
-            using (MtStopwatch.Measure("UpdateChangeLogAsync"))
+            using (Profiler.Task("UpdateChangeLogAsync"))
             {
                 var updatedChangeLog =
                     await this.coreDocumentDatabase.UpdateAsync<ChangeLogDto>(transaction, changeLog, cancellationToken).ConfigureAwait(false);
@@ -68,11 +121,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         public Task CreateEnvironmentDocumentAsync(IDatabaseTransaction transaction, string environmentId, CancellationToken cancellationToken)
         {
             // Timing ends when the create task is handed back, not when it finishes.
-            using (MtStopwatch.Measure("CreateEnvironmentDocumentAsync"))
+            using (Profiler.Task("CreateEnvironmentDocumentAsync"))
             {
                 // The environment document carries only its id. No other fields are set.
                 var environment = new StringPair();
-                environment.id = environmentId;
+                environment.FirstValue = environmentId;
 
                 return coreDocumentDatabase.CreateAsync<StringPair>(transaction, environment, cancellationToken);
             }
@@ -83,43 +136,38 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         /// </summary>
         /// <param name="transaction">Database transaction.</param>
         /// <param name="sourceTimeline">Source timeline.</param>
-        /// <param name="timelineKey">Timeline key.</param>
+        /// <param name="timelineKey">Timeline key (of its change log).</param>
         /// <param name="migrationInfo">Migration info.</param>
         /// <param name="cancellationToken">Cancellation token.</param>
         /// <returns>Task that creates ViewTimeline document.</returns>
         public Task<ViewTimeline> CreateViewTimelineAsync(IDatabaseTransaction transaction, SourceTimeline sourceTimeline, string timelineKey, MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
-            string startOfCollectionToken;
-            string endOfCollectionToken;
-            string firstChunkToken;
-            Dictionary<string, object> documentMetadata;
+            string viewTimelineKey;
+            string sourceAddress;
+            string schemaName;
+            Dictionary<string, object> properties;
 
-            // When the tokens can't be derived, this completes with null and writes no document.
-            // Callers must check for null before using the result.
-            if (!SourceTimelineContentLog.TryGetTokens(sourceTimeline, timelineKey, migrationInfo, out startOfCollectionToken, out firstChunkToken, out endOfCollectionToken, out documentMetadata))
+            // When the plug-in values can't be taken over, this completes with null and writes no
+            // document. Callers must check for null before using the result.
+            if (!TimelinePluginsHelper.MigrateTargetValues(sourceTimeline, timelineKey, migrationInfo, out viewTimelineKey, out sourceAddress, out schemaName, out properties))
             {
                 return Task.FromResult<ViewTimeline>(null);
             }
 
             // The stopwatch is disposed as soon as the task is returned, not when the write
             // completes. The measured time covers building the document and starting the call.
-            using (MtStopwatch.Measure("CreateViewTimelineAsync"))
+            using (Profiler.Task("CreateViewTimelineAsync"))
             {
                 var viewTimeline = new ViewTimeline();
-                // The document id is the source Key, while viewTimelineKey comes from TimelineKey.
-                // These are two distinct keys and must not be swapped.
-                viewTimeline.id = sourceTimeline.Key;
-                viewTimeline.viewTimelineKey = sourceTimeline.TimelineKey;
-                viewTimeline.startOfCollectionToken = startOfCollectionToken;
-                viewTimeline.firstChunkToken = firstChunkToken;
-                viewTimeline.endOfCollectionToken = endOfCollectionToken;
-                viewTimeline.creationTime = sourceTimeline.CreateTime;
-                viewTimeline.lastActivity = sourceTimeline.LastActivity;
-                viewTimeline.lastEntryTime = sourceTimeline.LastEntryTime;
-                // An empty last entry text is stored as null, so empty and missing text look the
-                // same in the target.
-                viewTimeline.lastEntryText = (string.IsNullOrEmpty(sourceTimeline.LastEntryText) ? (string)null : sourceTimeline.LastEntryText);
-                viewTimeline.documentMetadata = documentMetadata;
+                viewTimeline.TimelineKey = viewTimelineKey;
+                viewTimeline.SchemaName = schemaName;
+                viewTimeline.BaseSchemaName = sourceTimeline.BaseSchemaName;
+                viewTimeline.DisplayName = sourceTimeline.DisplayName;
+                viewTimeline.DisplayOrder = sourceTimeline.DisplayOrder;
+                viewTimeline.SourceType = sourceTimeline.SourceTypeName;
+                viewTimeline.SourceAddress = sourceAddress;
+                viewTimeline.UpdateInterval = sourceTimeline.UpdateInterval;
+                viewTimeline.Properties = properties;
 
                 return coreDocumentDatabase.CreateAsync<ViewTimeline>(transaction, viewTimeline, cancellationToken);
             }
@@ -136,7 +184,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         /// <returns>Task that creates ContentRow.</returns>
         public Task CreateContentRowAsync(IDatabaseTransaction transaction, string changeLogKey, int contentId, byte[] content, CancellationToken cancellationToken)
         {
-            using (MtStopwatch.Measure("CreateContentRowAsync"))
+            using (Profiler.Task("CreateContentRowAsync"))
             {
                 // Each change log key has its own content table, so rows for different logs never
                 // share a table.
@@ -144,7 +192,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         
                 // Inserts exactly one row holding the id and the raw bytes. A content id that
                 // already exists in this table makes the insert fail inside the transaction.
-                return transaction.InsertAsync(contentTable,
+                return transaction.InsertRowsAsync(contentTable,
                     new[]
                     {
                         new DbRow(contentId, content)
@@ -163,7 +211,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         /// <returns>Task that creates ChangeRow.</returns>
         public Task CreateChangeRowAsync(IDatabaseTransaction transaction, string changeLogkey, int lastSequence, int contentId, CancellationToken cancellationToken)
         {
-            using (MtStopwatch.Measure("CreateChangeRowAsync"))
+            using (Profiler.Task("CreateChangeRowAsync"))
             {
                 // The table name depends on the change log key, so it is spliced into the text;
                 // sequence and content id stay parameters.

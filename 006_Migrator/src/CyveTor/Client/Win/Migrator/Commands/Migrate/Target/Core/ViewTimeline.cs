@@ -24,5 +24,19 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         /// base schema.
         /// </summary>
         public Dictionary<string, object> Properties { get; set; }
+
+        public int Id => TimelineId;
+
+        public string Name => DisplayName;
+
+        /// <summary>
+        /// The timeline's type, as formulas name it: its schema.
+        /// </summary>
+        public string Type => SchemaName;
+
+        /// <summary>
+        /// The key a formula refers to a key timeline by.
+        /// </summary>
+        public string BackupId => TimelineKey;
     }
 }

@@ -22,12 +22,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
             // Configure runs once per instance, so the store is set up before any SaveAsync call
             // can reach it.
             this.documentDatabase.Configure(DocumentConfiguration.Create<StatisticsGroupDto>()
-                .Named("StatisticsGroups")
-                .HasId(y => y.StatisticsGroupId, false)
-                .HasHash(y => JsonConvert.SerializeObject(y), json => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)))
-                .Index(y => y.UpdatedUtcTime, false)
-                .Index(y => y.Timestamp)
-                .HasCustomMetadataSetter((dto, metadata) => dto.SetMetadata(Convert.ToInt32(metadata.Id), metadata.Timestamp, metadata.UpdatedTimestamp)));
+                .SetDocumentType("StatisticsGroups")
+                .SetId(y => y.StatisticsGroupId, false)
+                .SetComputedKey(y => Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(y))))
+                .SetUpdatedUtcTime(y => y.UpdatedUtcTime, false)
+                .SetComputedTimestamp(y => y.Timestamp, t => global::Shared.Storage.RandomSequence.Parse(t).Next().Format())
+                .SetUpdateDocumentMetadata((dto, metadata) => dto.SetMetadata(Convert.ToInt32(metadata.Id), metadata.Timestamp, metadata.UpdatedUtcTime)));
         }
 
         /// <summary>

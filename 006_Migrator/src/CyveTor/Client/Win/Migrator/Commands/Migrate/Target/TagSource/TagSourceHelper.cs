@@ -32,11 +32,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                 {
                     var deleted = sourceDatabaseReader.ReadDeletedProjectCacheDocumentForProjectId(document.ID, cancellationToken);
 
+                    // A deleted project is recorded and left out; a live one is taken over.
                     if (deleted != null)
                     {
                         migrationInfo.DeletedProjectIds.Add(deleted.ExportedSourceItemID);
-                        yield return deleted;
+                        continue;
                     }
+
+                    yield return document;
                 }
                 else if (document.DynamicType == "TagAdapter")
                 {
@@ -45,8 +48,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                     if (deleted != null)
                     {
                         migrationInfo.DeletedTagIds.Add(deleted.ExportedSourceItemID);
-                        yield return deleted;
+                        continue;
                     }
+
+                    yield return document;
                 }
                 else
                 {
@@ -57,15 +62,16 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 
         private static TagSourceInstanceDocument ToTagSourceInstanceDocumentDto(this SourceTagSourceInstanceDocument document)
         {
-            var dto = new TagSourceInstanceDocument();
-            
-            dto.LastModifiedAt = document.LastModifiedAt;
-            dto.CreatedAt = document.CreatedAt;
-            dto.DynamicType = document.DynamicType;
-            dto.AssemblyQualifiedName = document.AssemblyQualifiedName;
-            dto.DynamicData = JsonConvert.DeserializeObject<ExpandoObject>(document.DynamicData ?? string.Empty, JsonSettingsProvider.GetSettings());
-
-            return dto;
+            // The tag source's type names its service provider; its dynamic data becomes its settings.
+            return new TagSourceInstanceDocument(
+                0,
+                document.DynamicType,
+                null,
+                null,
+                false,
+                JsonConvert.DeserializeObject<ExpandoObject>(document.DynamicData ?? string.Empty, JsonSettingsProvider.GetSettings()),
+                document.LastModifiedAt,
+                null);
         }
 
         public static TagCombinationListDto[] CreateTagSourceInstanceCacheDocuments(SourceDatabaseReader sourceDatabaseReader, 
@@ -78,7 +84,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                 var cacheDocument =
                     cacheDocuments.FirstOrDefault(z => z.TagSourceInstanceId == x.Key);
 
-                return cacheDocument.ToTagCombinationListDto(x.Key);
+                return cacheDocument.ToTagCombinationListDto(x.Value);
             }).Where(x => x != null).ToArray();
 
             return dtos;
@@ -95,7 +101,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 
             dto.TagSourceInstanceId = tagSourceInstanceId;
 
-            dto.Items = document.Items.Select(x => x.ToTagCombinationDto()).ToArray();
+            dto.TagCombinations = document.Items.Select(x => new TagCombinationDto(x.Tags, x.Notes)).ToArray();
             dto.DynamicData = document.DynamicData;
 
             return dto;

@@ -24,14 +24,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBoo
         }
 
         /// <summary>
-        /// Reads the second '-'-separated part as the project id; for an index like
-        /// "20200101-Project-7" that part is "Project" and int.Parse throws.
+        /// Reads the third '-'-separated part as the project id: "date-Project-7" gives 7.
         /// </summary>
         public int GetProjectId()
         {
             var indexParts = this.Index.Split(new[] { '-' });
 
-            return int.Parse(indexParts[1]);
+            return int.Parse(indexParts[2]);
         }
 
         /// <summary>

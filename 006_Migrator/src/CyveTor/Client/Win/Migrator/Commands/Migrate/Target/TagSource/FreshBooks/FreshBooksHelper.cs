@@ -45,7 +45,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBoo
                         new FreshBooksDailyTimeEntryPerProjectDocument()
                         {
                             PluginOwnedTimeEntryIds = x.PluginOwnedTimeEntryIds,
-                            Index = x.GetDate() + "-Project-" + x.GetProjectId()
+                            Index = FreshBooksDailyTimeEntryPerProjectDocument.CreateIndex(x.GetProjectId().ToString(), x.GetDate())
                         }).ToArray()
                 };
 
