@@ -33,6 +33,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
                 .SetUpdatedUtcTime(x => x.UpdatedUtcTime, false)
                 .SetComputedTimestamp(x => x.Timestamp, t => global::Shared.Storage.RandomSequence.Parse(t).Next().Format())
                 .DoNotSerialize(x => x.Timestamp)
+                .DoNotSerialize(x => x.Id)
+                .DoNotSerialize(x => x.Name)
+                .DoNotSerialize(x => x.Type)
+                .DoNotSerialize(x => x.BackupId)
                 .SetUpdateDocumentMetadata((x, metadata) =>
                 {
                     x.TimelineId = Convert.ToInt32(metadata.Id);
