@@ -18,7 +18,9 @@ namespace Shared.Storage.Sqlite
 
             if (!string.IsNullOrEmpty(password))
             {
-                var quotedPassword = await connection.QuoteAsync(password, cancellationToken).ConfigureAwait(false);
+                // Quoted here, not through SQLite: before the key is set, every statement that
+                // SQLite prepares reads the encrypted file and fails.
+                var quotedPassword = "'" + password.Replace("'", "''") + "'";
                 await connection.ExecuteNonQueryAsync($"PRAGMA key = {quotedPassword}", null, cancellationToken).ConfigureAwait(false);
             }
 

@@ -5,11 +5,13 @@ namespace Oblatix.CyveTor.Shared.AppSettings
     public static class GlobalAppSettingsSnapshotExtensions
     {
         /// <summary>
-        /// The folder for temporary files: "Temp" in the data folder.
+        /// The folder for temporary files: "Temp" in the data folder, created when missing.
         /// </summary>
         public static string TempDir(this IGlobalAppSettingsSnapshot appSettingsSnapshot)
         {
-            return Path.Combine(appSettingsSnapshot.TimelineDataPath, "Temp");
+            var tempDir = Path.Combine(appSettingsSnapshot.TimelineDataPath, "Temp");
+            Directory.CreateDirectory(tempDir);
+            return tempDir;
         }
     }
 }
