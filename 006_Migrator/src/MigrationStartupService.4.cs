@@ -89,7 +89,7 @@ internal partial class MigrationStartupService : IStartupService
 
             // The source name is recorded in the target inside a transaction of its own. If
             // SetSourceDatabaseAsync throws, Commit is never reached.
-            using (IDatabaseTransaction databaseTransaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
+            using (IDatabaseTransaction databaseTransaction = await sqlDatabase.StartTransactionAsync(cancellationToken).ConfigureAwait(false))
             {
                 await targetCoreDatabase.SetSourceDatabaseAsync(databaseTransaction, sourceDatabase.DatabaseName, cancellationToken).ConfigureAwait(false);
                 databaseTransaction.Commit();

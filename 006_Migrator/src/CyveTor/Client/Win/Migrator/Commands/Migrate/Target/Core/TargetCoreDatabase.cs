@@ -30,7 +30,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         {
             using (MtStopwatch.Measure("GetChangeLogAsync"))
             {
-                var changeLogs = await this.coreDocumentDatabase.GetAsync<ChangeLogDto>(transaction, DocumentQuery.All.ById(changeLogKey), cancellationToken).ConfigureAwait(false);
+                var changeLogs = await this.coreDocumentDatabase.GetAsync<ChangeLogDto>(transaction, DocumentQuery.All.WithIds(changeLogKey), cancellationToken).ConfigureAwait(false);
                 // Returns null when no change log has this key. Throws if the query yields more
                 // than one, since ids are expected to be unique.
                 var result = changeLogs.SingleOrDefault();
@@ -144,7 +144,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         
                 // Inserts exactly one row holding the id and the raw bytes. A content id that
                 // already exists in this table makes the insert fail inside the transaction.
-                return transaction.InsertAsync(contentTable,
+                return transaction.InsertRowsAsync(contentTable,
                     new[]
                     {
                         new DbRow(contentId, content)

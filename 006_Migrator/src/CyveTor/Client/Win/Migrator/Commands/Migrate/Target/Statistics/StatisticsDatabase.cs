@@ -3,6 +3,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Shared.Storage;
 using Shared.Storage.DocumentDb;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
@@ -22,12 +23,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
             // Configure runs once per instance, so the store is set up before any SaveAsync call
             // can reach it.
             this.documentDatabase.Configure(DocumentConfiguration.Create<StatisticsGroupDto>()
-                .Named("StatisticsGroups")
-                .HasId(y => y.StatisticsGroupId, false)
-                .HasHash(y => JsonConvert.SerializeObject(y), json => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)))
-                .Index(y => y.UpdatedUtcTime, false)
-                .Index(y => y.Timestamp)
-                .HasCustomMetadataSetter((dto, metadata) => dto.SetMetadata(Convert.ToInt32(metadata.Id), metadata.Timestamp, metadata.UpdatedTimestamp)));
+                .SetDocumentType("StatisticsGroups")
+                .SetId(y => y.StatisticsGroupId, false)
+                .SetComputedKey(y => Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(y))))
+                .SetUpdatedUtcTime(y => y.UpdatedUtcTime, false)
+                .SetComputedTimestamp(y => y.Timestamp, t => RandomSequence.Parse(t).Next().Format())
+                .DoNotSerialize(y => y.Timestamp)
+                .SetUpdateDocumentMetadata((dto, metadata) => dto.SetMetadata(Convert.ToInt32(metadata.Id), metadata.Timestamp, metadata.UpdatedUtcTime)));
         }
 
         /// <summary>

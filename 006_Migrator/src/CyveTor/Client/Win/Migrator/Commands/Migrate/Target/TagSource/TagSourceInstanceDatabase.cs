@@ -21,12 +21,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             // before any save or load through this store.
             this.documentDatabase.Configure(DocumentConfiguration
                 .Create<TagSourceInstanceDocument>()
-                .Name("")
-                .IdConversion(x => x.TagSourceInstanceId, false)
-                .Timestamp(x => x.Timestamp, timestamp => Convert.ToBase64String(Guid.Parse(timestamp).ToByteArray()))
-                .Version(x => x.Timestamp)
-                .UpdatedTime(x => x.UpdatedUtcTime, false)
-                .OnLoad((document, metadata) => new TagSourceInstanceDocument(
+                .SetDocumentType("")
+                .SetId(x => x.TagSourceInstanceId, false)
+                .SetComputedTimestamp(x => x.Timestamp, timestamp => Convert.ToBase64String(Guid.Parse(timestamp).ToByteArray()))
+                .DoNotSerialize(x => x.Timestamp)
+                .SetUpdatedUtcTime(x => x.UpdatedUtcTime, false)
+                .SetUpdateDocumentMetadata((document, metadata) => new TagSourceInstanceDocument(
                     Convert.ToInt32(metadata.Id),
                     document.ServiceProviderId,
                     document.Name,
