@@ -11,13 +11,6 @@ namespace Shared.Storage.Sqlite
 {
     public class SqliteDatabaseProvider : ISqliteDatabaseProvider
     {
-        private readonly ISqliteConnectionStringFactory _connectionStringFactory;
-
-        public SqliteDatabaseProvider(ISqliteConnectionStringFactory connectionStringFactory)
-        {
-            _connectionStringFactory = connectionStringFactory;
-        }
-
         public string GetDatabasePath(string connectionString)
         {
             return new SqliteConnectionStringBuilder(connectionString).DataSource;
@@ -25,7 +18,8 @@ namespace Shared.Storage.Sqlite
 
         public SqlConnectionInfo GetConnectionInfoWithNewPath(SqlConnectionInfo connectionInfo, string newPath)
         {
-            return new SqlConnectionInfo(_connectionStringFactory.CreateConnectionString(newPath, connectionInfo.Password), connectionInfo.Password);
+            var connectionString = new SqliteConnectionStringBuilder(connectionInfo.ConnectionString) { DataSource = newPath }.ToString();
+            return new SqlConnectionInfo(connectionString, connectionInfo.Password);
         }
 
         /// <summary>
@@ -37,7 +31,8 @@ namespace Shared.Storage.Sqlite
             var directory = Path.GetDirectoryName(Path.GetFullPath(databasePath));
             Directory.CreateDirectory(directory);
 
-            using (var connection = new SqliteConnection(_connectionStringFactory.CreateConnectionString(databasePath, null, true)))
+            var connectionString = new SqliteConnectionStringBuilder { DataSource = databasePath, Mode = SqliteOpenMode.ReadWriteCreate, Pooling = false }.ToString();
+            using (var connection = new SqliteConnection(connectionString))
             {
                 connection.Open();
             }
