@@ -3,6 +3,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Shared.Storage;
 using Shared.Storage.DocumentDb;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
@@ -26,7 +27,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
                 .SetId(y => y.StatisticsGroupId, false)
                 .SetComputedKey(y => Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(y))))
                 .SetUpdatedUtcTime(y => y.UpdatedUtcTime, false)
-                .SetComputedTimestamp(y => y.Timestamp, t => global::Shared.Storage.RandomSequence.Parse(t).Next().Format())
+                .SetComputedTimestamp(y => y.Timestamp, t => RandomSequence.Parse(t).Next().Format())
+                .DoNotSerialize(y => y.Timestamp)
                 .SetUpdateDocumentMetadata((dto, metadata) => dto.SetMetadata(Convert.ToInt32(metadata.Id), metadata.Timestamp, metadata.UpdatedUtcTime)));
         }
 

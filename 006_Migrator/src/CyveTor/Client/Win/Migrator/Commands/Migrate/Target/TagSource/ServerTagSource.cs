@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Shared.Storage;
 using Shared.Storage.DocumentDb;
 using System.Threading.Tasks;
 using System.Threading;
@@ -48,14 +49,16 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 			var configuration = DocumentConfiguration.Create<TagCombinationListDto>()
 				.SetDocumentType("TagCombinationList")
 				.SetId(tagCombinationListDto => tagCombinationListDto.TagCombinationListId, false)
-				.SetIndex(tagCombinationListDto => tagCombinationListDto.CacheTimestamp, false)
-				.SetComputedTimestamp(tagCombinationListDto => tagCombinationListDto.Timestamp, t => global::Shared.Storage.RandomSequence.Parse(t).Next().Format())
+				.DisableSequence()
+				.SetComputedKey(tagCombinationListDto => Convert.ToBase64String(Encoding.UTF8.GetBytes(tagCombinationListDto.CacheTimestamp ?? "")))
+				.SetComputedTimestamp(tagCombinationListDto => tagCombinationListDto.Timestamp, t => RandomSequence.Parse(t).Next().Format())
+				.DoNotSerialize(tagCombinationListDto => tagCombinationListDto.Timestamp)
 				.SetUpdateDocumentMetadata(
 					(tagCombinationList, metadata) =>
 					{
 						// After every write the id and the timestamp are set to the store's, so the
-						// returned object reflects the stored revision.
-						tagCombinationList.TagCombinationListId = Convert.ToInt32(metadata.Id);
+						// returned object reflects the stored document.
+						tagCombinationList.TagCombinationListId = int.Parse(metadata.Id);
 						tagCombinationList.Timestamp = metadata.Timestamp;
 						return tagCombinationList;
 					});

@@ -99,6 +99,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 
             var dto = new TagCombinationListDto();
 
+            // One list per tag source instance, under the instance's id.
+            dto.TagCombinationListId = tagSourceInstanceId;
             dto.TagSourceInstanceId = tagSourceInstanceId;
 
             dto.TagCombinations = document.Items.Select(x => new TagCombinationDto(x.Tags, x.Notes)).ToArray();

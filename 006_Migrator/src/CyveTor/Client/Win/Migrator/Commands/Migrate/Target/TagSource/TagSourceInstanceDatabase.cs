@@ -23,6 +23,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                 .Create<TagSourceInstanceDocument>()
                 .SetDocumentType("")
                 .SetId(x => x.TagSourceInstanceId, false)
+                .SetComputedTimestamp(x => x.Timestamp, timestamp => Convert.ToBase64String(Guid.NewGuid().ToByteArray()))
+                .DoNotSerialize(x => x.Timestamp)
                 .SetUpdatedUtcTime(x => x.UpdatedUtcTime, false)
                 .SetUpdateDocumentMetadata((document, metadata) => new TagSourceInstanceDocument(
                     Convert.ToInt32(metadata.Id),
