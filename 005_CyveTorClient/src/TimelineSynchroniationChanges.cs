@@ -8,9 +8,9 @@ namespace CyveTor.Client
 	public class TimelineSynchroniationChanges
 	{
 		public TimelineSynchronizationState TimelineSynchronizationState { get; }
-		public Shared.Storage.Timelines.ChangeLogs.Change[] Changes { get; }
+		public global::Shared.Storage.Timelines.ChangeLogs.Change[] Changes { get; }
 
-		public TimelineSynchroniationChanges(TimelineSynchronizationState timelineSynchronizationState, Shared.Storage.Timelines.ChangeLogs.Change[] changes)
+		public TimelineSynchroniationChanges(TimelineSynchronizationState timelineSynchronizationState, global::Shared.Storage.Timelines.ChangeLogs.Change[] changes)
 		{
 			TimelineSynchronizationState = timelineSynchronizationState;
 			Changes = changes;
