@@ -96,6 +96,12 @@ namespace CyveTor.Client
 					{
 						string timelineSynchronizationKey = ServerSynchronizationHelper.GetSynchronizationEntityKey(server.Id, SynchronizationEntityType.Timeline, timeline.SchemaName);
 
+						// Built before the key is taken, so a factory that throws leaves no key
+						// behind that no job would remove.
+						var local = _timelineSynchronizationFactory.CreateLocal(timeline);
+						var remote = _timelineSynchronizationFactory.CreateRemote(server, timeline);
+						var stateHandler = _timelineSynchronizationFactory.CreateHandler(server, timeline);
+
 						// A job for this timeline is already running, so it is skipped rather than
 						// run twice.
 						if (!_updatingSynchronizationShares.TryAdd(timelineSynchronizationKey, true))
@@ -106,10 +112,6 @@ namespace CyveTor.Client
 						OnUpdatingSynchronizationSharesChanged();
 
 						_statusChangedSubject.OnNext(new SynchronizationStatusChanged(server.Id, SynchronizationEntityType.Timeline, timeline.SchemaName, SynchronizationStatusChangeType.Started));
-
-						var local = _timelineSynchronizationFactory.CreateLocal(timeline);
-						var remote = _timelineSynchronizationFactory.CreateRemote(server, timeline);
-						var stateHandler = _timelineSynchronizationFactory.CreateHandler(server, timeline);
 
 						// Fire-and-forget async void. The job removes its own key when it
 						// finishes, and that is what releases the idle event.

@@ -119,12 +119,16 @@ namespace CyveTor.Tests.Server
             settingsServer.Id = "server-1";
             var timeline = new SettingsServerTimeline {TimelineKey = "documents-a", SchemaName = ChangeLogSchemas.Document.Type.Name};
 
+            settingsServer.Timelines = new[] {timeline};
+            var remote = deviceA.Resolve<TimelineSynchronizationFactory>().CreateRemote(settingsServer, timeline);
+
             // Without a licence the service synchronizes nothing; it is one instance for the container.
             Assert.False(License.Current.SupportsAllFeatures());
             var synchronizationService = deviceA.Resolve<ServerSynchronizationService>();
             Assert.Same(synchronizationService, deviceA.Resolve<ServerSynchronizationService>());
             await synchronizationService.SynchronizeAsync(() => settingsServer);
             Assert.True(await synchronizationService.WaitForSynchronizationToCompleteAsync(TimeSpan.FromSeconds(5), None));
+            Assert.Null(await remote.GetTimelineStateAsync("documents-a", None));
 
             // Device A writes its timeline as the program does, then pushes it.
             var first = RandomSequence.Create();
@@ -134,7 +138,6 @@ namespace CyveTor.Tests.Server
                 changes, null, null, false, None);
             await SynchronizeAsync(deviceA, settingsServer, timeline, TimelineSynchronizationDirection.PushOnly);
 
-            var remote = deviceA.Resolve<TimelineSynchronizationFactory>().CreateRemote(settingsServer, timeline);
             Assert.Equal(changes[1].ChangeId, (await remote.GetTimelineStateAsync("documents-a", None)).LastChangeId);
 
             // Device B, another environment, pulls it into a replica.
