@@ -58,6 +58,8 @@ namespace CyveTor.Tests.Storage
         private class Snapshot : IGlobalAppSettingsSnapshot
         {
             public string TimelineDataPath { get; set; }
+
+            public T Get<T>(string key) => default(T);
         }
 
         public class Item
