@@ -195,6 +195,7 @@ namespace CyveTor.Tests.Server
             var database = device.Resolve<ITagCombinationListDatabase>();
             var saved = await database.SaveTagCombinationListAsync(new TagCombinationList
             {
+                TagCombinationListId = 1,
                 TagCombinations = new[] {new TagCombination {Tags = new[] {"client", "meeting"}, Notes = "weekly"}}
             }, None);
 
