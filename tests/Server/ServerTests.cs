@@ -120,13 +120,16 @@ namespace CyveTor.Tests.Server
             var timeline = new SettingsServerTimeline {TimelineKey = "documents-a", SchemaName = ChangeLogSchemas.Document.Type.Name};
 
             settingsServer.Timelines = new[] {timeline};
+            // Saved as the server setting, where the program reads its server from.
+            var settings = deviceA.Resolve<GlobalAppSettings>();
+            settings.AddSource(new MemorySettingsSource(new DynamicSettings().With(SettingsServerExtensions.ServerSettingKey, settingsServer)));
             var remote = deviceA.Resolve<TimelineSynchronizationFactory>().CreateRemote(settingsServer, timeline);
 
             // Without a licence the service synchronizes nothing; it is one instance for the container.
             Assert.False(License.Current.SupportsAllFeatures());
             var synchronizationService = deviceA.Resolve<ServerSynchronizationService>();
             Assert.Same(synchronizationService, deviceA.Resolve<ServerSynchronizationService>());
-            await synchronizationService.SynchronizeAsync(() => settingsServer);
+            await synchronizationService.SynchronizeAsync(() => settings.GetSnapshot().GetServer());
             Assert.True(await synchronizationService.WaitForSynchronizationToCompleteAsync(TimeSpan.FromSeconds(5), None));
             Assert.Null(await remote.GetTimelineStateAsync("documents-a", None));
 
