@@ -24,6 +24,7 @@ namespace PluginHost
     /// For a calendar plug-in it registers the plug-in, creates a timeline of its type with the given settings, and
     /// prints the activities the registered fetcher returns for the days from first-day to last-day.
     /// Usage: PluginHost calendar plugin.dll data-folder first-day last-day [setting=value ...]
+    /// A password setting is stored encrypted, as the client stores it: PluginHost encrypt password
     /// </summary>
     public static class Program
     {
@@ -86,6 +87,11 @@ namespace PluginHost
         {
             if (args.Length >= 5 && args[0] == "calendar")
                 return RunCalendar(args);
+            if (args.Length == 2 && args[0] == "encrypt")
+            {
+                Console.WriteLine(new PasswordEncryptor().Encrypt(args[1]));
+                return 0;
+            }
             if (args.Length != 4)
             {
                 Console.Error.WriteLine("usage: PluginHost plugin.dll data-folder process-name window-title\n" +

@@ -12,6 +12,7 @@ namespace Oblatix.CyveTor.Client.Exchange365WebService
     public interface ExchangeServicePortType
     {
         [OperationContract(Action = "http://schemas.microsoft.com/exchange/services/2006/messages/FindCalendarItems", ReplyAction = "*")]
+        [XmlSerializerFormat]
         CalendarItemType[] FindCalendarItems(CalendarViewType calendarView);
     }
 
