@@ -64,7 +64,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 activity.SetExchangeUsernameData(username);
                 activity.SetGroup(rootGroup);
                 
-                // Tag text is "Title [Location] (Description)"; for example "Standup [Room 4]
+                // Title text is "Title [Location] (Description)"; for example "Standup [Room 4]
                 // (Daily sync)". The bracket and parenthesis parts are omitted when empty.
                 activity.SetTitle(string.Format("{0}{1}{2}", calendarItem.Title, !string.IsNullOrEmpty(calendarItem.Location) ? " [" + calendarItem.Location + "]" : "", calendarItem.Description != null && calendarItem.Description.Length > 0 ? string.Format(" ({0})", calendarItem.Description) : ""));
 

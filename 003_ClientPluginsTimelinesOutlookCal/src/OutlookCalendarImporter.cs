@@ -221,15 +221,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         {
           outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
 
-          var ns = Invoke(outlook, "Session", BindingFlags.GetProperty);
-          var root = Invoke(ns, "Folders", BindingFlags.GetProperty);
-
-          var folders = new List<OutlookCalendarFolder>();
-          fill(folders, "", root, 0);
-          Release(ns);
-          Release(root);
-
-          return folders;
+          return GetAllCalendarFolders(outlook);
         }
         finally
         {
@@ -238,6 +230,22 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             Release(outlook);
           }
         }
+      }
+
+      /// <summary>
+      /// Lists the calendar folders of the given Outlook application object.
+      /// </summary>
+      public static List<OutlookCalendarFolder> GetAllCalendarFolders(object outlook)
+      {
+        var ns = Invoke(outlook, "Session", BindingFlags.GetProperty);
+        var root = Invoke(ns, "Folders", BindingFlags.GetProperty);
+
+        var folders = new List<OutlookCalendarFolder>();
+        fill(folders, "", root, 0);
+        Release(ns);
+        Release(root);
+
+        return folders;
       }
 
       /// <summary>

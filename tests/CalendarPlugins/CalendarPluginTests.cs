@@ -192,6 +192,24 @@ namespace CyveTor.Tests.CalendarPlugins
         }
 
         [Fact]
+        public void OutlookFolderListFindsCalendarsBelowCalendarsButSkipsDeepOtherFolders()
+        {
+            var outlook = OutlookWith();
+            var mailbox = outlook.Session.Folders[0];
+            mailbox.Folders[0].Folders.Add(new Outlook.MAPIFolder { Name = "Team", EntryID = "t", DefaultItemType = 1 });
+            var archive = new Outlook.MAPIFolder { Name = "Archive", EntryID = "a" };
+            var old = new Outlook.MAPIFolder { Name = "Old", EntryID = "o" };
+            old.Folders.Add(new Outlook.MAPIFolder { Name = "Hidden", EntryID = "h", DefaultItemType = 1 });
+            archive.Folders.Add(new Outlook.MAPIFolder { Name = "2025", EntryID = "y", DefaultItemType = 1 });
+            archive.Folders.Add(old);
+            mailbox.Folders.Add(archive);
+
+            var folders = OutlookCalendarImporter.GetAllCalendarFolders(outlook);
+
+            Assert.Equal(new[] { @"Mailbox\Calendar=c", @"Mailbox\Calendar\Team=t", @"Mailbox\Archive\2025=y" }, folders.Select(f => f.Name + "=" + f.Id));
+        }
+
+        [Fact]
         public void DayViewLoaderReportsATimelineItCannotReadWithNoResultAndItsError()
         {
             // Outlook cannot be reached here (no running Outlook, and no COM under Mono).
