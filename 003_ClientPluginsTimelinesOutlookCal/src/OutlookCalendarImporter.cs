@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Groups;
+using Activity = Oblatix.CyveTor.Plugins.Activities.Activity;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {

@@ -31,6 +31,8 @@ namespace PluginHost
         private class Snapshot : IGlobalAppSettingsSnapshot
         {
             public string TimelineDataPath { get; set; }
+
+            public T Get<T>(string key) => default(T);
         }
 
         private class Translator : ITranslator
