@@ -48,7 +48,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         }
                         catch (Exception ex)
                         {
-                            Logger.Log(ex);
+                            Logger.Error(ex);
                             // The failed timeline is still reported, with a null result and the
                             // exception, so the caller is never left waiting on it.
                             onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => (DayViewLoadResult)null), ex);
@@ -57,7 +57,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 }
                 catch (Exception e)
                 {
-                    Logger.Log(e);
+                    Logger.Error(e);
                     // Reached only if the enumeration itself fails; every timeline is then
                     // reported as null, including ones already delivered above.
                     onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(t => t, t => (DayViewLoadResult)null), e);
