@@ -9,6 +9,7 @@ using Oblatix.CyveTor.Client.ActivityTimelines;
 using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Common.Servers.Repositories;
 using Oblatix.CyveTor.Plugins;
+using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Ioc;
 using Oblatix.CyveTor.Shared.ObjectBuilding;
@@ -28,13 +29,6 @@ namespace PluginHost
     /// </summary>
     public static class Program
     {
-        private class Snapshot : IGlobalAppSettingsSnapshot
-        {
-            public string TimelineDataPath { get; set; }
-
-            public T Get<T>(string key) => default(T);
-        }
-
         private class Translator : ITranslator
         {
             public string Translate(string key, params object[] args) => key;
@@ -101,10 +95,12 @@ namespace PluginHost
                 return 2;
             }
             var registry = new ServiceRegistry();
+            var settings = new GlobalAppSettings();
+            settings.SetDefaultSource(new MemorySettingsSource(new DynamicSettings().With(nameof(settings.TimelineDataPath), args[1])));
             var services = new object[]
             {
                 registry,
-                new Snapshot { TimelineDataPath = args[1] },
+                settings,
                 new PluginContext { Name = Path.GetFileNameWithoutExtension(args[0]), CommonPluginDataPath = args[1], LocalPluginDataPath = args[1] },
             };
             var pluginType = Assembly.LoadFrom(args[0]).GetTypes().Single(t => t.GetCustomAttribute<PluginAttribute>() != null);
