@@ -37,12 +37,12 @@ namespace CyveTor.Tests.Storage
         private static readonly CancellationToken None = CancellationToken.None;
         private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "storage-" + Guid.NewGuid().ToString("N"));
         private readonly IContainer _container;
-        private readonly Snapshot _snapshot;
+        private readonly GlobalAppSettings _snapshot = new GlobalAppSettings();
 
         public StorageTests()
         {
             var builder = new ContainerBuilder();
-            _snapshot = new Snapshot { TimelineDataPath = _dataPath };
+            _snapshot.SetDefaultSource(new MemorySettingsSource(new Oblatix.CyveTor.Shared.DynamicSettings().With(nameof(_snapshot.TimelineDataPath), _dataPath)));
             builder.RegisterInstance<IGlobalAppSettingsSnapshot>(_snapshot);
             DatabaseServiceProviderAttribute.RegisterServices(builder, typeof(SqliteDocumentDatabaseServiceProvider).Assembly, "SQLite");
             _container = builder.Build();
@@ -53,13 +53,6 @@ namespace CyveTor.Tests.Storage
             _container.Dispose();
             if (Directory.Exists(_dataPath))
                 Directory.Delete(_dataPath, true);
-        }
-
-        private class Snapshot : IGlobalAppSettingsSnapshot
-        {
-            public string TimelineDataPath { get; set; }
-
-            public T Get<T>(string key) => default(T);
         }
 
         public class Item
