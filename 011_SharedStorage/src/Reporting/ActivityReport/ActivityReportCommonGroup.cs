@@ -38,7 +38,7 @@ namespace Shared.Storage.Reporting.ActivityReport
 				       Color     = values[6] as string,
 				       Icon16    = values[7] as byte[],
 				       Icon32    = values[8] as byte[],
-				       IsBillable = values[9] as bool?,
+				       IsBillable = values[9].AsNullableBoolean(),
 			       };
 		}
 	}

@@ -28,7 +28,7 @@ namespace Shared.Storage.Reporting.ActivityReport
 				       Key        = r[3] as string,
 				       Name       = r[4] as string,
 				       Color      = r[5] as string,
-				       IsBillable = r[6] as bool?
+				       IsBillable = r[6].AsNullableBoolean()
 			       };
 		}
 	}

@@ -1,5 +1,4 @@
 using Oblatix.CyveTor.Shared;
-using Shared.Storage.Subscription;
 using Shared.Storage.Teams;
 using Shared.Storage.Timelines;
 

@@ -10,7 +10,6 @@ using Oblatix.CyveTor.Shared.Profiling;
 using Shared.Storage.DocumentCaching;
 using Shared.Storage.DocumentDb;
 using Shared.Storage.Databases;
-using Shared.Storage.Subscription;
 
 namespace Shared.Storage.Reporting.Sql
 {

@@ -35,7 +35,7 @@ namespace Shared.Storage.Reporting.ActivityReport.Sql
                 // same hash twice.
                 foreach (var keyHash in keys.Select(ReportHelper.CreateKeyHash))
                 {
-                    var group = _activityReportCache.GetCommonGroupByKeyHash(keyHash);
+                    var group = _activityReportCache.GetCommonGroupByKey(new ActivityReportCommonKey((byte)groupType, keyHash));
                     if (group == null)
                         notCachedKeyHashes.Add(keyHash);
                     else
@@ -136,7 +136,7 @@ namespace Shared.Storage.Reporting.ActivityReport.Sql
 
             var hourOfDay = returnColumn as QueryTimeColumn.HourOfDay;
             if (hourOfDay != null)
-                return Tuple.Create<string, string>(_activityDatabaseProvider.GetHourOfDayColumnSql(hourOfDay.ShiftDayStart), "Date");
+                return Tuple.Create<string, string>(_activityDatabaseProvider.GetHourOfDayColumnSql(hourOfDay.ShiftDayStart) + " Date", "Date");
 
             var date = returnColumn as QueryTimeColumn.Date;
             if (date != null)
@@ -241,11 +241,10 @@ namespace Shared.Storage.Reporting.ActivityReport.Sql
 
                         using (Profiler.Task("GetTopGroupsSql"))
                         {
-                            // Each batch may return the same commonId again, and the per-batch
-                            // limit applies to each batch separately. The results are only final
-                            // after the merge below.
+                            // Each batch may return the same commonId again, so every batch
+                            // returns all its groups and the top N is taken after the merge below.
                             connection.EnumerateValues(
-                                    _activityDatabaseProvider.GetTopGroupsSql(r, (byte)reportGroupType, maxResultCount, hourQueryByTableWithParameters.Item1, daysOfWeek, hoursOfDay, shiftDayStart),
+                                    _activityDatabaseProvider.GetTopGroupsSql(r, (byte)reportGroupType, null, hourQueryByTableWithParameters.Item1, daysOfWeek, hoursOfDay, shiftDayStart),
                                     hourQueryByTableWithParameters.Item2)
                                 .Each(r2 => totalSecondsByReportIds.Add(new KeyValuePair<int, long>(r2[0].AsInt32(), r2[1].AsInt64())));
                         }
@@ -265,9 +264,7 @@ namespace Shared.Storage.Reporting.ActivityReport.Sql
                     .OrderByDescending(g => g.TotalHours)
                     .ToArray();
 
-                // Top-N is applied again after merging, because each batch kept up to
-                // maxResultCount groups of its own. With 3 batches and a limit of 10, up to 30
-                // rows can arrive here.
+                // Top-N is applied after merging the sums of all batches.
                 if (maxResultCount != null)
                 {
                     group = group

@@ -1,0 +1,8 @@
+using Shared.Storage.Reporting.Generator;
+
+namespace Shared.Storage.Reporting.ActivityReport
+{
+    public class ActivityReportGenerator : IReportGenerator
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using Oblatix.CyveTor.Shared;
+
+namespace Shared.Storage.Reporting.ActivityReport
+{
+	public class TimelineHourDbView
+	{
+		public string TimelinePublishKey { get; }
+
+		public Hour Hour { get; }
+
+		public int TotalSeconds { get; }
+
+		public TimelineHourDbView(string timelinePublishKey, Hour hour, int totalSeconds)
+		{
+			TimelinePublishKey = timelinePublishKey;
+			Hour = hour;
+			TotalSeconds = totalSeconds;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace Shared.Storage.Reporting.ReportQueries
+{
+	public enum TagLabelFilterType
+	{
+	}
+}

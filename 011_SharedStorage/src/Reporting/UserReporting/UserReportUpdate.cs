@@ -1,0 +1,22 @@
+namespace Shared.Storage.Reporting.UserReporting
+{
+    /// <summary>
+    /// One save of the user report; Timestamp is the report's current version, null for a new
+    /// report.
+    /// </summary>
+    public class UserReportUpdate
+    {
+        public RandomSequence Timestamp { get; }
+        public ReportUser[] CreateUsers { get; }
+        public ReportUser[] UpdateUsers { get; }
+        public int[] DeleteUsers { get; }
+
+        public UserReportUpdate(RandomSequence timestamp, ReportUser[] createUsers, ReportUser[] updateUsers, int[] deleteUsers)
+        {
+            Timestamp = timestamp;
+            CreateUsers = createUsers;
+            UpdateUsers = updateUsers;
+            DeleteUsers = deleteUsers;
+        }
+    }
+}
