@@ -82,6 +82,8 @@ namespace StorageExample
             }
 
             public string TimelineDataPath { get; }
+
+            public T Get<T>(string key) => default(T);
         }
     }
 }

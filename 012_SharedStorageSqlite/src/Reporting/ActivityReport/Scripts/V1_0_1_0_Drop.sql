@@ -1,0 +1,2 @@
+drop table if exists [{tablePrefix}GroupHour];
+drop table if exists [{tablePrefix}Activity];

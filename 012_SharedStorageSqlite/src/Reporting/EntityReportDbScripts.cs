@@ -1,0 +1,15 @@
+using Oblatix.CyveTor.Shared;
+
+namespace Shared.Storage.Sqlite.Reporting
+{
+    /// <summary>
+    /// SQL for each entity report version, loaded from embedded resources when the class is first
+    /// used. Table names start with {tablePrefix}.
+    /// </summary>
+    public static class EntityReportDbScripts
+    {
+        public static readonly string V1_0_0_0 = ResourceHelper.GetStringResource(@"Reporting.Scripts.V1_0_0_0.sql");
+        public static readonly string V1_0_0_0_Drop = ResourceHelper.GetStringResource(@"Reporting.Scripts.V1_0_0_0_Drop.sql");
+        public static readonly string V2_0_0_0 = ResourceHelper.GetStringResource(@"Reporting.Scripts.V2_0_0_0.sql");
+    }
+}
