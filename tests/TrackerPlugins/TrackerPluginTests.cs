@@ -16,13 +16,6 @@ namespace CyveTor.Tests.TrackerPlugins
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "tracker-" + Guid.NewGuid().ToString("N"));
 
-        private class Snapshot : IGlobalAppSettingsSnapshot
-        {
-            public string TimelineDataPath { get; set; }
-
-            public T Get<T>(string key) => default(T);
-        }
-
         public void Dispose()
         {
             if (Directory.Exists(root))
@@ -33,7 +26,9 @@ namespace CyveTor.Tests.TrackerPlugins
         {
             var registry = new ServiceRegistry();
             var context = new PluginContext { CommonPluginDataPath = Path.Combine(root, "common"), LocalPluginDataPath = Path.Combine(root, "local") };
-            plugin = new Plugins.CustomTitle.PluginRegistrator(new Snapshot { TimelineDataPath = Path.Combine(root, "old") }, registry, context);
+            var settings = new GlobalAppSettings();
+            settings.SetDefaultSource(new MemorySettingsSource(new Oblatix.CyveTor.Shared.DynamicSettings().With(nameof(settings.TimelineDataPath), Path.Combine(root, "old"))));
+            plugin = new Plugins.CustomTitle.PluginRegistrator(settings, registry, context);
             return registry.GetAll<IDocumentRetreiver>().Single();
         }
 

@@ -1,0 +1,9 @@
+namespace Shared.Storage.TimelineEntities
+{
+	/// <summary>
+	/// Registered by TimelineEntitiesModule; nothing in these sources calls it.
+	/// </summary>
+	public class GroupListReader
+	{
+	}
+}

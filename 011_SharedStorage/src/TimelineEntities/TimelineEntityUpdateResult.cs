@@ -1,0 +1,10 @@
+namespace Shared.Storage.TimelineEntities
+{
+	public enum TimelineEntityUpdateResult
+	{
+		Success,
+		MergeRequired,
+		EntityAlreadyExists,
+		EntityNotFound,
+	}
+}
