@@ -54,9 +54,8 @@ namespace Shared.Storage.Reporting.UserReporting
 
                 var createUsers = users.Where(u => !_reportUserCache.ContainsKey(u.UserId)).Select(CreateReportUser).ToArray();
                 var updateUsers = users.Select(u => new { User = u, ReportUser = _reportUserCache.GetValueOrDefault(u.UserId) }).Where(x => x.ReportUser != null && !object.Equals(x.ReportUser.Timestamp, x.User.Timestamp)).Select(x => CreateReportUser(x.User)).ToArray();
-                // This reads _userCache.Users again rather than the local snapshot, so it can see
-                // a newer list than the one used for creates and updates.
-                var deleteUsers = _reportUserCache.Values.Where(u1 => _userCache.Users.All(u2 => u2.UserId != u1.UserId)).Select(u => u.UserId).ToArray();
+                // Deletes come from the same snapshot as creates and updates.
+                var deleteUsers = _reportUserCache.Values.Where(u1 => users.All(u2 => u2.UserId != u1.UserId)).Select(u => u.UserId).ToArray();
 
                 var update = new UserReportUpdate(_reportTimestamp, createUsers, updateUsers, deleteUsers);
                 try
