@@ -90,6 +90,14 @@ namespace CyveTor.Tests.Reporting
 
                 Assert.Equal(new[] { 1 }, host.Reports.GetActivitiesAsync("p1", new[] { 1, 2, 3 }, None).Result.Select(a => a.ActivityId));
                 Assert.Equal(first.Timestamp, host.Reports.GetReportAsync("p1", None).Result.Timestamp);
+
+                var longer = NewReport("p1", new ReportGroup[0]);
+                longer.ReportUpdate.Timestamp = first.Timestamp;
+                longer.CreateActivities = new ActivityReportActivity[0];
+                longer.UpdateActivities = new[] { Activity(1, 1, Day, Day.AddHours(2)) };
+                host.Reports.UpdateReportAsync(longer, None).Wait();
+                Assert.Equal(Day.AddHours(2), host.Reports.GetActivitiesAsync("p1", new[] { 1 }, None).Result.Single().EndTime.DateTime);
+                Assert.Equal(2L, host.Query("select count(*) from Ar_ActivityByHour where ActivityId = 1")[0][0]);
             }
         }
 
