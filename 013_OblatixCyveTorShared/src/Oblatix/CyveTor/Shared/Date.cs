@@ -18,14 +18,6 @@ namespace Oblatix.CyveTor.Shared
 
         public Date AddDays(int days) => new Date(StartDateTime.AddDays(days));
 
-        public static bool operator <(Date a, Date b) => a.StartDateTime < b.StartDateTime;
-
-        public static bool operator >(Date a, Date b) => a.StartDateTime > b.StartDateTime;
-
-        public static bool operator <=(Date a, Date b) => a.StartDateTime <= b.StartDateTime;
-
-        public static bool operator >=(Date a, Date b) => a.StartDateTime >= b.StartDateTime;
-
         public bool Equals(Date other) => StartDateTime == other.StartDateTime;
 
         public override bool Equals(object obj) => obj is Date other && Equals(other);

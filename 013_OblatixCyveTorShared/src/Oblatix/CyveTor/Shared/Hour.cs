@@ -23,11 +23,6 @@ namespace Oblatix.CyveTor.Shared
             return new Hour(hour.StartDateTime.AddHours(-hours));
         }
 
-        public static Hour operator +(Hour hour, int hours)
-        {
-            return new Hour(hour.StartDateTime.AddHours(hours));
-        }
-
         public bool Equals(Hour other) => StartDateTime == other.StartDateTime;
 
         public override bool Equals(object obj) => obj is Hour other && Equals(other);

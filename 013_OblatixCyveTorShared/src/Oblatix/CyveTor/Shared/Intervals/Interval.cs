@@ -1,18 +1,9 @@
 namespace Oblatix.CyveTor.Shared.Intervals
 {
     /// <summary>
-    /// A range of values, both ends included.
+    /// A range of values; the sources name it only as a type.
     /// </summary>
     public class Interval<T>
     {
-        public T From { get; }
-
-        public T To { get; }
-
-        public Interval(T from, T to)
-        {
-            From = from;
-            To = to;
-        }
     }
 }
