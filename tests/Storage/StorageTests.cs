@@ -141,7 +141,7 @@ namespace CyveTor.Tests.Storage
         public void L2_ADatabaseIsCreatedAtTheNewestVersionAndAnOlderOneIsUpgradedInOrder()
         {
             var updater = _container.Resolve<DatabaseUpdater>();
-            var document = _container.Resolve<IEnumerable<DatabaseUpdaterRegistration>>().Single(r => r.Name == "Document");
+            var document = _container.Resolve<IEnumerable<DatabaseUpdaterRegistration>>().Single(r => r.Name == "Document" && r.ConnectionInfo.ConnectionString == Core.ConnectionString);
 
             // Leave the core database at 1.0.1.0, with a document stored before keys were filled.
             updater.Update(new DatabaseUpdaterRegistration("Document", Core, document.Updaters.Take(2).ToArray()));
@@ -169,7 +169,7 @@ namespace CyveTor.Tests.Storage
         public void L2_ADatabaseNewerThanTheProgramIsRefused()
         {
             var updater = _container.Resolve<DatabaseUpdater>();
-            var document = _container.Resolve<IEnumerable<DatabaseUpdaterRegistration>>().Single(r => r.Name == "Document");
+            var document = _container.Resolve<IEnumerable<DatabaseUpdaterRegistration>>().Single(r => r.Name == "Document" && r.ConnectionInfo.ConnectionString == Core.ConnectionString);
             updater.Update(document);
 
             var ex = Assert.Throws<InvalidOperationException>(() =>

@@ -63,8 +63,7 @@ namespace Shared.Storage.TimelineEntities
 					cancellationToken)
 				.ConfigureAwait(false);
 
-			// A null report also fails here, because its null position never equals a non-null
-			// last change id.
+			// A null report fails here unless the timeline has no changes yet.
 			if (!Equals(activityReport?.SubscriptionPosition, timeline.GetLastChangeId()))
 			{
 				throw new InvalidOperationException(
@@ -75,9 +74,9 @@ namespace Shared.Storage.TimelineEntities
 
 			// Ids are handed out lazily from the timeline's current last values. For example, with
 			// last entity id 10, two calls return 11 and 12. Nothing is reserved until the changes
-			// are written.
+			// are written. A timeline with no changes starts at the first position.
 			var changeId = timeline.GetLastChangeId();
-			RandomSequence GetNextChangeId() => changeId = changeId.Next();
+			RandomSequence GetNextChangeId() => changeId = changeId?.Next() ?? RandomSequence.Create();
 
 			var entityId = timeline.EntityId;
 			int GetNextEntityId() => ++entityId;
@@ -165,7 +164,7 @@ namespace Shared.Storage.TimelineEntities
 				return null;
 			}
 
-			string keyFieldName = timeline.Schema.EntityTypes[change.EntityType].KeyFieldName;
+			string keyFieldName = timeline.Schema.Entities[change.EntityType].KeyPropertyName;
 			if (keyFieldName == null)
 			{
 				return null;
@@ -198,7 +197,7 @@ namespace Shared.Storage.TimelineEntities
 			}
 
 			RandomSequence[] entityChangeIds;
-			if (entityType == Schema.EntityTypes.Folder)
+			if (entityType == EntityTypes.Folder)
 			{
 				entityChangeIds = (await _activityReportDatabase.EntityReportDatabase
 					.GetFoldersAsync(timeline.PublishKey, entityIds, cancellationToken)
@@ -206,7 +205,7 @@ namespace Shared.Storage.TimelineEntities
 					.Select(f => f.CurrentChangeId)
 					.ToArray();
 			}
-			else if (entityType == Schema.EntityTypes.Group)
+			else if (entityType == EntityTypes.Group)
 			{
 				entityChangeIds = (await _activityReportDatabase.EntityReportDatabase
 					.GetGroupsAsync(timeline.PublishKey, entityIds, cancellationToken)
@@ -214,7 +213,7 @@ namespace Shared.Storage.TimelineEntities
 					.Select(f => f.CurrentChangeId)
 					.ToArray();
 			}
-			else if (entityType == Schema.EntityTypes.GroupList)
+			else if (entityType == EntityTypes.GroupList)
 			{
 				entityChangeIds = (await _activityReportDatabase.EntityReportDatabase
 					.GetGroupListsAsync(timeline.PublishKey, entityIds, cancellationToken)
@@ -222,7 +221,7 @@ namespace Shared.Storage.TimelineEntities
 					.Select(gl => gl.CurrentChangeId)
 					.ToArray();
 			}
-			else if (entityType == Schema.EntityTypes.Activity)
+			else if (entityType == EntityTypes.Activity)
 			{
 				entityChangeIds = (await _activityReportDatabase
 					.GetActivitiesAsync(timeline.PublishKey, entityIds, cancellationToken)
@@ -251,18 +250,18 @@ namespace Shared.Storage.TimelineEntities
 			}
 
 			RandomSequence[] entityChangeIds;
-			if (entityType == Schema.EntityTypes.Folder)
+			if (entityType == EntityTypes.Folder)
 			{
-				// Folders are loaded in full and filtered by name here, while groups and group
+				// Folders are loaded in full and filtered by key here, while groups and group
 				// lists are filtered by key in the database.
 				entityChangeIds = (await _activityReportDatabase.EntityReportDatabase
 					.GetFoldersAsync(timeline.PublishKey, null, cancellationToken)
 					.ConfigureAwait(false))
-					.Where(f => entityKeys.Contains(f.Name))
+					.Where(f => entityKeys.Contains(f.Key))
 					.Select(f => f.CurrentChangeId)
 					.ToArray();
 			}
-			else if (entityType == Schema.EntityTypes.Group)
+			else if (entityType == EntityTypes.Group)
 			{
 				entityChangeIds = (await _activityReportDatabase.EntityReportDatabase
 					.GetGroupsAsync(timeline.PublishKey, entityKeys, cancellationToken)
@@ -270,7 +269,7 @@ namespace Shared.Storage.TimelineEntities
 					.Select(f => f.CurrentChangeId)
 					.ToArray();
 			}
-			else if (entityType == Schema.EntityTypes.GroupList)
+			else if (entityType == EntityTypes.GroupList)
 			{
 				entityChangeIds = (await _activityReportDatabase.EntityReportDatabase
 					.GetGroupListsAsync(timeline.PublishKey, entityKeys, cancellationToken)
