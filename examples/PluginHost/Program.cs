@@ -9,6 +9,7 @@ using Oblatix.CyveTor.Client.ActivityTimelines;
 using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Common.Servers.Repositories;
 using Oblatix.CyveTor.Plugins;
+using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Ioc;
 using Oblatix.CyveTor.Shared.ObjectBuilding;
@@ -24,16 +25,10 @@ namespace PluginHost
     /// For a calendar plug-in it registers the plug-in, creates a timeline of its type with the given settings, and
     /// prints the activities the registered fetcher returns for the days from first-day to last-day.
     /// Usage: PluginHost calendar plugin.dll data-folder first-day last-day [setting=value ...]
+    /// A password setting is stored encrypted, as the client stores it: PluginHost encrypt password
     /// </summary>
     public static class Program
     {
-        private class Snapshot : IGlobalAppSettingsSnapshot
-        {
-            public string TimelineDataPath { get; set; }
-
-            public T Get<T>(string key) => default(T);
-        }
-
         private class Translator : ITranslator
         {
             public string Translate(string key, params object[] args) => key;
@@ -88,6 +83,11 @@ namespace PluginHost
         {
             if (args.Length >= 5 && args[0] == "calendar")
                 return RunCalendar(args);
+            if (args.Length == 2 && args[0] == "encrypt")
+            {
+                Console.WriteLine(new PasswordEncryptor().Encrypt(args[1]));
+                return 0;
+            }
             if (args.Length != 4)
             {
                 Console.Error.WriteLine("usage: PluginHost plugin.dll data-folder process-name window-title\n" +
@@ -95,10 +95,12 @@ namespace PluginHost
                 return 2;
             }
             var registry = new ServiceRegistry();
+            var settings = new GlobalAppSettings();
+            settings.SetDefaultSource(new MemorySettingsSource(new DynamicSettings().With(nameof(settings.TimelineDataPath), args[1])));
             var services = new object[]
             {
                 registry,
-                new Snapshot { TimelineDataPath = args[1] },
+                settings,
                 new PluginContext { Name = Path.GetFileNameWithoutExtension(args[0]), CommonPluginDataPath = args[1], LocalPluginDataPath = args[1] },
             };
             var pluginType = Assembly.LoadFrom(args[0]).GetTypes().Single(t => t.GetCustomAttribute<PluginAttribute>() != null);

@@ -28,7 +28,9 @@ namespace StorageExample
             }
 
             var builder = new ContainerBuilder();
-            builder.RegisterInstance<IGlobalAppSettingsSnapshot>(new DataFolderSettings(args[0]));
+            var settings = new GlobalAppSettings();
+            settings.SetDefaultSource(new MemorySettingsSource(new Oblatix.CyveTor.Shared.DynamicSettings().With(nameof(settings.TimelineDataPath), args[0])));
+            builder.RegisterInstance<IGlobalAppSettingsSnapshot>(settings);
             DatabaseServiceProviderAttribute.RegisterServices(builder, typeof(SqliteDocumentDatabaseServiceProvider).Assembly, "SQLite");
 
             using (var container = builder.Build())
@@ -69,21 +71,6 @@ namespace StorageExample
             public string Text { get; set; }
 
             public string Timestamp { get; set; }
-        }
-
-        /// <summary>
-        /// The settings the storage reads: only the data folder.
-        /// </summary>
-        private class DataFolderSettings : IGlobalAppSettingsSnapshot
-        {
-            public DataFolderSettings(string timelineDataPath)
-            {
-                TimelineDataPath = timelineDataPath;
-            }
-
-            public string TimelineDataPath { get; }
-
-            public T Get<T>(string key) => default(T);
         }
     }
 }

@@ -119,12 +119,19 @@ namespace CyveTor.Tests.Server
             settingsServer.Id = "server-1";
             var timeline = new SettingsServerTimeline {TimelineKey = "documents-a", SchemaName = ChangeLogSchemas.Document.Type.Name};
 
+            settingsServer.Timelines = new[] {timeline};
+            // Saved as the server setting, where the program reads its server from.
+            var settings = deviceA.Resolve<GlobalAppSettings>();
+            settings.AddSource(new MemorySettingsSource(new DynamicSettings().With(SettingsServerExtensions.ServerSettingKey, settingsServer)));
+            var remote = deviceA.Resolve<TimelineSynchronizationFactory>().CreateRemote(settingsServer, timeline);
+
             // Without a licence the service synchronizes nothing; it is one instance for the container.
             Assert.False(License.Current.SupportsAllFeatures());
             var synchronizationService = deviceA.Resolve<ServerSynchronizationService>();
             Assert.Same(synchronizationService, deviceA.Resolve<ServerSynchronizationService>());
-            await synchronizationService.SynchronizeAsync(() => settingsServer);
+            await synchronizationService.SynchronizeAsync(() => settings.GetSnapshot().GetServer());
             Assert.True(await synchronizationService.WaitForSynchronizationToCompleteAsync(TimeSpan.FromSeconds(5), None));
+            Assert.Null(await remote.GetTimelineStateAsync("documents-a", None));
 
             // Device A writes its timeline as the program does, then pushes it.
             var first = RandomSequence.Create();
@@ -134,7 +141,6 @@ namespace CyveTor.Tests.Server
                 changes, null, null, false, None);
             await SynchronizeAsync(deviceA, settingsServer, timeline, TimelineSynchronizationDirection.PushOnly);
 
-            var remote = deviceA.Resolve<TimelineSynchronizationFactory>().CreateRemote(settingsServer, timeline);
             Assert.Equal(changes[1].ChangeId, (await remote.GetTimelineStateAsync("documents-a", None)).LastChangeId);
 
             // Device B, another environment, pulls it into a replica.
@@ -192,6 +198,7 @@ namespace CyveTor.Tests.Server
             var database = device.Resolve<ITagCombinationListDatabase>();
             var saved = await database.SaveTagCombinationListAsync(new TagCombinationList
             {
+                TagCombinationListId = 1,
                 TagCombinations = new[] {new TagCombination {Tags = new[] {"client", "meeting"}, Notes = "weekly"}}
             }, None);
 
