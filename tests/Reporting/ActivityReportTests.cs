@@ -20,7 +20,7 @@ namespace CyveTor.Tests.Reporting
         private static readonly ReportGroupType Type1 = (ReportGroupType)1;
 
         [Fact]
-        public void Saved_activities_give_times_totals_and_top_groups_split_at_hours_and_midnight()
+        public void SavedActivitiesGiveTimesTotalsAndTopGroupsSplitAtHoursAndMidnight()
         {
             using (var host = new ReportingHost())
             {
@@ -52,7 +52,7 @@ namespace CyveTor.Tests.Reporting
         }
 
         [Fact]
-        public void Top_groups_and_times_sum_all_batches_of_more_than_100_timelines()
+        public void TopGroupsAndTimesSumAllBatchesOfMoreThan100Timelines()
         {
             using (var host = new ReportingHost())
             {
@@ -73,7 +73,7 @@ namespace CyveTor.Tests.Reporting
         }
 
         [Fact]
-        public void A_save_on_a_stale_report_or_a_missing_activity_is_refused_and_changes_nothing()
+        public void ASaveOnAStaleReportOrAMissingActivityIsRefusedAndChangesNothing()
         {
             using (var host = new ReportingHost())
             {
@@ -102,7 +102,7 @@ namespace CyveTor.Tests.Reporting
         }
 
         [Fact]
-        public void Upgrade_to_2_4_fills_the_hours_of_existing_activities()
+        public void UpgradeTo24FillsTheHoursOfExistingActivities()
         {
             var dataPath = NewDataPath();
             using (var host = new ReportingHost(dataPath))

@@ -16,7 +16,7 @@ namespace CyveTor.Tests.Reporting
         private static readonly CancellationToken None = CancellationToken.None;
 
         [Fact]
-        public void Categories_are_saved_updated_and_a_stale_save_is_refused()
+        public void CategoriesAreSavedUpdatedAndAStaleSaveIsRefused()
         {
             using (var host = new ReportingHost())
             {
@@ -40,7 +40,7 @@ namespace CyveTor.Tests.Reporting
         }
 
         [Fact]
-        public void The_user_report_follows_the_user_cache()
+        public void TheUserReportFollowsTheUserCache()
         {
             using (var host = new ReportingHost())
             {

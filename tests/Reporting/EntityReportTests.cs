@@ -13,7 +13,7 @@ namespace CyveTor.Tests.Reporting
         private static readonly CancellationToken None = CancellationToken.None;
 
         [Fact]
-        public void Saved_entities_are_read_back_and_a_deleted_report_is_collected()
+        public void SavedEntitiesAreReadBackAndADeletedReportIsCollected()
         {
             using (var host = new ReportingHost())
             {

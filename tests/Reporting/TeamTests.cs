@@ -22,7 +22,7 @@ namespace CyveTor.Tests.Reporting
         }
 
         [Fact]
-        public void Teams_are_saved_read_and_deleted_and_a_stale_save_is_refused()
+        public void TeamsAreSavedReadAndDeletedAndAStaleSaveIsRefused()
         {
             using (var host = new ReportingHost())
             {

@@ -24,7 +24,7 @@ namespace CyveTor.Tests.Reporting
                 new ChangeValues(new Dictionary<string, object> { { "Key", key } }), null);
 
         [Fact]
-        public void An_update_waits_for_the_report_then_adds_changes_and_duplicate_keys_are_found()
+        public void AnUpdateWaitsForTheReportThenAddsChangesAndDuplicateKeysAreFound()
         {
             using (var host = new ReportingHost(register: b =>
                    {
