@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
+using Oblatix.CyveTor.Shared.Database;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -19,13 +20,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
     {
       using (IDisposable disposable = (IDisposable) MutexHelper.CreateGlobalMutex((string) null, null))
       {
-        using (SqlCeConnection connection = Connections.GetConnection(this, cancelToken))
+        using (SqlCeConnection connection = OpenConnection(cancelToken))
         {
           cancelToken.ThrowIfCancellationRequested();
           // The row mapping below reads by position, so folderNames must list the id, parent id,
           // name and a date column in that order. An empty list yields a query with no columns.
           string query = "SELECT " + string.Join(", ", ((IEnumerable<string>) folderNames).Select<string, string>((Func<string, string>) (column => "f." + column))) + " From Folder f ORDER BY FolderId";
-          foreach (object[] objArray in QueryHelper.ExecuteQuery(connection, query))
+          foreach (object[] objArray in connection.Query(query))
           {
             cancelToken.ThrowIfCancellationRequested();
             // A direct cast throws if the first column is DBNull; the "as" casts below turn DBNull
@@ -46,11 +47,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
     {
       using (IDisposable disposable = (IDisposable) MutexHelper.CreateGlobalMutex((string) null, null))
       {
-        using (SqlCeConnection connection = Connections.GetConnection(this, cancelToken))
+        using (SqlCeConnection connection = OpenConnection(cancelToken))
         {
           cancelToken.ThrowIfCancellationRequested();
           string query = "SELECT " + string.Join<int>(", ", (IEnumerable<int>) groupIds) + " From ActiveGroup ag";
-          foreach (object[] objArray in QueryHelper.ExecuteQuery(connection, query))
+          foreach (object[] objArray in connection.Query(query))
           {
             // Checked per row so cancellation stops mid-read; the finally blocks still release the
             // connection and mutex.
@@ -77,13 +78,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
     {
       using (IDisposable disposable = (IDisposable) MutexHelper.CreateGlobalMutex((string) null, null))
       {
-        using (SqlCeConnection connection = Connections.GetConnection(this, cancelToken))
+        using (SqlCeConnection connection = OpenConnection(cancelToken))
         {
           cancelToken.ThrowIfCancellationRequested();
           // The caller's names must give at least ten columns in the order the indexes below
           // expect: id, parent, name, two time spans, flag, two dates and two durations.
           string query = "SELECT " + string.Join(", ", ((IEnumerable<string>) groupNames).Select<string, string>((Func<string, string>) (name => "ag." + name))) + " From ActiveGroup ag";
-          foreach (object[] objArray in QueryHelper.ExecuteQuery(connection, query))
+          foreach (object[] objArray in connection.Query(query))
           {
             cancelToken.ThrowIfCancellationRequested();
             long num1 = (long) objArray[0];

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Oblatix.CyveTor.Shared.Database;
 using Shared.Storage;
 using Shared.Storage.Sqlite;
 

@@ -7,6 +7,7 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
 using Newtonsoft.Json;
 using System.Data.SqlServerCe;
+using Oblatix.CyveTor.Shared.Database;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -45,7 +46,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				// The enumerable hands itself out only once, and only on the thread that created
 				// it. Every other call gets a fresh copy sharing Owner, so two foreach loops never
 				// share state.
-				if (state == -2 && initialThreadId == ThreadIdProvider.dpn())
+				if (state == -2 && initialThreadId == Environment.CurrentManagedThreadId)
 				{
 					state = 0;
 					result = this;
@@ -72,7 +73,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				state = -1;
 				if (disposable != null)
 				{
-					DisposeHelper.dqh(disposable);
+					disposable.Dispose();
 				}
 			}
 
@@ -81,7 +82,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				state = -3;
 				if (connection != null)
 				{
-					DisposeHelper.dqh(connection);
+					connection.Dispose();
 				}
 			}
 
@@ -90,7 +91,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				state = -4;
 				if (rowReader != null)
 				{
-					DisposeHelper.dqh(rowReader);
+					rowReader.Dispose();
 				}
 			}
 		}
@@ -130,7 +131,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 			public SourceTagInstanceCacheEnumerator(int initialState)
 			{
 				state = initialState;
-				threadId = ThreadIdProvider.dpn();
+				threadId = Environment.CurrentManagedThreadId;
 			}
 
 			[DebuggerHidden]
@@ -197,15 +198,15 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 						// State is advanced before each acquisition. If the acquisition throws,
 						// Dispose then releases exactly what is already held.
 						state = -1;
-						disposable = CommandFactory.dul(StringTable.das(2712), null);
+						disposable = CommandFactory.Create(StringTable.das(2712), null);
 						state = -3;
-						connection = Holder481.gne(Reader, cancelToken);
+						connection = Reader.OpenConnection(cancelToken);
 						state = -4;
 						// Cancellation is checked after the connection opens and before the query
 						// runs, so a cancelled migration issues no query.
-						CancellationHelper.dpv(ref cancelToken);
+						cancelToken.ThrowIfCancellationRequested();
 						string sql = StringTable.das(2867);
-						rowReader = Holder510.gpk(Holder509.gpi(connection, sql, Array.Empty<KeyValuePair<string, object>>()));
+						rowReader = connection.Query(sql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
 						state = -5;
 						break;
 					case 1:
@@ -214,13 +215,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 					default:
 						return false;
 					}
-					if (EnumeratorExtensions.dxr(rowReader))
+					if (rowReader.MoveNext())
 					{
-						object[] row = Holder511.gpm(rowReader);
+						object[] row = rowReader.Current;
 						// Deserialization uses the shared JSON settings. A malformed row throws,
 						// the catch disposes everything, and enumeration stops without skipping
 						// the row.
-						SourceTagSourceInstanceCacheDocument document = JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>(ExceptionDescriber.dkb(row[0]), JsonSettingsProvider.dqz());
+						SourceTagSourceInstanceCacheDocument document = JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>(ExceptionDescriber.dkb(row[0]), JsonSettingsProvider.GetSettings());
 						SelfReferenceHolder053.gzo(document, Holder512.gpo(row[1]));
 						current = document;
 						// State 1 marks a paused enumerator that still holds the reader,
@@ -277,7 +278,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				SourceTagInstanceCacheEnumerator result;
 				// This is the same single-use rule as the other enumerables: reuse this instance
 				// only before its first enumeration, on its creating thread.
-				if (state == -2 && threadId == ThreadIdProvider.dpn())
+				if (state == -2 && threadId == Environment.CurrentManagedThreadId)
 				{
 					state = 0;
 					result = this;
@@ -302,7 +303,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				state = -1;
 				if (disposable != null)
 				{
-					DisposeHelper.dqh(disposable);
+					disposable.Dispose();
 				}
 			}
 
@@ -311,7 +312,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				state = -3;
 				if (connection != null)
 				{
-					DisposeHelper.dqh(connection);
+					connection.Dispose();
 				}
 			}
 
@@ -320,7 +321,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				state = -4;
 				if (rowReader != null)
 				{
-					DisposeHelper.dqh(rowReader);
+					rowReader.Dispose();
 				}
 			}
 		}
@@ -360,7 +361,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 			public ServerIterator(int initialState)
 			{
 				state = initialState;
-				threadId = ThreadIdProvider.dpn();
+				threadId = Environment.CurrentManagedThreadId;
 			}
 
 			[DebuggerHidden]
@@ -410,15 +411,15 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 					{
 					case 0:
 						state = -1;
-						disposable = CommandFactory.dul(StringTable.das(2582), null);
+						disposable = CommandFactory.Create(StringTable.das(2582), null);
 						state = -3;
-						connection = Holder481.gne(Reader, cancelToken);
+						connection = Reader.OpenConnection(cancelToken);
 						state = -4;
 						// Cancellation is checked after the connection opens and before the query
 						// runs.
-						CancellationHelper.dpv(ref cancelToken);
+						cancelToken.ThrowIfCancellationRequested();
 						string sql = StringTable.das(2742);
-						rowReader = Holder510.gpk(Holder509.gpi(connection, sql, Array.Empty<KeyValuePair<string, object>>()));
+						rowReader = connection.Query(sql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
 						state = -5;
 						break;
 					case 1:
@@ -427,16 +428,16 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 					default:
 						return false;
 					}
-					if (EnumeratorExtensions.dxr(rowReader))
+					if (rowReader.MoveNext())
 					{
-						object[] row = Holder511.gpm(rowReader);
+						object[] row = rowReader.Current;
 						SourceServer server = SelfReferenceHolder059.haa();
 						SelfReferenceHolder060.hac(server, Holder512.gpo(row[0]));
 						// Null database values pass null to the text conversions rather than
 						// failing.
-						SelfReferenceHolder061.hae(server, Holder513.gpq(row[1], null));
-						SelfReferenceHolder062.hag(server, Holder513.gpq(row[2], null));
-						SelfReferenceHolder063.hai(server, Holder513.gpq(row[3], null));
+						SelfReferenceHolder061.hae(server, Convert.ToString(row[1], null));
+						SelfReferenceHolder062.hag(server, Convert.ToString(row[2], null));
+						SelfReferenceHolder063.hai(server, Convert.ToString(row[3], null));
 						SelfReferenceHolder064.hak(server, Holder544.gsa(row[ResourceTables.GetInt(15)]));
 						// The stored integer is cast directly to the enum. A value with no defined
 						// member still converts without error.
@@ -488,7 +489,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 			IEnumerator<SourceServer> IEnumerable<SourceServer>.GetEnumerator()
 			{
 				ServerIterator result;
-				if (state == -2 && threadId == ThreadIdProvider.dpn())
+				if (state == -2 && threadId == Environment.CurrentManagedThreadId)
 				{
 					state = 0;
 					result = this;
@@ -513,7 +514,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				state = -1;
 				if (disposable != null)
 				{
-					DisposeHelper.dqh(disposable);
+					disposable.Dispose();
 				}
 			}
 
@@ -522,7 +523,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				state = -3;
 				if (connection != null)
 				{
-					DisposeHelper.dqh(connection);
+					connection.Dispose();
 				}
 			}
 
@@ -531,7 +532,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				state = -4;
 				if (rowReader != null)
 				{
-					DisposeHelper.dqh(rowReader);
+					rowReader.Dispose();
 				}
 			}
 		}
@@ -566,7 +567,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 			public SourceServerDocumentEnumerator(int initialState)
 			{
 				state = initialState;
-				threadId = ThreadIdProvider.dpn();
+				threadId = Environment.CurrentManagedThreadId;
 			}
 		}
 

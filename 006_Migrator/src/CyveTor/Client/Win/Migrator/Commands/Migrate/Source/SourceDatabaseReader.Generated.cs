@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
 using Newtonsoft.Json;
+using Oblatix.CyveTor.Shared.Database;
 using Shared.Storage;
 using Shared.Storage.Sqlite;
 
@@ -22,7 +23,7 @@ using (CommandFactory.Create(StringTable.das(2320), null))
 // each row.
 cancellationToken.ThrowIfCancellationRequested();
 string sql = "SELECT * FROM FreshBooksDailyTimeEntryPerProjectDocument";
-using (var connection = _ConnectSourceDB(cancellationToken))
+using (var connection = OpenConnection(cancellationToken))
 using (var rowEnumerator = connection.Query(sql).GetEnumerator())
 while (rowEnumerator.MoveNext())
 {
