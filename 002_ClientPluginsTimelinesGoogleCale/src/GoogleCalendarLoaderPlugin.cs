@@ -34,9 +34,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 		{
 			// Importer and service are registered before the timeline and source types so the
 			// objects built after them can be resolved.
+			serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
 			GoogleCalendarService googleCalendarService = new GoogleCalendarService(pluginContext.LocalPluginDataPath);
 			serviceRegistry.RegisterInstance(googleCalendarService);
-			serviceRegistry.RegisterInstance(new GoogleCalendarImporter(googleCalendarService));
 
 			var timelineType = new TimelineType(
 				pluginContext,

@@ -50,7 +50,8 @@ namespace PluginHost
         {
             var timelineTypes = new TimelineTypeRegistry();
             var sourceTypes = new SourceTypeRegistry();
-            var locator = new ServiceLocator { Registry = new ServiceRegistry() };
+            var locator = new ServiceLocator();
+            locator.Registry = new ServiceRegistry(new ObjectBuilder(locator).Build);
             locator.Services = new object[]
             {
                 locator, new ObjectBuilder(locator), locator.Registry, timelineTypes, sourceTypes, new Translator(), new PasswordEncryptor(),

@@ -31,11 +31,12 @@ namespace CyveTor.Tests.CalendarPlugins
     {
         public readonly TimelineTypeRegistry Timelines = new TimelineTypeRegistry();
         public readonly SourceTypeRegistry Sources = new SourceTypeRegistry();
-        private readonly ServiceRegistry registry = new ServiceRegistry();
+        private readonly ServiceRegistry registry;
         private readonly object[] services;
 
         public CalendarHost(Type pluginType, string dataPath)
         {
+            registry = new ServiceRegistry(new ObjectBuilder(this).Build);
             services = new object[]
             {
                 this, new ObjectBuilder(this), registry, Timelines, Sources, new PasswordEncryptor(),

@@ -6,5 +6,7 @@ namespace Oblatix.CyveTor.Shared.Plugins
     public interface IServiceRegistry
     {
         void RegisterInstance<T>(T instance) where T : class;
+
+        void RegisterInstance<T>() where T : class;
     }
 }
