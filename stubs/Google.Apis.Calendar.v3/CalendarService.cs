@@ -36,7 +36,9 @@ namespace Google.Apis.Calendar.v3
             var path = Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_SERVER");
             if (string.IsNullOrEmpty(path))
                 throw new InvalidOperationException("GOOGLE_CALENDAR_SERVER names no calendar server replacement.");
-            var data = JsonConvert.DeserializeObject<ServerData>(File.ReadAllText(path));
+            // As the client library does, every dateTime arrives as local time, whatever its offset or "Z".
+            var data = JsonConvert.DeserializeObject<ServerData>(File.ReadAllText(path),
+                new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Local });
             Colors = new ColorsResource(data.Colors);
             CalendarList = new CalendarListResource(data.CalendarList);
             Events = new EventsResource(data.Events ?? new Dictionary<string, Events>());

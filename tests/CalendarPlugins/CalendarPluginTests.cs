@@ -86,9 +86,7 @@ namespace CyveTor.Tests.CalendarPlugins
       { ""id"": ""a"", ""summary"": ""Offsite"", ""start"": { ""date"": ""2026-12-15"" }, ""end"": { ""date"": ""2026-12-16"" } } ] },
     ""h"": { ""items"": [ { ""id"": ""d"", ""summary"": ""Dentist"", ""start"": { ""dateTime"": ""2026-12-14T17:00:00"" }, ""end"": { ""dateTime"": ""2026-12-14T18:00:00"" } } ] } } }");
             Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_SERVER", Path.Combine(folder, "server.json"));
-            // What a finished browser sign-in leaves in the plug-in's folder for the timeline's key.
-            File.WriteAllText(Path.Combine(folder, "Google.Apis.Auth.OAuth2.Responses.TokenResponse-key1"),
-                "{\"access_token\":\"t\",\"token_type\":\"Bearer\",\"expires_in\":3600,\"refresh_token\":\"r\",\"IssuedUtc\":\"" + DateTime.UtcNow.ToString("o") + "\"}");
+            SignInToGoogle();
 
             var host = new CalendarHost(typeof(GoogleCalendarLoaderPlugin), folder);
             var timeline = (GoogleCalendarTimeline)host.Timelines.Create(GoogleCalendarLoaderPlugin.TimelineTypeName, "Google");
@@ -106,6 +104,38 @@ namespace CyveTor.Tests.CalendarPlugins
                 "14 23:00-15 00:00 Night [Work (w)]",
             }, activities.Select(Text));
             Assert.Equal("Ops" + Environment.NewLine + "Location: Lab", activities[1].GetDescription());
+        }
+
+        /// <summary>What a finished browser sign-in leaves in the plug-in's folder for the timeline's key.</summary>
+        private void SignInToGoogle()
+        {
+            File.WriteAllText(Path.Combine(folder, "Google.Apis.Auth.OAuth2.Responses.TokenResponse-key1"),
+                "{\"access_token\":\"t\",\"token_type\":\"Bearer\",\"expires_in\":3600,\"refresh_token\":\"r\",\"IssuedUtc\":\"" + DateTime.UtcNow.ToString("o") + "\"}");
+        }
+
+        [Fact]
+        public void GoogleEventGivenInUtcIsPrintedInLocalTimeOutsideUtc()
+        {
+            File.WriteAllText(Path.Combine(folder, "server.json"), @"{ ""colors"": { ""calendar"": { ""1"": { ""background"": ""#ac725e"" } }, ""event"": {} },
+  ""calendarList"": { ""items"": [ { ""id"": ""w"", ""summary"": ""Work"", ""colorId"": ""1"" } ] },
+  ""events"": { ""w"": { ""items"": [ { ""id"": ""z"", ""summary"": ""Late"", ""start"": { ""dateTime"": ""2026-12-14T22:30:00Z"" }, ""end"": { ""dateTime"": ""2026-12-14T22:45:00Z"" } } ] } } }");
+            SignInToGoogle();
+            // The README's Google command, in a zone that is not UTC (UTC+1 in December).
+            var start = new System.Diagnostics.ProcessStartInfo("mono", $"PluginHost.exe calendar ClientPlugins.Timelines.GoogleCalendar.dll \"{folder}\" 2026-12-14 2026-12-14 CalendarKey=key1")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            start.EnvironmentVariables["TZ"] = "Europe/Berlin";
+            start.EnvironmentVariables["GOOGLE_CALENDAR_SERVER"] = Path.Combine(folder, "server.json");
+
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Equal("2026-12-14 23:30 - 23:45  Late  [Work (w)]", output.Trim());
+            }
         }
 
         [Fact]
