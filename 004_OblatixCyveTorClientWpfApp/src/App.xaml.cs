@@ -114,6 +114,9 @@ namespace Oblatix.CyveTor.Client.WpfApp
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            // The settings failed to load: the constructor has shown the error and called Shutdown.
+            if (_cyveTorSettings == null) return;
+
             try
             {
                 StartApplication(e);

@@ -381,18 +381,21 @@ namespace CyveTor.Client
 		}
 
 		/// <summary>
-		/// Called after every add or remove. The count is read without a lock, so it reflects the
-		/// dictionary state at the time of the call.
+		/// Called after every add or remove. The count is read and the event set under one lock, so
+		/// calls for different servers cannot leave the event signalled while a key remains.
 		/// </summary>
 		private void OnUpdatingSynchronizationSharesChanged()
 		{
-			if (_updatingSynchronizationShares.Count > 0)
+			lock (_updatingSynchronizationShares)
 			{
-				_idleSynchronizationStateManualResetEvent.SafeReset();
-			}
-			else
-			{
-				_idleSynchronizationStateManualResetEvent.SafeSet();
+				if (_updatingSynchronizationShares.Count > 0)
+				{
+					_idleSynchronizationStateManualResetEvent.SafeReset();
+				}
+				else
+				{
+					_idleSynchronizationStateManualResetEvent.SafeSet();
+				}
 			}
 		}
 	}
