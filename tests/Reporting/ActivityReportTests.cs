@@ -2,12 +2,20 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Threading;
+using Autofac;
 using Oblatix.CyveTor.Shared;
 using Shared.Storage;
+using Shared.Storage.Databases.Sql;
+using Shared.Storage.DocumentCaching;
+using Shared.Storage.DocumentDb;
 using Shared.Storage.Reporting;
 using Shared.Storage.Reporting.ActivityReport;
 using Shared.Storage.Reporting.CommonQueries;
 using Shared.Storage.Reporting.ReportQueries;
+using Shared.Storage.Reporting.Sql;
+using Shared.Storage.Sqlite.DocumentDb;
+using Shared.Storage.Sqlite.Reporting.ActivityReport;
+using Shared.Storage.Sqlite.Sequences;
 using Xunit;
 using static CyveTor.Tests.Reporting.ReportingHost;
 
@@ -69,6 +77,30 @@ namespace CyveTor.Tests.Reporting
                 var times = host.Reports.GetQueryTimesAsync(keys, null, new Date(Day), new Date(Day), null, null, 0, new QueryTimeColumn.TimelinePublishKey(), None).Result;
                 Assert.Equal(101, times.Select(t => t.TimelinePublishKey).Distinct().Count());
                 Assert.Equal(100 * 6840 + 39600, times.Sum(t => t.TotalSeconds));
+            }
+        }
+
+        [Fact]
+        public void PublishKeysAreLookedUpForTheirOwnReportNameWhenAnotherNameSharesThem()
+        {
+            using (var host = new ReportingHost())
+            {
+                var c = host.Container;
+                var reporting = new SqlReportingDatabase(new SqlDocumentDatabase(c.Resolve<SqliteDocumentDatabaseProvider>(), c.Resolve<SqliteSequence>()),
+                    c.Resolve<IObserver<ReportSaved>>(), c.Resolve<TimestampedDocumentWithAgeCache<SqlReport>>());
+                var database = c.Resolve<ISqlDatabaseProvider>().GetDatabase(c.Resolve<SqliteActivityReportDatabaseProvider>().ConnectionInfo);
+                var ids = new[] { "A", "B" }.Select(name =>
+                {
+                    using (var transaction = database.StartTransactionAsync(None).Result)
+                    {
+                        var report = reporting.UpdateReportAsync(transaction, new RandomSequence(1, 1), Day, "s", name, "p1", "t-p1", null, None).Result;
+                        transaction.Commit();
+                        return report.ReportId;
+                    }
+                }).ToArray();
+
+                using (var connection = database.OpenConnectionAsync(None).Result)
+                    Assert.Equal(new[] { ids[1] }, reporting.GetTimelinePublishKeysByReportIdsAsync(connection, "B", new[] { "p1" }, null, None).Result.Keys);
             }
         }
 

@@ -99,7 +99,7 @@ namespace Shared.Storage.Reporting.Sql
 					//create report
 					var report = new SqlReport
 					{
-						Report = new Report(subscriptionKey, reportName, timelineKey, timelinePublishKey, newSubscriptionPosition, DateTime.UtcNow, null)
+						Report = new Report(subscriptionKey, reportName, timelineKey, timelinePublishKey, newSubscriptionPosition, newUpdatedUtcTime, null)
 					};
 
 					reportBeforeSave = null;
@@ -123,7 +123,7 @@ namespace Shared.Storage.Reporting.Sql
 					var report = new SqlReport
 					{
 							ReportId = reportBeforeSave.ReportId,
-							Report = new Report(subscriptionKey, reportName, timelineKey, timelinePublishKey, newSubscriptionPosition, DateTime.UtcNow, reportBeforeSave.Report.Timestamp)
+							Report = new Report(subscriptionKey, reportName, timelineKey, timelinePublishKey, newSubscriptionPosition, newUpdatedUtcTime, reportBeforeSave.Report.Timestamp)
 					};
 
 					var dbReport = await _documentDatabase.UpdateAsync(transaction, report.CreateDto(), cancellationToken).ConfigureAwait(false);
@@ -155,6 +155,7 @@ namespace Shared.Storage.Reporting.Sql
 
 				var reportDto = report.CreateDto();
 				reportDto.MarkedForDeletion = true;
+				reportDto.UpdatedUtcTime = updatedUtcTime;
 				// Swapping in a random publish key frees the name and publish key pair, so a new
 				// report can be created under it while the marked one waits for deletion.
 				reportDto.TimelinePublishKey = Guid.NewGuid().ToString();
@@ -208,7 +209,7 @@ namespace Shared.Storage.Reporting.Sql
 				var reportByTimelinePublishKey =
 						maxCacheAge != TimeSpan.Zero
 								? _reportCache.GetAllEntries()
-										.Where(t => (maxCacheAge == null || t.Age<= maxCacheAge) && timelinePublishKeyHashSet.Contains(t.Document.Report.TimelinePublishKey))
+										.Where(t => (maxCacheAge == null || t.Age<= maxCacheAge) && t.Document.Report.ReportName == reportName && timelinePublishKeyHashSet.Contains(t.Document.Report.TimelinePublishKey))
 										.ToDictionary(t => t.Document.Report.TimelinePublishKey, t => t.Document)
 								: new Dictionary<string, SqlReport>();
 
