@@ -39,6 +39,7 @@ namespace CyveTor.Tests.Reporting
 
                 var word = host.Reports.GetCommonGroupsAsync(Type1, new[] { "Word" }, None).Result.Single();
                 Assert.True(word.IsBillable);
+                Assert.Equal(new[] { word.CommonId }, host.Reports.GetCommonGroupsAsync(Type1, new[] { "Word", "Word" }, None).Result.Select(g => g.CommonId));
                 var excelId = host.Reports.GetCommonGroupIdsAsync(new[] { new ActivityReportCommonKey(1, ReportHelper.CreateKeyHash("Excel")) }, None).Result.Values.Single();
 
                 var byDay = host.Reports.GetQueryTimesAsync(new[] { "p1" }, null, new Date(Day), new Date(Day.AddDays(1)), null, null, 0,

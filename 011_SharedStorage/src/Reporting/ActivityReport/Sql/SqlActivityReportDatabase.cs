@@ -31,9 +31,8 @@ namespace Shared.Storage.Reporting.ActivityReport.Sql
                 var notCachedKeyHashes = new List<string>();
 
                 var groups = new Dictionary<string, ActivityReportCommonGroup>();
-                // Duplicate keys that are already cached would throw on Add, because they give the
-                // same hash twice.
-                foreach (var keyHash in keys.Select(ReportHelper.CreateKeyHash))
+                // Distinct keeps a key given twice (the same hash twice) from reaching Add twice.
+                foreach (var keyHash in keys.Select(ReportHelper.CreateKeyHash).Distinct())
                 {
                     var group = _activityReportCache.GetCommonGroupByKey(new ActivityReportCommonKey((byte)groupType, keyHash));
                     if (group == null)
