@@ -237,9 +237,9 @@ namespace Plugins.CustomTitle
                 var content = "";
                 if (File.Exists(filePath))
                     content = File.ReadAllText(filePath, Encoding.UTF8);
-                // Only CRLF splits lines on Windows; blank lines vanish, and a file missing or
+                // CRLF and LF both split lines; blank lines vanish, and a file missing or
                 // unreadable yields no rules rather than an error.
-                var lines = content.Split(new[] {Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries);
+                var lines = content.Split(new[] {"\r\n", "\n"}, StringSplitOptions.RemoveEmptyEntries);
 
                 // A line is a rule only if it is not a # comment and has a tab after at least one
                 // character, so the application part is never empty.
