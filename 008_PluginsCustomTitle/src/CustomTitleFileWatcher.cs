@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Shared.Logging;
 using System;
 using System.IO;
 
@@ -55,8 +56,9 @@ namespace Plugins.CustomTitle
 					this.directoryWatcher.Renamed += this.OnRenamed;
 					this.directoryWatcher.EnableRaisingEvents = true;
 				}
-				catch (Exception)
+				catch (Exception e)
 				{
+					Logger.Log(e);
 				}
 			}
 		}
@@ -111,9 +113,10 @@ namespace Plugins.CustomTitle
 				&& File.Exists(Path.Combine(e.FullPath, this.fileName));
 			bool directoryRenamedBack = e.FullPath.Equals(this.directory, StringComparison.OrdinalIgnoreCase)
 				&& File.Exists(Path.Combine(e.FullPath, this.fileName));
-			// A rename of the file itself counts when its old path is the watched path; renaming
-			// another file onto that path does not match here.
-			if (directoryRenamedAway || directoryRenamedBack || e.OldFullPath.Equals(this.path, StringComparison.OrdinalIgnoreCase))
+			// A rename of the file itself counts when its old or new path is the watched path, so
+			// renaming another file onto that path counts too.
+			if (directoryRenamedAway || directoryRenamedBack || e.OldFullPath.Equals(this.path, StringComparison.OrdinalIgnoreCase)
+				|| e.FullPath.Equals(this.path, StringComparison.OrdinalIgnoreCase))
 			{
 				this.OnChanged();
 			}

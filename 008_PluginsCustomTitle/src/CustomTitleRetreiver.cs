@@ -15,12 +15,13 @@ namespace Plugins.CustomTitle
         private readonly string commonRulesDir;
         private readonly string localRulesDir;
         private CustomTitleFileWatcher customRulesFileWatcher;
+        private CustomTitleFileWatcher localRulesFileWatcher;
         private string _commonRulesFilePath;
         private string _localRulesFilePath;
         private CustomTitleRule[] _customRules;
 
         /// <summary>
-        /// First access also starts the file watcher, so reloading only begins once rules are first
+        /// First access also starts the file watchers, so reloading only begins once rules are first
         /// read.
         /// </summary>
         private string commonRulesFilePath
@@ -192,11 +193,14 @@ namespace Plugins.CustomTitle
             try
             {
                 DisposeCustomRulesWatcher();
-                // The watcher is told the common file path only; edits to the local file are not
-                // picked up until a change to the common file clears the cache.
+                // One watcher for the common file and one for the local file; a change to either
+                // clears the cache.
                 customRulesFileWatcher = new CustomTitleFileWatcher(commonRulesFilePath);
                 customRulesFileWatcher.Changed += OnRulesWatcherUpdate;
                 customRulesFileWatcher.Start();
+                localRulesFileWatcher = new CustomTitleFileWatcher(localRulesFilePath);
+                localRulesFileWatcher.Changed += OnRulesWatcherUpdate;
+                localRulesFileWatcher.Start();
             }
             catch (Exception e)
             {
@@ -214,6 +218,13 @@ namespace Plugins.CustomTitle
                 fw.Changed -= OnRulesWatcherUpdate;
                 fw.Dispose();
                 customRulesFileWatcher = null;
+            }
+            var lfw = localRulesFileWatcher;
+            if (lfw != null)
+            {
+                lfw.Changed -= OnRulesWatcherUpdate;
+                lfw.Dispose();
+                localRulesFileWatcher = null;
             }
         }
 
