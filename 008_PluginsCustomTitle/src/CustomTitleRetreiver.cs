@@ -15,12 +15,13 @@ namespace Plugins.CustomTitle
         private readonly string commonRulesDir;
         private readonly string localRulesDir;
         private CustomTitleFileWatcher customRulesFileWatcher;
+        private CustomTitleFileWatcher localRulesFileWatcher;
         private string _commonRulesFilePath;
         private string _localRulesFilePath;
         private CustomTitleRule[] _customRules;
 
         /// <summary>
-        /// First access also starts the file watcher, so reloading only begins once rules are first
+        /// First access also starts the file watchers, so reloading only begins once rules are first
         /// read.
         /// </summary>
         private string commonRulesFilePath
@@ -192,11 +193,14 @@ namespace Plugins.CustomTitle
             try
             {
                 DisposeCustomRulesWatcher();
-                // The watcher is told the common file path only; edits to the local file are not
-                // picked up until a change to the common file clears the cache.
+                // One watcher for the common file and one for the local file; a change to either
+                // clears the cache.
                 customRulesFileWatcher = new CustomTitleFileWatcher(commonRulesFilePath);
                 customRulesFileWatcher.Changed += OnRulesWatcherUpdate;
                 customRulesFileWatcher.Start();
+                localRulesFileWatcher = new CustomTitleFileWatcher(localRulesFilePath);
+                localRulesFileWatcher.Changed += OnRulesWatcherUpdate;
+                localRulesFileWatcher.Start();
             }
             catch (Exception e)
             {
@@ -214,6 +218,13 @@ namespace Plugins.CustomTitle
                 fw.Changed -= OnRulesWatcherUpdate;
                 fw.Dispose();
                 customRulesFileWatcher = null;
+            }
+            var lfw = localRulesFileWatcher;
+            if (lfw != null)
+            {
+                lfw.Changed -= OnRulesWatcherUpdate;
+                lfw.Dispose();
+                localRulesFileWatcher = null;
             }
         }
 
@@ -237,9 +248,9 @@ namespace Plugins.CustomTitle
                 var content = "";
                 if (File.Exists(filePath))
                     content = File.ReadAllText(filePath, Encoding.UTF8);
-                // Only CRLF splits lines on Windows; blank lines vanish, and a file missing or
+                // CRLF and LF both split lines; blank lines vanish, and a file missing or
                 // unreadable yields no rules rather than an error.
-                var lines = content.Split(new[] {Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries);
+                var lines = content.Split(new[] {"\r\n", "\n"}, StringSplitOptions.RemoveEmptyEntries);
 
                 // A line is a rule only if it is not a # comment and has a tab after at least one
                 // character, so the application part is never empty.
