@@ -5,9 +5,11 @@ using System.Linq;
 using System.Threading;
 using ClientPlugins.Timelines.ExchangeCalendar;
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using ClientPlugins.Timelines.OutlookCalendar;
 using Oblatix.CyveTor.Client.ActivityTimelines;
 using Oblatix.CyveTor.Client.Exchange365WebService;
+using Oblatix.CyveTor.Client.Views;
 using Oblatix.CyveTor.Client.Views.DayView;
 using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Common.Servers.Repositories;
@@ -111,6 +113,23 @@ namespace CyveTor.Tests.CalendarPlugins
         {
             File.WriteAllText(Path.Combine(folder, "Google.Apis.Auth.OAuth2.Responses.TokenResponse-key1"),
                 "{\"access_token\":\"t\",\"token_type\":\"Bearer\",\"expires_in\":3600,\"refresh_token\":\"r\",\"IssuedUtc\":\"" + DateTime.UtcNow.ToString("o") + "\"}");
+        }
+
+        [Fact]
+        public void GoogleWizardEditingATimelineShowsAFailedCalendarLoadAsItsError()
+        {
+            // The calendar server cannot be reached: its file is missing.
+            Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_SERVER", Path.Combine(folder, "missing.json"));
+            SignInToGoogle();
+            var host = new CalendarHost(typeof(GoogleCalendarLoaderPlugin), folder);
+            var timeline = (GoogleCalendarTimeline)host.Timelines.Create(GoogleCalendarLoaderPlugin.TimelineTypeName, "Google");
+            timeline.CalendarKey = "key1";
+            var wizard = host.GetInstance<AddGoogleCalendarTimelineViewModel>();
+            wizard.State = new TimelineEditorWizardState { Timeline = timeline };
+
+            wizard.OnViewLoaded(false);
+
+            Assert.IsType<FileNotFoundException>(wizard.Error);
         }
 
         [Fact]

@@ -165,7 +165,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			if (!isNewTimeline)
 			{
 				Title = string.IsNullOrEmpty(State.Timeline.DisplayName) ? LanguageMessages.AddGoogleTimelineDefaultName : State.Timeline.DisplayName;
-				await LoadCalendars();
+				try
+				{
+					await LoadCalendars();
+				}
+				catch (Exception ex)
+				{
+					Error = ex;
+				}
 			}
 			// Going back is allowed only when adding; editing starts on this page.
 			WizardManager.SetCanMoveBack(isNewTimeline);
@@ -179,6 +186,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				ConnectionStatusVisible = true;
 				cancellationTokenSource = new CancellationTokenSource();
 				await AuthorizeUser(cancellationTokenSource.Token);
+				Error = null;
 			}
 			catch (OperationCanceledException)
 			{
@@ -273,8 +281,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			}
 			timeline.DisplayName = string.IsNullOrEmpty(Title) ? LanguageMessages.AddGoogleTimelineDefaultName : Title;
 			timeline.UpdateInterval = TimeSpan.FromMinutes(15);
-			// CalendarList is still null if loading never finished, and Where would then throw.
-			GoogleCalendarListItem[] selectedCalendars = CalendarList.Where(i => i.IsChecked).ToArray();
+			// CalendarList is still null if loading never finished; no list then means no calendar selected.
+			GoogleCalendarListItem[] selectedCalendars = (CalendarList ?? new GoogleCalendarListItem[0]).Where(i => i.IsChecked).ToArray();
 			if (!selectedCalendars.Any())
 			{
 				Error = new Exception("Select at least one calendar.");
