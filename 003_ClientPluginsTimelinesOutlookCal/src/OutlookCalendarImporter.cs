@@ -90,6 +90,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             g.SetColor(OutlookGroups.MapOutlookColorToColor((int)Invoke(category, "Color", BindingFlags.GetProperty)));
             g.SetSourceId(g.GetLabel());
             userGroup.Add(g);
+            Release(category);
           }
           Release(categories);
         }
@@ -202,6 +203,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             Release(o);
             o = Invoke(filtered1, "GetNext", BindingFlags.InvokeMethod, null);
           }
+          Release(filtered1);
           Release(entries);
           Release(folder);
         }

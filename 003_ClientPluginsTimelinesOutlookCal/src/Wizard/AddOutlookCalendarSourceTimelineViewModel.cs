@@ -169,10 +169,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 				return ColorHelper.FromRgb(128, 128, 128);
 
 			// Colors are matched by display name, so an existing calendar keeps its color; a name
-			// not found falls back to gray. SingleOrDefault throws if two saved calendars share a
-			// name, which the catch in SaveTimeline reports as an error.
+			// not found falls back to gray. Of saved calendars sharing a name, the first gives the
+			// color.
 			var selectedCalendar = ((OutlookCalendarTimeline) this.State.Timeline).OutlookCalendars
-					.SingleOrDefault(c => c.Name == calendarName);
+					.FirstOrDefault(c => c.Name == calendarName);
 
 			return selectedCalendar != null ? selectedCalendar.Color : ColorHelper.FromRgb(128, 128, 128);
 		}
@@ -257,10 +257,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard {
 
 		private bool ValidateAndSave() {
 			int interval;
-			// A blank or non-integer interval is reset to "2" before saving, so the int.Parse in
-			// SaveTimeline only sees a parsable value; negative or zero values still pass this
-			// check.
-			if (string.IsNullOrEmpty(this.UpdateInterval) || !int.TryParse(this.UpdateInterval, out interval)) {
+			// A blank, non-integer, zero or negative interval is reset to "2" before saving, so the
+			// int.Parse in SaveTimeline only sees a positive value.
+			if (string.IsNullOrEmpty(this.UpdateInterval) || !int.TryParse(this.UpdateInterval, out interval) || interval <= 0) {
 				this.UpdateInterval = "2";
 			}
 
