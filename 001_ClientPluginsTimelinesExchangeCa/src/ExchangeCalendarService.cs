@@ -9,8 +9,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     public class ExchangeCalendarService
     {
         /// <summary>
-        /// Creates a new client per call and returns at most 1000 calendar items between from and
-        /// to.
+        /// Creates a new client per call, closed (or aborted on failure) before returning, and returns
+        /// at most 1000 calendar items between from and to.
         /// </summary>
         public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
         {
@@ -35,7 +35,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             // Without the Specified flag the serializer omits MaxEntriesReturned and the limit is
             // not sent.
             calendarViewType.MaxEntriesReturnedSpecified = true;
-            return exchangeService.FindCalendarItems(calendarViewType);
+            try
+            {
+                var calendarItems = exchangeService.FindCalendarItems(calendarViewType);
+                exchangeService.Close();
+                return calendarItems;
+            }
+            catch
+            {
+                exchangeService.Abort();
+                throw;
+            }
         }
 
     }
