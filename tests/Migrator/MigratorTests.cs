@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using CyveTor.Client.Win.Migrator;
+using CyveTor.Client.Win.Migrator.Infrastructure;
 using CyveTor.Tests.Migrator.Source;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
@@ -81,6 +82,16 @@ namespace CyveTor.Tests.Migrator
         {
             Assert.Equal(1, Program.RunAsync(new[] { "frobnicate" }, CancellationToken.None).Result);
             Assert.Equal(1, Program.RunAsync(new[] { "migrate", "--source", Path.Combine(folder, "none.sdf"), "--target", folder }, CancellationToken.None).Result);
+        }
+
+        [Fact]
+        public void CopyReadsASourceThatIsHeldOpen()
+        {
+            var source = Path.Combine(folder, "held.sdf");
+            File.WriteAllText(source, "old");
+            using (new FileStream(source, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                FileHelper.CopyAsync(source, Path.Combine(folder, "copy.sdf"), false, null, CancellationToken.None).Wait();
+            Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "copy.sdf")));
         }
 
         private static ChangeDto[] Changes(SqliteConnection connection, string changeLogKey)

@@ -14,7 +14,8 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
             Action<long> progress, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (var source = File.Open(sourceFileName, FileMode.Open))
+            // Opened for reading only, sharing it with any process that holds it open.
+            using (var source = File.Open(sourceFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 // With overwrite false, CreateNew throws if the destination already exists, so an
