@@ -10,7 +10,10 @@ namespace CyveTor.Tests.Migrator.Source
     {
         public static string Script => Path.Combine(Path.GetDirectoryName(typeof(OldDatabase).Assembly.Location), "Migrator", "Source", "OldDatabase.sql");
 
-        public static void Create(string path, string password)
+        /// <summary>
+        /// extraSql runs after the script, e.g. to add the tables that readers of other old schema generations read.
+        /// </summary>
+        public static void Create(string path, string password, string extraSql = "")
         {
             var builder = new SqliteConnectionStringBuilder { DataSource = path, Password = password, Pooling = false };
             using (var connection = new SqliteConnection(builder.ToString()))
@@ -18,7 +21,7 @@ namespace CyveTor.Tests.Migrator.Source
                 connection.Open();
                 using (var command = connection.CreateCommand())
                 {
-                    command.CommandText = File.ReadAllText(Script);
+                    command.CommandText = File.ReadAllText(Script) + extraSql;
                     command.ExecuteNonQuery();
                 }
             }

@@ -13,12 +13,24 @@ namespace CyveTor.Tests.Migrator.Source
         // A quote and a semicolon: the reader's connection string must carry them to the database intact.
         private const string Password = "pa\"ss;word";
         private readonly string path = Path.Combine(Path.GetTempPath(), "old-" + Guid.NewGuid().ToString("N") + ".sdf");
+        // The tables of other old schema generations that the Tag readers read.
+        private const string TagTables = @"
+                CREATE TABLE Tag (Id int, Path nvarchar(200), IdleGapMax int, FolderSampleLength int, State int, Serialized ntext);
+                CREATE TABLE TagTag (TagId int, ChildId int);
+                CREATE TABLE Activity (TagId int, StartTimeStamp datetime, EndTimeStamp datetime, TrackableType int, Revision int);
+                CREATE TABLE TagCategory (TagId int, CategoryId int, [Primary] int, TrackableDate datetime);
+                CREATE TABLE Category (Id int, Name nvarchar(200), TrackableDate datetime);
+                INSERT INTO Tag VALUES (10, 'a', 5, 6, 0, '{""ID"":10}'), (20, 'b', 5, 6, 0, '{""ID"":20}');
+                INSERT INTO TagTag VALUES (1, 10), (5, 10), (3, 20);
+                INSERT INTO Activity VALUES (10, '2020-01-06 09:00:00', '2020-01-06 10:00:00', 1, 1), (10, '2020-01-07 09:00:00', '2020-01-07 09:30:00', 1, 1);
+                INSERT INTO TagCategory VALUES (10, 1, 1, '2020-01-01 00:00:00');
+                INSERT INTO Category VALUES (1, 'Work', '2020-01-01 00:00:00');";
         private readonly SourceDatabaseReader reader;
         private readonly CancellationToken none = CancellationToken.None;
 
         public SourceDatabaseReaderTests()
         {
-            OldDatabase.Create(path, Password);
+            OldDatabase.Create(path, Password, TagTables);
             reader = new SourceDatabaseReader(path, Password);
         }
 
@@ -134,6 +146,22 @@ namespace CyveTor.Tests.Migrator.Source
             var statistics = reader.GetStatistics(none).Single();
             Assert.Equal(("Mine", "100,101", 2, true, true), (statistics.Name, statistics.GroupIds, statistics.Grouping, statistics.DayFirst, statistics.Backwards));
             Assert.Equal(("My group", "Mine"), reader.GetStatisticsGroups(none).Select(x => (x.Name, x.Statistics)).Single());
+        }
+
+        [Fact]
+        public void TagTableReadersReadTheirRows()
+        {
+            // Folders under one parent only; lambdas pair ids of the same folder only.
+            Assert.Equal(new[] { 20 }, reader.GetExternalTimerFolders(none, 3).Select(x => x.Id));
+            Assert.Equal(new[] { new[] { 10, 10 }, new[] { 20 } }, reader.GetLambdas(new[] { 10, 20 }, none));
+            Assert.Equal(new[] { (10, "{\"ID\":10}"), (20, "{\"ID\":20}") }, reader.ReadTagSourceDocuments(none).Select(x => (x.ID, x.Serialized)));
+
+            var statistics = reader.ReadGroupStatistics(none).Single();
+            Assert.Equal(("10", 90.0), (statistics.TagName, Math.Round(statistics.Duration, 3)));
+            var group = reader.ReadGroupStatisticsGroups(none).Single();
+            Assert.Equal(("Work", new DateTime(2020, 1, 6, 10, 0, 0), new DateTime(2020, 1, 7, 9, 30, 0)), (group.CategoryName, group.FirstDate, group.LatestDate));
+            var top = reader.ReadTopStatistics(none).Single();
+            Assert.Equal(("Work", 90.0, new DateTime(2020, 1, 7, 9, 30, 0)), (top.CategoryName, Math.Round(top.Duration, 3), top.LatestDate));
         }
 
         [Fact]

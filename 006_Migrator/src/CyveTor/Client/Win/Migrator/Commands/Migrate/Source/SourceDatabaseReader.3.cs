@@ -14,9 +14,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceFolder> GetExternalTimerFolders(CancellationToken cancellationToken, int parentId)
         {
-            // The parent id is formatted straight into the SQL text; the query has no parameter
-            // placeholder.
-            var query = string.Format(GetExternalTimerFoldersQuery, parentId);
+            // The parent id is bound as @parentId: the folders are its children in TagTag.
+            var query = GetExternalTimerFoldersQuery;
 
             using (CommandFactory.Create("source-read", null))
             using (var conn = OpenConnection(cancellationToken))
@@ -24,7 +23,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 // Checked once before the query runs, then again before every row, so cancellation
                 // stops between folders.
                 cancellationToken.ThrowIfCancellationRequested();
-                using (var reader = conn.Query(query).GetEnumerator())
+                using (var reader = conn.Query(query, new KeyValuePair<string, object>("parentId", parentId)).GetEnumerator())
                 {
                     while (reader.MoveNext())
                     {
@@ -107,12 +106,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
         #region table: Tag
         /// <summary>
-        /// Only rows with State 0 and non-negative IdleGapMax and FolderSampleLength are returned.
+        /// Only the parent's children with State 0 and non-negative IdleGapMax and FolderSampleLength
+        /// are returned.
         /// </summary>
         private const string GetExternalTimerFoldersQuery = @"
             SELECT Id, Path, IdleGapMax, FolderSampleLength
             FROM Tag
             WHERE State = 0 AND IdleGapMax >= 0 AND FolderSampleLength >= 0
+                AND Id IN (SELECT ChildId FROM TagTag WHERE TagId = @parentId)
         ";
 
         private const string GetExternalTimerFoldersQueryForSpecificFolders = @"
@@ -124,24 +125,24 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
         #region table: TagTag
         /// <summary>
-        /// Both subqueries number the same filtered TagTag rows, one ordered by TagId and one by
-        /// ChildId, and are then joined on that number. Row n pairs the n-th smallest TagId with
-        /// the n-th smallest ChildId, not necessarily from the same TagTag row.
+        /// Both subqueries number each folder's TagTag rows, one ordered by TagId and one by
+        /// ChildId, and are then joined on the folder and that number, so a row pairs ids of the
+        /// same folder only.
         /// </summary>
         private const string GetLambdasQuery = @"
             select firstChildId, lastChildId, folder
             from
             (
-	            select TagId as firstChildId, ChildId as folder, row_number() OVER (ORDER BY TagId) -1 as lambdaIndex
+	            select TagId as firstChildId, ChildId as folder, row_number() OVER (PARTITION BY ChildId ORDER BY TagId) -1 as lambdaIndex
 	            from TagTag
 	            where ChildId in ({0})
             ) a
             inner join
             (
-	            select ChildId as lastChildId, row_number() OVER (ORDER BY ChildId) -1 as lambdaIndex
+	            select ChildId as lastChildId, row_number() OVER (PARTITION BY ChildId ORDER BY ChildId) -1 as lambdaIndex
 	            from TagTag
 	            where ChildId in ({0})
-            ) b on a.lambdaIndex = b.lambdaIndex
+            ) b on a.folder = b.lastChildId and a.lambdaIndex = b.lambdaIndex
         ";
         #endregion table: TagTag
     }

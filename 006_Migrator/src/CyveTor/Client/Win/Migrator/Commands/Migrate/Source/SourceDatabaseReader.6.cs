@@ -19,13 +19,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             // 0.5-day span gives 720. Category is empty when the tag has no category or the link
             // is not primary.
             string sql = @"
-                SELECT Tag, Category, SUM(duration) AS Duration, MAX(EndTimeStamp) as LatestDate
+                SELECT Tag, Category, SUM(duration) AS Duration, MAX(EndTimeStamp) as LatestDate, MIN(FirstTimeStamp) as FirstDate
                 FROM 
                     (
                         SELECT 
                             t.Id AS Tag
-                            , CASE WHEN c.Name IS NULL THEN '' ELSE CASE WHEN tc.Primary = 1 THEN c.Name ELSE '' END END AS Category
-                            , case when TrackableType in (1, 2, 3) then ta.EndTimeStamp else ta.StartTimeStamp end as 'EndTimeStamp' -- todo
+                            , CASE WHEN c.Name IS NULL THEN '' ELSE CASE WHEN tc.[Primary] = 1 THEN c.Name ELSE '' END END AS Category
+                            , MAX(case when TrackableType in (1, 2, 3) then ta.EndTimeStamp else ta.StartTimeStamp end) as 'EndTimeStamp' -- todo
+                            , MIN(case when TrackableType in (1, 2, 3) then ta.EndTimeStamp else ta.StartTimeStamp end) as 'FirstTimeStamp'
                             , SUM((julianday(datetime(EndTimeStamp))-julianday(datetime(StartTimeStamp)))*1440.0) AS Duration
                         FROM Activity ta 
                         INNER JOIN Tag t ON ta.TagId = t.Id 
@@ -52,7 +53,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     {
                         TagName = Convert.ToString(row[0]),
                         CategoryName = Convert.ToString(row[1]),
-                        FirstDate = Convert.ToDateTime(row[2]),
+                        FirstDate = Convert.ToDateTime(row[4]),
                         LatestDate = Convert.ToDateTime(row[3])
                     };
                 }
@@ -74,7 +75,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     (
                         SELECT 
                             t.Id AS Tag
-                            , CASE WHEN c.Name IS NULL THEN '' ELSE CASE WHEN tc.Primary = 1 THEN c.Name ELSE '' END END AS Category
+                            , CASE WHEN c.Name IS NULL THEN '' ELSE CASE WHEN tc.[Primary] = 1 THEN c.Name ELSE '' END END AS Category
                             , SUM((julianday(datetime(EndTimeStamp))-julianday(datetime(StartTimeStamp)))*1440.0) AS Duration
                         FROM Activity ta 
                         INNER JOIN Tag t ON ta.TagId = t.Id 
@@ -96,7 +97,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     yield return new SourceDbGroupStatistics
                     {
                         TagName = Convert.ToString(row[0]),
-                        Duration = Convert.ToDouble(row[1], null)
+                        Duration = Convert.ToDouble(row[2], null)
                     };
                 }
             }
@@ -115,8 +116,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     (
                         SELECT
                              t.Id AS Tag
-                            , CASE WHEN c.Name IS NULL THEN '' ELSE CASE WHEN tc.Primary = 1 THEN c.Name ELSE '' END END AS Category
-                            , ta.EndTimeStamp AS EndTimeStamp
+                            , CASE WHEN c.Name IS NULL THEN '' ELSE CASE WHEN tc.[Primary] = 1 THEN c.Name ELSE '' END END AS Category
+                            , MAX(ta.EndTimeStamp) AS EndTimeStamp
                             , SUM((julianday(datetime(EndTimeStamp))-julianday(datetime(StartTimeStamp)))*1440.0) AS Duration
                             , ta.Revision AS Device
                         FROM Activity ta

@@ -65,10 +65,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
                 foreach (object[] values in connection.Query(query))
                 {
-                    // The JSON text is read from column 0 and goes through the shared serializer
-                    // settings.
+                    // The JSON text is read from column 0, goes through the shared serializer
+                    // settings and is kept as the document's Serialized text.
                     SourceTagSourceInstanceDocument document = JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>((string)values[0], JsonSettingsProvider.GetSettings());
-                    document.Serialized = (string)values[1];
+                    document.Serialized = (string)values[0];
                     yield return document;
                 }
             }

@@ -25,7 +25,10 @@ WHERE TABLE_TYPE='BASE TABLE' AND TABLE_NAME='Document';
             // Declared before the connection, so it is disposed after the connection closes.
             using var disconnect = CommandFactory.Create(nameof(ReadServerDocuments), null);
             using var connection = OpenConnection(cancellationToken);
-            foreach (var row in connection.Query(sql, Array.Empty<KeyValuePair<string, object>>()))
+            // The probe finds the Document table; its rows are then read, each JSON text with its id.
+            if (connection.ExecuteScalar<object>(sql) == null)
+                yield break;
+            foreach (var row in connection.Query("SELECT Serialized, Id FROM [Document]", Array.Empty<KeyValuePair<string, object>>()))
             {
                 var document = JsonConvert.DeserializeObject<SourceServerDocument>(Convert.ToString(row[0]), JsonSettingsProvider.GetSettings());
                 document.Id = Convert.ToString(row[1]);
