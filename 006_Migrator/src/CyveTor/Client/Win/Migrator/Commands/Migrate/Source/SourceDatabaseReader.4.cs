@@ -50,8 +50,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         using (SqlCeConnection connection = OpenConnection(cancelToken))
         {
           cancelToken.ThrowIfCancellationRequested();
-          string query = "SELECT " + string.Join<int>(", ", (IEnumerable<int>) groupIds) + " From ActiveGroup ag";
-          foreach (object[] objArray in connection.Query(query))
+          // The ids filter the rows as bound parameters (@groupId0, @groupId1, ...).
+          KeyValuePair<string, object>[] parameters = groupIds.Select((id, i) => new KeyValuePair<string, object>("groupId" + i, id)).ToArray();
+          string query = "SELECT ag.* From ActiveGroup ag WHERE ag.GroupId IN (" + string.Join(", ", parameters.Select(p => "@" + p.Key)) + ")";
+          foreach (object[] objArray in connection.Query(query, parameters))
           {
             // Checked per row so cancellation stops mid-read; the finally blocks still release the
             // connection and mutex.

@@ -76,13 +76,15 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                             queryScope = null;
                             cancellationToken.ThrowIfCancellationRequested();
 
+                            // The seven columns: id, name, start and end (each offset and UTC
+                            // time), color; the activity belongs to the group read, in no group list.
                             yield return new SourceActivity((int)activityData[0],
                                 activityData[1] as string,
-                                (int)activityData[2],
-                                (int)activityData[3],
+                                groupId,
+                                null,
+                                new SourceLocalDateTime((DateTime)activityData[2], (DateTime)activityData[3]),
                                 new SourceLocalDateTime((DateTime)activityData[4], (DateTime)activityData[5]),
-                                new SourceLocalDateTime((DateTime)activityData[6], (DateTime)activityData[7]),
-                                activityData[8] as string);
+                                activityData[6] as string);
                         }
                     }
                 }
