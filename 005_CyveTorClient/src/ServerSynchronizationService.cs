@@ -135,7 +135,6 @@ namespace CyveTor.Client
 							// relies on the lock being created as reentrant.
 							using (await _lock.LockAsync(server.Id))
 							{
-								bool _;
 								if (_updatingSynchronizationShares.TryRemove(publishScreenshotsKey, out _))
 								{
 									OnUpdatingSynchronizationSharesChanged();
@@ -215,7 +214,6 @@ namespace CyveTor.Client
 					// do not interleave with SynchronizeAsync adding keys for the same server.
 					using (await _lock.LockAsync(serverId))
 					{
-						bool _;
 						if (_updatingSynchronizationShares.TryRemove(publishScreenshotsKey, out _))
 						{
 							OnUpdatingSynchronizationSharesChanged();
@@ -298,7 +296,6 @@ namespace CyveTor.Client
 					{
 						using (await _lock.LockAsync(serverId))
 						{
-							bool _;
 							if (_updatingSynchronizationShares.TryRemove(serverTimelineUniqueKey, out _))
 							{
 								OnUpdatingSynchronizationSharesChanged();

@@ -17,7 +17,6 @@ namespace CyveTor.Client.ServerCommunication {
         }
 
         public void RemoveTimelineUrl(string serverUrl, string timelineKey, string rel) {
-            string _;
             _urls.TryRemove(Key(serverUrl, timelineKey, rel), out _);
         }
 
