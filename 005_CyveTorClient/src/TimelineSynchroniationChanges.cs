@@ -1,4 +1,5 @@
 using CyveTor.Client.Storage.Synchronization;
+using Shared.Storage.Timelines.ChangeLogs;
 
 namespace CyveTor.Client
 {
@@ -8,9 +9,9 @@ namespace CyveTor.Client
 	public class TimelineSynchroniationChanges
 	{
 		public TimelineSynchronizationState TimelineSynchronizationState { get; }
-		public global::Shared.Storage.Timelines.ChangeLogs.Change[] Changes { get; }
+		public Change[] Changes { get; }
 
-		public TimelineSynchroniationChanges(TimelineSynchronizationState timelineSynchronizationState, global::Shared.Storage.Timelines.ChangeLogs.Change[] changes)
+		public TimelineSynchroniationChanges(TimelineSynchronizationState timelineSynchronizationState, Change[] changes)
 		{
 			TimelineSynchronizationState = timelineSynchronizationState;
 			Changes = changes;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using CyveTor.Client.HttpRequestSending;
 
@@ -12,10 +13,10 @@ namespace CyveTor.Client.ServerCommunication {
         }
 
         public ServerHttpClient CreateHttpClient(string serverUrl, IServerHttpCredentials credentials,
-            System.Collections.Generic.KeyValuePair<string, string>[] defaultRequestHeaders) {
+            KeyValuePair<string, string>[] defaultRequestHeaders) {
             // Caller headers come before the device headers, and a null caller array counts as
             // empty. Duplicate names are not removed.
-            var headers = (defaultRequestHeaders ?? System.Linq.Enumerable.Empty<System.Collections.Generic.KeyValuePair<string, string>>()).Concat(_serverHttpHeaders.Enumerate()).ToArray();
+            var headers = (defaultRequestHeaders ?? Enumerable.Empty<KeyValuePair<string, string>>()).Concat(_serverHttpHeaders.Enumerate()).ToArray();
             // Retry policy, sender cache and URL cache are shared by every client built here; only
             // URL, credentials and headers differ.
             return new ServerHttpClient(serverUrl, credentials, headers, ServerHttpSettings.SerializerSettings, _serverHttpRetryPolicy,

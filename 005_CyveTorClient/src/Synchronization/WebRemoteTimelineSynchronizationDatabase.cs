@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.CyveTor.Shared.Profiling;
+using Oblatix.CyveTor.Shared.SystemInformation;
 using CyveTor.Client.ServerCommunication;
 using CyveTor.Client.ServerCommunication.V3.Resources;
 using Shared.Storage;
@@ -95,7 +97,7 @@ namespace CyveTor.Client.Synchronization {
                     var result = await httpClient.GetChangesAsync(timelineKey, afterChangeId?.Format(), maxChangeCount, cancellationToken)
                                                  .ConfigureAwait(false);
                     // 409: the server no longer holds the change to continue after.
-                    if (result.StatusCode == System.Net.HttpStatusCode.Conflict) {
+                    if (result.StatusCode == HttpStatusCode.Conflict) {
                         throw new TimelineSynchronizationException("Server timeline '" + timelineKey + "' holds no change " + afterChangeId?.Format() + " to continue after.");
                     }
 
@@ -165,7 +167,7 @@ namespace CyveTor.Client.Synchronization {
         private static TimelineSynchronizationState CreateTimelineSynchronizationState(TimelineResource timeline) => new TimelineSynchronizationState(
             timeline.TimelineKey,
             timeline.Name,
-            new Oblatix.CyveTor.Shared.SystemInformation.SystemEnvironment {
+            new SystemEnvironment {
                 EnvironmentId = timeline.HomeEnvironment.EnvironmentId,
                 DeviceName = timeline.HomeEnvironment.DeviceName
             },

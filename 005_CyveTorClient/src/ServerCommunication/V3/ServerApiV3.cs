@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.CyveTor.Shared;
@@ -415,7 +416,7 @@ namespace CyveTor.Client.ServerCommunication.V3
         /// Only the first WWW-Authenticate value is read, so when the server offers several schemes
         /// the first listed decides. Returns null when the header is absent.
         /// </summary>
-        private static string GetAuthenticationType(System.Net.Http.Headers.HttpHeaders headers)
+        private static string GetAuthenticationType(HttpHeaders headers)
         {
             if (headers.TryGetValues("WWW-Authenticate", out var values) == false) return null;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http.Headers;
@@ -39,7 +40,7 @@ namespace CyveTor.Client.Storage.ServerCommunication {
         }
 
         private string GetHeader(string name) {
-            System.Collections.Generic.IEnumerable<string> values;
+            IEnumerable<string> values;
             return Headers != null && Headers.TryGetValues(name, out values) ? values.FirstOrDefault() : null;
         }
     }
