@@ -21,20 +21,20 @@ namespace Plugins.AutoCAD
             return GetProcessName(application).Equals("acad", StringComparison.OrdinalIgnoreCase);
         }
 
-        protected override DocumentInfo RetrieveDocument(ApplicationInfo application) => GetDocumentFromExector();
+        protected override DocumentInfo RetrieveDocument(ApplicationInfo application) => GetDocumentFromAutoCAD();
 
-        private DocumentInfo GetDocumentFromExector()
+        private DocumentInfo GetDocumentFromAutoCAD()
         {
             DocumentInfo result = null;
-            dynamic dmgr = null;
+            dynamic acadApplication = null;
 
             try
             {
                 // Attaches to an AutoCAD instance already running and registered in the Running
                 // Object Table; it throws when none is found, and the exception passes to the
                 // caller.
-                dmgr = Marshal.GetActiveObject("AutoCAD.Application");
-                dynamic doc = dmgr.ActiveDocument;
+                acadApplication = Marshal.GetActiveObject("AutoCAD.Application");
+                dynamic doc = acadApplication.ActiveDocument;
                 // An unsaved or absent drawing yields no document, so nothing is reported.
                 if (string.IsNullOrEmpty(doc.FullName))
                     return null;
@@ -50,8 +50,8 @@ namespace Plugins.AutoCAD
             {
                 // Releases the application proxy on both success and exception; the document proxy
                 // is not released here.
-                if (dmgr != null)
-                    Marshal.ReleaseComObject(dmgr);
+                if (acadApplication != null)
+                    Marshal.ReleaseComObject(acadApplication);
             }
 
             return result;
