@@ -14,7 +14,7 @@ namespace Plugins.CustomTitle
     {
         private readonly string commonRulesDir;
         private readonly string localRulesDir;
-        private CustomTitleFileWatcher customRulesFileWatcher;
+        private CustomTitleFileWatcher commonRulesFileWatcher;
         private CustomTitleFileWatcher localRulesFileWatcher;
         private string _commonRulesFilePath;
         private string _localRulesFilePath;
@@ -195,9 +195,9 @@ namespace Plugins.CustomTitle
                 DisposeCustomRulesWatcher();
                 // One watcher for the common file and one for the local file; a change to either
                 // clears the cache.
-                customRulesFileWatcher = new CustomTitleFileWatcher(commonRulesFilePath);
-                customRulesFileWatcher.Changed += OnRulesWatcherUpdate;
-                customRulesFileWatcher.Start();
+                commonRulesFileWatcher = new CustomTitleFileWatcher(commonRulesFilePath);
+                commonRulesFileWatcher.Changed += OnRulesWatcherUpdate;
+                commonRulesFileWatcher.Start();
                 localRulesFileWatcher = new CustomTitleFileWatcher(localRulesFilePath);
                 localRulesFileWatcher.Changed += OnRulesWatcherUpdate;
                 localRulesFileWatcher.Start();
@@ -210,14 +210,14 @@ namespace Plugins.CustomTitle
 
         private void DisposeCustomRulesWatcher()
         {
-            var fw = customRulesFileWatcher;
+            var fw = commonRulesFileWatcher;
             if (fw != null)
             {
                 // Unsubscribing before disposing keeps a late Changed event from reaching this
                 // instance.
                 fw.Changed -= OnRulesWatcherUpdate;
                 fw.Dispose();
-                customRulesFileWatcher = null;
+                commonRulesFileWatcher = null;
             }
             var lfw = localRulesFileWatcher;
             if (lfw != null)

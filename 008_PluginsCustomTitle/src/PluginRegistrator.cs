@@ -21,10 +21,10 @@ namespace Plugins.CustomTitle
             documentRetreiver = new CustomTitleRetreiver(
                 pluginContext.CommonPluginDataPath,
                 pluginContext.LocalPluginDataPath);
-            var commonRulesFile = Path.Combine(appSettingsSnapshot.TimelineDataPath, "CustomTitleRules.txt");
+            var oldRulesFile = Path.Combine(appSettingsSnapshot.TimelineDataPath, "CustomTitleRules.txt");
             // The move runs before the defaults are written; otherwise the default file would
             // always exist and a user-edited old file would never replace it.
-            MoveRulesFile(commonRulesFile, documentRetreiver.GetCommonRulesFilePath());
+            MoveRulesFile(oldRulesFile, documentRetreiver.GetCommonRulesFilePath());
             CopyDefaultRules(documentRetreiver.GetCommonRulesFilePath());
             serviceRegistry.RegisterInstance<IDocumentRetreiver>(documentRetreiver);
         }
