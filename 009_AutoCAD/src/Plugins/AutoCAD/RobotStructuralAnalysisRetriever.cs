@@ -27,9 +27,9 @@ namespace Plugins.AutoCAD
 			return string.Equals(application.ProcessName, "RobotStructProgram", StringComparison.OrdinalIgnoreCase);
 		}
 
-		protected override DocumentInfo RetrieveDocument(ApplicationInfo application) => DetectWindowTracking();
+		protected override DocumentInfo RetrieveDocument(ApplicationInfo application) => GetDocumentFromRobot();
 
-		private DocumentInfo DetectWindowTracking()
+		private DocumentInfo GetDocumentFromRobot()
 		{
 			dynamic activeObject = null;
 			dynamic projetInfo = null;
@@ -49,12 +49,12 @@ namespace Plugins.AutoCAD
 				{
 					return null;
 				}
-				DocumentInfo defaultKey = new DocumentInfo();
-				defaultKey.DocumentIdentifier = projetPath;
+				DocumentInfo document = new DocumentInfo();
+				document.DocumentIdentifier = projetPath;
 				// Title is the file name only, e.g. "C:\x\beam.rtd" gives "beam.rtd".
-				defaultKey.Description = Path.GetFileName(projetPath);
-				defaultKey.DocumentType = DocumentTypes.File;
-				return defaultKey;
+				document.Description = Path.GetFileName(projetPath);
+				document.DocumentType = DocumentTypes.File;
+				return document;
 			}
 			finally
 			{

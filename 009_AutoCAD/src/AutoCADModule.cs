@@ -1,6 +1,6 @@
 /// <summary>
 /// Declares no members.
 /// </summary>
-internal class Module1
+internal class AutoCADModule
 {
 }
