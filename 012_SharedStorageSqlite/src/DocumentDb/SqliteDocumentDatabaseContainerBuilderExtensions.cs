@@ -14,7 +14,7 @@ namespace Shared.Storage.Sqlite.DocumentDb
     /// <summary>
     /// The static set belongs to the whole process, so it is shared by every builder.
     /// </summary>
-    public static class SqliteDocumentDatabaseContainerBuilderExtensions2
+    public static class SqliteDocumentDatabaseContainerBuilderExtensions
     {
         /// <summary>
         /// Keeps builders that already have the provider registered, so calling this twice on one
