@@ -19,18 +19,18 @@ namespace Shared.Storage.Sqlite.DatabaseEncryption
         private readonly IGlobalAppSettingsSnapshot _appSettingsSnapshot;
         private readonly SqliteActivityReportDatabaseProvider _sqlActivityReportDatabaseProvider;
         private readonly SqliteDocumentDatabaseConnectionInfoProvider _sqlDocumentDatabaseConnectionInfoProvider;
-        private readonly ISqliteConnectionStringFactory _isqLiteConnectionStringFactory;
+        private readonly ISqliteConnectionStringFactory _sqliteConnectionStringFactory;
 
         public SqliteDatabaseEncryptionService(
             IGlobalAppSettingsSnapshot appSettingsSnapshot, 
             SqliteActivityReportDatabaseProvider sqlActivityReportDatabaseProvider, 
             SqliteDocumentDatabaseConnectionInfoProvider sqlDocumentDatabaseConnectionInfoProvider,
-            ISqliteConnectionStringFactory isqLiteConnectionStringFactory)
+            ISqliteConnectionStringFactory sqliteConnectionStringFactory)
         {
             _appSettingsSnapshot = appSettingsSnapshot;
             _sqlActivityReportDatabaseProvider = sqlActivityReportDatabaseProvider;
             _sqlDocumentDatabaseConnectionInfoProvider = sqlDocumentDatabaseConnectionInfoProvider;
-            _isqLiteConnectionStringFactory = isqLiteConnectionStringFactory;
+            _sqliteConnectionStringFactory = sqliteConnectionStringFactory;
         }
 
         /// <summary>
@@ -193,7 +193,7 @@ namespace Shared.Storage.Sqlite.DatabaseEncryption
             if (File.Exists(path))
                 throw new InvalidOperationException($"File {path} already exists.");
 
-            var connectionString = _isqLiteConnectionStringFactory.CreateConnectionString(path, password, true);
+            var connectionString = _sqliteConnectionStringFactory.CreateConnectionString(path, password, true);
 
             using (var connection = new SqliteConnection(connectionString))
             {

@@ -20,7 +20,7 @@ namespace Shared.Storage.Sqlite.DatabaseInitialization
         private readonly SqliteDatabaseUpdateProviderFactory _providerFactory;
         private readonly TempFileHandler _tempFileHandler;
         private readonly ISqliteDatabaseProvider _provider;
-        private readonly SqliteSqlDatabaseProvider _databaseProvider2;
+        private readonly SqliteSqlDatabaseProvider _sqlDatabaseProvider;
         private readonly SqliteDatabase _database;
         private readonly SqlConnectionInfo _connectionInfo;
 
@@ -32,16 +32,16 @@ namespace Shared.Storage.Sqlite.DatabaseInitialization
             SqliteDatabaseUpdateProviderFactory providerFactory,
             TempFileHandler tempFileHandler,
             ISqliteDatabaseProvider provider,
-            SqliteSqlDatabaseProvider databaseProvider2,
+            SqliteSqlDatabaseProvider sqlDatabaseProvider,
             SqlConnectionInfo connectionInfo)
         {
             _providerFactory = providerFactory;
             _tempFileHandler = tempFileHandler;
             _provider = provider;
-            _databaseProvider2 = databaseProvider2;
+            _sqlDatabaseProvider = sqlDatabaseProvider;
             // Uses a database that does not pool connections, so connections close for real and
             // the file can be moved or replaced afterwards.
-            _database = (SqliteDatabase)databaseProvider2.GetNonConnectionPooledDatabase(connectionInfo);
+            _database = (SqliteDatabase)sqlDatabaseProvider.GetNonConnectionPooledDatabase(connectionInfo);
             _connectionInfo = connectionInfo;
 
             DatabasePath = provider.GetDatabasePath(_connectionInfo.ConnectionString);
@@ -59,7 +59,7 @@ namespace Shared.Storage.Sqlite.DatabaseInitialization
 
         public Task CloseConnectionPoolAsync(CancellationToken cancellationToken)
         {
-            return _databaseProvider2.CloseConnectionPoolAsync(cancellationToken);
+            return _sqlDatabaseProvider.CloseConnectionPoolAsync(cancellationToken);
         }
 
         public IDatabaseQueryable StartUpdate()
