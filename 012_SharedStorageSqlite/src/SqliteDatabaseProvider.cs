@@ -53,10 +53,10 @@ namespace Shared.Storage.Sqlite
         {
             switch ((ex as SqliteException)?.SqliteErrorCode)
             {
-                case 26: return SqlDatabaseExceptionType.NotADatabase;
-                case 5: return SqlDatabaseExceptionType.Busy;
-                case 11: return SqlDatabaseExceptionType.Corrupt;
-                case 13: return SqlDatabaseExceptionType.Full;
+                case SQLitePCL.raw.SQLITE_NOTADB: return SqlDatabaseExceptionType.NotADatabase;
+                case SQLitePCL.raw.SQLITE_BUSY: return SqlDatabaseExceptionType.Busy;
+                case SQLitePCL.raw.SQLITE_CORRUPT: return SqlDatabaseExceptionType.Corrupt;
+                case SQLitePCL.raw.SQLITE_FULL: return SqlDatabaseExceptionType.Full;
                 default: return null;
             }
         }

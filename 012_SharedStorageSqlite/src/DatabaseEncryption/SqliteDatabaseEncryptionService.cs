@@ -52,7 +52,7 @@ namespace Shared.Storage.Sqlite.DatabaseEncryption
                     await connection.OpenAsync(connectionInfo.Password, true, cancellationToken).ConfigureAwait(false);
                     return true;
                 }
-                catch (SqliteException ex) when (ex.SqliteErrorCode == 26) // file is not a database (wrong password)
+                catch (SqliteException ex) when (ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_NOTADB) // file is not a database (wrong password)
                 {
                     return false;
                 }
