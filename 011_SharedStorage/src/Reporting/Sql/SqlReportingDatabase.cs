@@ -110,8 +110,7 @@ namespace Shared.Storage.Reporting.Sql
 				else
 				{
 					//find report 
-					var reportSave = await GetReportAsync(transaction, reportName, timelinePublishKey, timestamp, cancellationToken).ConfigureAwait(false);
-					reportBeforeSave = reportSave;
+					reportBeforeSave = await GetReportAsync(transaction, reportName, timelinePublishKey, timestamp, cancellationToken).ConfigureAwait(false);
 					
 					//test concurrency
 					if (reportBeforeSave.MarkedForDeletion)

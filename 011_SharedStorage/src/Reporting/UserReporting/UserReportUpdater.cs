@@ -62,8 +62,7 @@ namespace Shared.Storage.Reporting.UserReporting
                 {
                     // The returned timestamp becomes the token for the next write. The row cache
                     // is rebuilt from the snapshot only after the transaction has committed.
-                    var updatedReportTimestamp = await _userReportDatabase.UpdateReportAsync(update, cancellationToken).ConfigureAwait(false);
-                    _reportTimestamp = updatedReportTimestamp;
+                    _reportTimestamp = await _userReportDatabase.UpdateReportAsync(update, cancellationToken).ConfigureAwait(false);
                     _reportUserCache = users.Select(CreateReportUser).ToDictionary(u => u.UserId);
                 }
                 catch (Exception)

@@ -432,7 +432,7 @@ namespace Shared.Storage.Reporting.ActivityReport.Sql
         /// </summary>
         private DbQueryParameter[] CreateActivityQueryParameters(int reportId, ActivityReportActivity activity)
         {
-            var sqlParameters = new[]
+            return new[]
             {
                 DbQueryParameter.Create("ReportId", reportId),
                 DbQueryParameter.Create("ActivityId", activity.ActivityId),
@@ -454,7 +454,6 @@ namespace Shared.Storage.Reporting.ActivityReport.Sql
                 DbQueryParameter.Create("CurrentChangeRandomValue", activity.CurrentChangeId.RandomValue),
                 DbQueryParameter.Create("Other", JsonConvert.SerializeObject(activity.Other, JsonSettings.Default))
             };
-            return sqlParameters;
         }
 
         /// <summary>

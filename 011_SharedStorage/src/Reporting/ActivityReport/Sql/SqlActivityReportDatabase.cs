@@ -203,14 +203,14 @@ namespace Shared.Storage.Reporting.ActivityReport.Sql
 
                     // Report ids are queried in batches of 50. The scalar result of each batch is
                     // added into totalSeconds, and a NULL result counts as zero.
-                    foreach (var r in reportIds.Batch(50))
+                    foreach (var batch in reportIds.Batch(50))
                     {
                         var hourQueryByTableWithParameters = GetHourQueryByTableWithParameters(hourQueryByTable);
 
                         using (Profiler.Task("GetTotalHoursSql"))
                         {
                             totalSeconds += (await connection.ExecuteScalarAsync(
-                                    _activityDatabaseProvider.GetTotalHoursSql(r, (byte)reportGroupType, hourQueryByTableWithParameters.Item1, daysOfWeek, hoursOfDay, shiftDayStart),
+                                    _activityDatabaseProvider.GetTotalHoursSql(batch, (byte)reportGroupType, hourQueryByTableWithParameters.Item1, daysOfWeek, hoursOfDay, shiftDayStart),
                                     hourQueryByTableWithParameters.Item2, cancellationToken))
                                 .AsNullableInt64() ?? 0;
                         }
@@ -234,7 +234,7 @@ namespace Shared.Storage.Reporting.ActivityReport.Sql
                 {
                     var reportIds = await GetReportIdsAsync(connection, timelinePublishKeys, cancellationToken).ConfigureAwait(false);
 
-                    foreach (var r in reportIds.Batch(50))
+                    foreach (var batch in reportIds.Batch(50))
                     {
                         var hourQueryByTableWithParameters = GetHourQueryByTableWithParameters(hourQueryByTable);
 
@@ -243,9 +243,9 @@ namespace Shared.Storage.Reporting.ActivityReport.Sql
                             // Each batch may return the same commonId again, so every batch
                             // returns all its groups and the top N is taken after the merge below.
                             connection.EnumerateValues(
-                                    _activityDatabaseProvider.GetTopGroupsSql(r, (byte)reportGroupType, null, hourQueryByTableWithParameters.Item1, daysOfWeek, hoursOfDay, shiftDayStart),
+                                    _activityDatabaseProvider.GetTopGroupsSql(batch, (byte)reportGroupType, null, hourQueryByTableWithParameters.Item1, daysOfWeek, hoursOfDay, shiftDayStart),
                                     hourQueryByTableWithParameters.Item2)
-                                .Each(r2 => totalSecondsByReportIds.Add(new KeyValuePair<int, long>(r2[0].AsInt32(), r2[1].AsInt64())));
+                                .Each(row => totalSecondsByReportIds.Add(new KeyValuePair<int, long>(row[0].AsInt32(), row[1].AsInt64())));
                         }
                     }
                 }
