@@ -108,7 +108,7 @@ namespace CyveTor.Tests.Storage
         }
 
         [Fact]
-        public async Task L1_DocumentsAreStoredUpdatedQueriedAndDeletedAndAStaleUpdateIsRefused()
+        public async Task DocumentsAreStoredUpdatedQueriedAndDeletedAndAStaleUpdateIsRefused()
         {
             var documents = CreateCoreDatabase();
 
@@ -138,7 +138,7 @@ namespace CyveTor.Tests.Storage
         }
 
         [Fact]
-        public void L2_ADatabaseIsCreatedAtTheNewestVersionAndAnOlderOneIsUpgradedInOrder()
+        public void ADatabaseIsCreatedAtTheNewestVersionAndAnOlderOneIsUpgradedInOrder()
         {
             var updater = _container.Resolve<DatabaseUpdater>();
             var document = _container.Resolve<IEnumerable<DatabaseUpdaterRegistration>>().Single(r => r.Name == "Document" && r.ConnectionInfo.ConnectionString == Core.ConnectionString);
@@ -166,7 +166,7 @@ namespace CyveTor.Tests.Storage
         }
 
         [Fact]
-        public void L2_ADatabaseNewerThanTheProgramIsRefused()
+        public void ADatabaseNewerThanTheProgramIsRefused()
         {
             var updater = _container.Resolve<DatabaseUpdater>();
             var document = _container.Resolve<IEnumerable<DatabaseUpdaterRegistration>>().Single(r => r.Name == "Document" && r.ConnectionInfo.ConnectionString == Core.ConnectionString);
@@ -178,7 +178,7 @@ namespace CyveTor.Tests.Storage
         }
 
         [Fact]
-        public async Task L8_TheBackupOpensWithTheSameContent()
+        public async Task TheBackupOpensWithTheSameContent()
         {
             var documents = CreateCoreDatabase();
             await documents.CreateAsync(new Item { Name = "kept", Group = "g" }, None);
@@ -199,7 +199,7 @@ namespace CyveTor.Tests.Storage
         }
 
         [Fact]
-        public async Task L9_AWrongPasswordIsRefusedAndReKeyingWorks()
+        public async Task AWrongPasswordIsRefusedAndReKeyingWorks()
         {
             var encryption = _container.Resolve<ISqliteDatabaseEncryptionService>();
             Assert.True(await encryption.CheckPasswordAsync("any", None)); // no database yet
@@ -227,7 +227,7 @@ namespace CyveTor.Tests.Storage
         }
 
         [Fact]
-        public async Task L9_EncryptingAPlainDatabaseNeedsSqlcipherExportAndLeavesTheDatabaseAsItWas()
+        public async Task EncryptingAPlainDatabaseNeedsSqlcipherExportAndLeavesTheDatabaseAsItWas()
         {
             CreateCoreDatabase();
 
