@@ -93,9 +93,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         /// The fields are set before the view loads; OnViewLoaded then overwrites them from an
         /// existing timeline when editing.
         /// </summary>
-        public AddExchangeCalendarSourceTimelineViewModel(IPasswordEncryptor iPasswordEncryptor, ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory)
+        public AddExchangeCalendarSourceTimelineViewModel(IPasswordEncryptor passwordEncryptor, ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory)
         {
-            this.passwordEncryptor = iPasswordEncryptor;
+            this.passwordEncryptor = passwordEncryptor;
             PageTitle = _U("%0LK");
             HelpTopic = WebTopics.HelpAddExchangeTimeline;
             Title = _U("%0MK");

@@ -57,7 +57,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         }
 
         /// <summary>
-        /// The obfuscator's string table. Its texts are not in the sources: each id stands for a value made from the
+        /// The string table. Its texts are not in the sources: each id stands for a value made from the
         /// id alone, the same id always the same value.
         /// </summary>
         private static string _U(string id)
