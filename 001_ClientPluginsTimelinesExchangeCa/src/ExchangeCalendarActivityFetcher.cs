@@ -16,14 +16,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     public class ExchangeCalendarActivityFetcher : IActivityFetcher
     {
         private readonly ITimelineEntityFactory timelineEntityFactory;
-        private readonly IPasswordEncryptor iPasswordEncryptor;
+        private readonly IPasswordEncryptor passwordEncryptor;
 
         public ExchangeCalendarActivityFetcher(
             ITimelineEntityFactory timelineEntityFactory,
-            IPasswordEncryptor iPasswordEncryptor)
+            IPasswordEncryptor passwordEncryptor)
         {
             this.timelineEntityFactory = timelineEntityFactory;
-            this.iPasswordEncryptor = iPasswordEncryptor;
+            this.passwordEncryptor = passwordEncryptor;
         }
 
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
@@ -43,7 +43,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     () => this.timelineEntityFactory.Create<Activity>(timeline),
                     date.ToDate(),
                     date.ToDate().AddDays(1),
-                    this.iPasswordEncryptor.Decrypt);
+                    this.passwordEncryptor.Decrypt);
 
                 // Iterator method, so nothing is fetched until the caller starts enumerating; the
                 // query and matchAdditionalData arguments do not filter the results here.

@@ -15,14 +15,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     public class ExchangeCalendarDayViewLoader : IDayViewLoader
     {
         private readonly ITimelineEntityFactory timelineEntityFactory;
-        private readonly IPasswordEncryptor iPasswordEncryptor;
+        private readonly IPasswordEncryptor passwordEncryptor;
 
         public ExchangeCalendarDayViewLoader(
             ITimelineEntityFactory timelineEntityFactory,
-            IPasswordEncryptor iPasswordEncryptor)
+            IPasswordEncryptor passwordEncryptor)
         {
             this.timelineEntityFactory = timelineEntityFactory;
-            this.iPasswordEncryptor = iPasswordEncryptor;
+            this.passwordEncryptor = passwordEncryptor;
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             DateTime toLocalTime,
             Action<Dictionary<Timeline, DayViewLoadResult>, Exception> onLoadComplete)
         {
-            Task.Run(new Action(() =>
+            Task.Run(() =>
             {
                 try
                 {
@@ -54,7 +54,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                                 () => this.timelineEntityFactory.Create<Activity>(timeline),
                                 fromLocalTime,
                                 toLocalTime,
-                                this.iPasswordEncryptor.Decrypt);
+                                this.passwordEncryptor.Decrypt);
 
                             // A successful load reports a one-entry dictionary with a null
                             // exception.
@@ -79,7 +79,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                         timelinesWithTimestamps.Keys.ToDictionary(t => t, t => (DayViewLoadResult)null),
                         exception);
                 }
-            }));
+            });
         }
     }
 }
