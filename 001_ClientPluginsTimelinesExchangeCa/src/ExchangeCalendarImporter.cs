@@ -22,11 +22,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             DateTime to,
             Func<string, string> decryptPassword)
         {
-            var exchangeUserName = username;
             // The stored password is encrypted; it is decrypted only for the service call.
             var exchangePassword = decryptPassword(encryptedPassword);
 
-            var calendarItems = ExchangeCalendarService.GetCalendarItems(exchangeUserName, exchangePassword, from, to);
+            var calendarItems = ExchangeCalendarService.GetCalendarItems(username, exchangePassword, from, to);
 
             return GetEvents(calendarItems, username, getNewGroup, getNewActivity, from, to);
         }

@@ -43,7 +43,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     x => translator.Translate("ExchangeCalendarName", x.DisplayName)));
 
             timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
-                () => new SingleGroupActivity((Func<Activity, string>)null));
+                () => new SingleGroupActivity(null));
 
             var dayViewLoader = objectBuilder.Build<ExchangeCalendarDayViewLoader>();
 
