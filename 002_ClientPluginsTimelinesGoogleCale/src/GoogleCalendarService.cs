@@ -58,14 +58,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
 				// The timelineKey is the user key in the data store, so each timeline keeps its
 				// own stored token; the browser sign-in runs only when none is stored.
-				var credentials = await GoogleWebAuthorizationBroker.AuthorizeAsync(
+				return await GoogleWebAuthorizationBroker.AuthorizeAsync(
 					secrets,
 					scopes,
 					timelineKey,
 					cancellationToken,
 					_dataStore).ConfigureAwait(false);
-
-				return credentials;
 			}
 			catch (ArgumentException)
 			{
@@ -104,7 +102,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 				var events = await GetCalendarEvents(
 					service,
 					calendarListItem.Id,
-					@from,
+					from,
 					to);
 
 				var group = new CalendarGroup
@@ -132,8 +130,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			DateTime from,
 			DateTime to)
 		{
-			Events events;
-
 			var request = service.Events.List(calendarId);
 
 			request.TimeMin = from;
@@ -143,11 +139,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			request.SingleEvents = true;
 			request.ShowDeleted = false;
 
-			var response = await request.ExecuteAsync();
-
-			events = response;
-
-			return events;
+			return await request.ExecuteAsync();
 		}
 
 		public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
