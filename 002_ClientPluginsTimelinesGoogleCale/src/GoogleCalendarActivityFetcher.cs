@@ -34,14 +34,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 // ToArray loads the whole day before the first item is yielded, so a caller that
                 // stops early never triggers the next day's import.
                 foreach (
-                    var t in
+                    var activity in
                         _googleCalendarImporter.GetEvents(((GoogleCalendarTimeline) timeline).CalendarKey,
                                 () => _timelineEntityFactory.Create<Group>(timeline),
                                 () => _timelineEntityFactory.Create<Activity>(timeline),
                                 ((GoogleCalendarTimeline) timeline).CalendarsToShow, date.ToDate(), date.ToDate().AddDays(1))
                             .ToArray())
                 {
-                    yield return t;
+                    yield return activity;
                 }
             }
         }
