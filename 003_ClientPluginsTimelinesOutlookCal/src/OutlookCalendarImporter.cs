@@ -74,22 +74,22 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
         var activities = new List<Activity>();
 
-        var userGroup = new OutlookGroups();
+        var outlookGroups = new OutlookGroups();
 
         var @namespace = Invoke(outlook, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
         // Category groups are optional: a COMException while reading categories is swallowed,
-        // leaving userGroup without category entries.
+        // leaving outlookGroups without category entries.
         try
         {
           var categories = (IEnumerable)Invoke(@namespace, "Categories", BindingFlags.GetProperty);
           foreach (var category in categories)
           {
-            var g = getNewGroup();
-            g.SetLabel(Convert.ToString(Invoke(category, "Name", BindingFlags.GetProperty)));
-            g.SetKey(g.GetLabel());
-            g.SetColor(OutlookGroups.MapOutlookColorToColor((int)Invoke(category, "Color", BindingFlags.GetProperty)));
-            g.SetSourceId(g.GetLabel());
-            userGroup.Add(g);
+            var categoryGroup = getNewGroup();
+            categoryGroup.SetLabel(Convert.ToString(Invoke(category, "Name", BindingFlags.GetProperty)));
+            categoryGroup.SetKey(categoryGroup.GetLabel());
+            categoryGroup.SetColor(OutlookGroups.MapOutlookColorToColor((int)Invoke(category, "Color", BindingFlags.GetProperty)));
+            categoryGroup.SetSourceId(categoryGroup.GetLabel());
+            outlookGroups.Add(categoryGroup);
             Release(category);
           }
           Release(categories);
@@ -117,47 +117,47 @@ namespace ClientPlugins.Timelines.OutlookCalendar
           }
           var entries = Invoke(folder, "Items", BindingFlags.GetProperty, null);
 
-          var g = getNewGroup();
-          g.SetColor(outlookCalendar.Color);
-          g.SetLabel(outlookCalendar.Name);
-          g.SetKey(g.GetLabel());
-          g.SetSourceId(outlookCalendar.OutlookCalendarId);
-          userGroup.SetDefaultGroup(g);
+          var calendarGroup = getNewGroup();
+          calendarGroup.SetColor(outlookCalendar.Color);
+          calendarGroup.SetLabel(outlookCalendar.Name);
+          calendarGroup.SetKey(calendarGroup.GetLabel());
+          calendarGroup.SetSourceId(outlookCalendar.OutlookCalendarId);
+          outlookGroups.SetDefaultGroup(calendarGroup);
 
           // Sorting by start and enabling recurrences must both happen before Restrict, so that
           // recurring occurrences are expanded into the filtered result.
           Invoke(entries, "Sort", BindingFlags.InvokeMethod, "[Start]", false);
           Invoke(entries, "IncludeRecurrences", BindingFlags.SetProperty, true);
-          var filtered1 = Invoke(entries, "Restrict", BindingFlags.InvokeMethod, restrictionFilter);
-          var o = Invoke(filtered1, "GetFirst", BindingFlags.InvokeMethod, null);
+          var filteredEntries = Invoke(entries, "Restrict", BindingFlags.InvokeMethod, restrictionFilter);
+          var entry = Invoke(filteredEntries, "GetFirst", BindingFlags.InvokeMethod, null);
           var subjectGroups = new Dictionary<string, Group>();
 
-          while (o != null)
+          while (entry != null)
           {
-            var start = (DateTime)Invoke(o, "Start", BindingFlags.GetProperty, null);
-            var end = (DateTime)Invoke(o, "End", BindingFlags.GetProperty, null);
-            var allDay = (bool)Invoke(o, "AllDayEvent", BindingFlags.GetProperty, null);
+            var start = (DateTime)Invoke(entry, "Start", BindingFlags.GetProperty, null);
+            var end = (DateTime)Invoke(entry, "End", BindingFlags.GetProperty, null);
+            var allDay = (bool)Invoke(entry, "AllDayEvent", BindingFlags.GetProperty, null);
             // Timed items must still overlap the range exactly and have a positive length,
             // because the text filter is coarse; all-day items are kept only if they start on or
             // before from's date and end after from (one ending at from belongs to the day before).
             if ((!allDay && start < to && end > from && start < end) || (allDay && !(start.Date > from.Date) && end > from))
             {
-              var subject = Convert.ToString(Invoke(o, "Subject", BindingFlags.GetProperty, null));
-              var location = Convert.ToString(Invoke(o, "Location", BindingFlags.GetProperty, null));
-              var entryId = Convert.ToString(Invoke(o, "EntryID", BindingFlags.GetProperty, null));
-              var body = Convert.ToString(Invoke(o, "Body", BindingFlags.GetProperty, null));
+              var subject = Convert.ToString(Invoke(entry, "Subject", BindingFlags.GetProperty, null));
+              var location = Convert.ToString(Invoke(entry, "Location", BindingFlags.GetProperty, null));
+              var entryId = Convert.ToString(Invoke(entry, "EntryID", BindingFlags.GetProperty, null));
+              var body = Convert.ToString(Invoke(entry, "Body", BindingFlags.GetProperty, null));
               var activity = getNewActivity();
               activity.SetSourceId(entryId);
               activity.SetTitle(subject + (!string.IsNullOrEmpty(location) ? (" (" + location + ")") : ""));
-              var itemCategories = Convert.ToString(Invoke(o, "Categories", BindingFlags.GetProperty, null));
+              var itemCategories = Convert.ToString(Invoke(entry, "Categories", BindingFlags.GetProperty, null));
 
               if (useCategories)
               {
-                activity.SetGroup(userGroup.GetGroup(itemCategories));
+                activity.SetGroup(outlookGroups.GetGroup(itemCategories));
               }
               else
               {
-                Group customG;
+                Group subjectGroup;
                 string groupName = subject;
 
                 // Subject groups are keyed case-insensitively, so "Standup" and "standup" share
@@ -165,12 +165,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 // dictionary is new for each calendar.
                 if (!subjectGroups.ContainsKey(groupName.ToLowerInvariant()))
                 {
-                  customG = getNewGroup();
-                  customG.SetLabel(groupName);
-                  customG.SetKey(customG.GetLabel());
-                  customG.SetColor(OutlookGroups.GetColor(groupName));
-                  customG.SetSourceId(groupName);
-                  subjectGroups.Add(groupName.ToLowerInvariant(), customG);
+                  subjectGroup = getNewGroup();
+                  subjectGroup.SetLabel(groupName);
+                  subjectGroup.SetKey(subjectGroup.GetLabel());
+                  subjectGroup.SetColor(OutlookGroups.GetColor(groupName));
+                  subjectGroup.SetSourceId(groupName);
+                  subjectGroups.Add(groupName.ToLowerInvariant(), subjectGroup);
                 }
 
                 activity.SetGroup(subjectGroups[groupName.ToLowerInvariant()]);
@@ -200,10 +200,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             }
             // Each item is released before moving on so COM references do not pile up while
             // iterating large calendars.
-            Release(o);
-            o = Invoke(filtered1, "GetNext", BindingFlags.InvokeMethod, null);
+            Release(entry);
+            entry = Invoke(filteredEntries, "GetNext", BindingFlags.InvokeMethod, null);
           }
-          Release(filtered1);
+          Release(filteredEntries);
           Release(entries);
           Release(folder);
         }
@@ -262,13 +262,13 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         {
           try
           {
-            var subFolderFolderType = Invoke(subFolder, "DefaultItemType", BindingFlags.GetProperty);
+            var subFolderItemType = Invoke(subFolder, "DefaultItemType", BindingFlags.GetProperty);
             var name = Invoke(subFolder, "Name", BindingFlags.GetProperty);
             var id = Invoke(subFolder, "EntryID", BindingFlags.GetProperty);
             string subpath = string.IsNullOrEmpty(path) ? Convert.ToString(name) : path + "\\" + name;
 
             // The 1 is the DefaultItemType that marks a folder as a calendar.
-            if ((int)subFolderFolderType == 1)
+            if ((int)subFolderItemType == 1)
             {
               folders.Add(new OutlookCalendarFolder
               {
@@ -280,7 +280,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             var subFolders = Invoke(subFolder, "Folders", BindingFlags.GetProperty);
             // Recursion continues below calendar folders at any depth, but through other folders
             // only at depth 0 and 1; deeper non-calendar branches are skipped.
-            if ((int)subFolderFolderType == 1 || depth <= 1)
+            if ((int)subFolderItemType == 1 || depth <= 1)
             {
               fill(folders, subpath, subFolders, depth + 1);
             }
