@@ -44,7 +44,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             var outlookTimeline = (OutlookCalendarTimeline)timeline;
                             // The callback fires once per timeline with a single-entry dictionary,
                             // not once for the whole batch; no folders are returned.
-                            onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => { var groups = outlookTimeline.OutlookCalendars; var automaticGroup = outlookTimeline.UseCategories; return new DayViewLoadResult(OutlookCalendarImporter.GetEvents(groups, automaticGroup, () => timelineEntityFactory.Create<Group>(outlookTimeline), () => timelineEntityFactory.Create<Activity>(outlookTimeline), fromLocalTime, toLocalTime), new Folder[] { }, null); }), null);
+                            onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => new DayViewLoadResult(OutlookCalendarImporter.GetEvents(outlookTimeline.OutlookCalendars, outlookTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(outlookTimeline), () => timelineEntityFactory.Create<Activity>(outlookTimeline), fromLocalTime, toLocalTime), new Folder[] { }, null)), null);
                         }
                         catch (Exception ex)
                         {

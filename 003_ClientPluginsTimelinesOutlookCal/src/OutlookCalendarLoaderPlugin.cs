@@ -58,7 +58,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             // exactly one group per activity.
             timelineTypeRegistry.RegisterTimelineEntityFactory(
                 SourceTypeName,
-                () => new SingleGroupActivity((Func<Activity, string>)null));
+                () => new SingleGroupActivity(null));
 
             sourceTypeRegistry.RegisterLoader(
                 SourceTypeName,

@@ -26,7 +26,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         {
             // Defaults to grouping by category: when the stored value is absent, true is written
             // back and then returned.
-            get { return GetPropertyValueOrDefault<bool?>("OutlookCalendarCats") ?? (bool) (this.UseCategories = true); }
+            get { return GetPropertyValueOrDefault<bool?>("OutlookCalendarCats") ?? (this.UseCategories = true); }
             set { this.SetPropertyValue("OutlookCalendarCats", value); }
         }
 
