@@ -79,18 +79,12 @@ internal partial class MigrationStartupService : IStartupService
   private Shared.Storage.Timelines.ChangeLogs.Change[] GetChangesBySchema(
     string tableName,
     Shared.Storage.Timelines.ChangeLogs.Schema.ChangeLogSchema changeLogSchema,
-    Dictionary<int, int> localGroupsMap,
-    Dictionary<int, int> localDocumentsMap,
-    Dictionary<int, string> localSchemasMap,
-    Dictionary<string, int> localGroupIdToPluginMap,
+    Dictionary<int, int> folderIdMap,
+    Dictionary<int, int> groupIdMap,
+    Dictionary<int, string> tagImport,
+    Dictionary<string, int> groupKeyIds,
     CancellationToken cancellationToken)
   {
-    var local = new
-                {
-                  // Ensure group map
-                  SourceGroupsMap = localGroupsMap
-                };
-
     using (DebugTrace.Scope())
     {
       if (tableName.EqualInvariantIgnoreCase(Shared.Storage.Timelines.ChangeLogs.Schema.ChangeLogSchemas.Document.StoragePackageTableName))
@@ -101,19 +95,16 @@ internal partial class MigrationStartupService : IStartupService
                                 DocumentFolderKeys.Files.ToString()
                               };
 
-        var local2 = new
-                     {
-                       SourceFoldersMap = this.sourceReader.GetFolders(folderKeys, cancellationToken).ToDictionary(x => x.Id)
-                     };
+        var sourceFoldersMap = this.sourceReader.GetFolders(folderKeys, cancellationToken).ToDictionary(x => x.Id);
 
         // Ensure all folders are present
-        var notFoundKeys = folderKeys.Where(x => !local2.SourceFoldersMap.Values.Any(y => y.Key == x)).Select(x => DocumentFolderKeys.GetDisplayKeyFromKeyHash(DocumentFolderKeys.GetKeyHashFromKey(x))).ToArray();
+        var notFoundKeys = folderKeys.Where(x => !sourceFoldersMap.Values.Any(y => y.Key == x)).Select(x => DocumentFolderKeys.GetDisplayKeyFromKeyHash(DocumentFolderKeys.GetKeyHashFromKey(x))).ToArray();
         // Every expected folder key must resolve to a source folder before any change is built, so
         // a missing folder fails the whole transfer instead of leaving a partial change list.
         if (notFoundKeys.Any())
           throw new Exception("Cannot transfer document changelogs: remote folders " + string.Join(", ", notFoundKeys) + " not found");
 
-        var Result = new List<Shared.Storage.Timelines.ChangeLogs.Change>();
+        var result = new List<Shared.Storage.Timelines.ChangeLogs.Change>();
         // The identity sequence and counter are shared by ref across all folders, so identities
         // keep increasing over the whole table instead of restarting per folder.
         Shared.Storage.RandomSequence identitySequence = null;
@@ -121,10 +112,10 @@ internal partial class MigrationStartupService : IStartupService
 
         // Iterates in folderKeys order (web sites, then files) rather than map order, so the
         // generated change identities follow a fixed sequence between runs.
-        foreach (var folder in folderKeys.Select(x => local2.SourceFoldersMap.Values.First(y => y.Key == x)))
-          TryAddFolderChanges(tableName, folder.Id, local.SourceGroupsMap, local2.SourceFoldersMap, Result, ref identitySequence, ref identity);
+        foreach (var folder in folderKeys.Select(x => sourceFoldersMap.Values.First(y => y.Key == x)))
+          TryAddFolderChanges(tableName, folder.Id, folderIdMap, sourceFoldersMap, result, ref identitySequence, ref identity);
 
-        return Result.ToArray();
+        return result.ToArray();
       }
       else if (tableName.EqualInvariantIgnoreCase(Shared.Storage.Timelines.ChangeLogs.Schema.ChangeLogSchemas.ComputerUsage.StoragePackageTableName))
       {
@@ -136,36 +127,33 @@ internal partial class MigrationStartupService : IStartupService
                                ComputerUsageKeys.PowerOff.ToString()
                              };
 
-        var local4 = new
-                     {
-                       SourceGroupsMap = this.sourceReader.GetGroups(groupKeys, cancellationToken).ToDictionary(x => x.Id)
-                     };
+        var sourceGroupsMap = this.sourceReader.GetGroups(groupKeys, cancellationToken).ToDictionary(x => x.Id);
 
         // Ensure all groups are present
-        var notFoundKeys = groupKeys.Where(x => !local4.SourceGroupsMap.Values.Any(y => y.Key == x)).Select(x => ComputerUsageKeys.GetDisplayKeyFromKeyHash(ComputerUsageKeys.GetKeyHashFromKey(x))).ToArray();
+        var notFoundKeys = groupKeys.Where(x => !sourceGroupsMap.Values.Any(y => y.Key == x)).Select(x => ComputerUsageKeys.GetDisplayKeyFromKeyHash(ComputerUsageKeys.GetKeyHashFromKey(x))).ToArray();
         // As with document folders, all four usage groups (active, away, session locked, power
         // off) must exist or the migration stops here with their display names listed.
         if (notFoundKeys.Any())
           throw new Exception("Cannot transfer computer usage changelogs: remote groups " + string.Join(", ", notFoundKeys) + " not found");
 
-        var Result = new List<Shared.Storage.Timelines.ChangeLogs.Change>();
+        var result = new List<Shared.Storage.Timelines.ChangeLogs.Change>();
         Shared.Storage.RandomSequence identitySequence = null;
         int identity = 0;
 
-        // Only parent ids absent from the local group map are fetched, e.g. parents {3, 7} with 3
+        // Only parent ids absent from the folder id map are fetched, e.g. parents {3, 7} with 3
         // already mapped leads to a lookup of 7 only; an empty result skips the extra source
         // query.
-        var requiredParentGroupIds = local4.SourceGroupsMap.Values.Where(x => x.ParentGroupId != null).Select(x => x.ParentGroupId.Value).Distinct().Where(x => !local.SourceGroupsMap.ContainsKey(x)).ToArray();
-        Dictionary<int, SourceFolder> local5 = new Dictionary<int, SourceFolder>();
+        var requiredParentGroupIds = sourceGroupsMap.Values.Where(x => x.ParentGroupId != null).Select(x => x.ParentGroupId.Value).Distinct().Where(x => !folderIdMap.ContainsKey(x)).ToArray();
+        Dictionary<int, SourceFolder> parentFolders = new Dictionary<int, SourceFolder>();
         if (requiredParentGroupIds.Any())
-          local5.AddRange(this.sourceReader.GetFolders(requiredParentGroupIds, cancellationToken).ToDictionary(x => x.Id));
+          parentFolders.AddRange(this.sourceReader.GetFolders(requiredParentGroupIds, cancellationToken).ToDictionary(x => x.Id));
 
         // Processes groups in groupKeys order so output identities are deterministic; the First
         // lookup cannot fail because missing keys were rejected above.
-        foreach (var group in groupKeys.Select(x => local4.SourceGroupsMap.Values.First(y => y.Key == x)))
-          this.TryAddGroupChange(tableName, changeLogSchema, group.Id, local.SourceGroupsMap, localDocumentsMap, localSchemasMap, local4.SourceGroupsMap, local5, Result, localGroupIdToPluginMap, ref identitySequence, ref identity);
+        foreach (var group in groupKeys.Select(x => sourceGroupsMap.Values.First(y => y.Key == x)))
+          this.TryAddGroupChange(tableName, changeLogSchema, group.Id, folderIdMap, groupIdMap, tagImport, sourceGroupsMap, parentFolders, result, groupKeyIds, ref identitySequence, ref identity);
 
-        return Result.ToArray();
+        return result.ToArray();
       }
       // Tables other than the document and computer usage change logs yield an empty array rather
       // than an error.
@@ -176,41 +164,32 @@ internal partial class MigrationStartupService : IStartupService
   private Shared.Storage.Timelines.ChangeLogs.Change[] GetFolderChanges(
     string deviceId,
     int timelineId,
-    Dictionary<int, int> localFoldersMap,
+    Dictionary<int, int> folderIdMap,
     Shared.Storage.RandomSequence identitySequence,
     int identity,
     CancellationToken cancellationToken)
   {
-    var local = new
-                {
-                  // Ensure folder map
-                  SourceFoldersMap = localFoldersMap
-                };
-
     using (DebugTrace.Scope())
     {
       SourceFolder[] folders = this.sourceReader.GetFolders(timelineId, cancellationToken).ToArray();
 
-      // AllowedFolderIds drops duplicate ids from the source rows and the folders already in the
+      // allowedFolderIds drops duplicate ids from the source rows and the folders already in the
       // local map.
-      var local2 = new
-                   {
-                     AllowedFolderIds = folders.Select(x => x.Id).Distinct().Where(x => !local.SourceFoldersMap.ContainsKey(x)).ToArray()
-                   };
+      var allowedFolderIds = folders.Select(x => x.Id).Distinct().Where(x => !folderIdMap.ContainsKey(x)).ToArray();
 
       // When every fetched folder is in the local folder map already there is nothing to add, so
       // an empty array is returned early.
-      if (!local2.AllowedFolderIds.Any())
+      if (!allowedFolderIds.Any())
         return new Shared.Storage.Timelines.ChangeLogs.Change[] { };
 
-      var Result = new List<Shared.Storage.Timelines.ChangeLogs.Change>();
+      var result = new List<Shared.Storage.Timelines.ChangeLogs.Change>();
 
       // Every fetched folder is visited, but only folders whose ids are not in the local map yet
       // are handed over as the lookup, keeping mapped folders out of the changes.
       foreach (var folder in folders)
-        TryAddFolderChanges(deviceId, folder.Id, local.SourceFoldersMap, folders.Where(x => local2.AllowedFolderIds.Contains(x.Id)).ToDictionary(x => x.Id), Result, ref identitySequence, ref identity);
+        TryAddFolderChanges(deviceId, folder.Id, folderIdMap, folders.Where(x => allowedFolderIds.Contains(x.Id)).ToDictionary(x => x.Id), result, ref identitySequence, ref identity);
 
-      return Result.ToArray();
+      return result.ToArray();
     }
   }
 }
