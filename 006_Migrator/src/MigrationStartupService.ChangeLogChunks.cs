@@ -23,7 +23,7 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     private async Task<Tuple<int, int>> WriteChangeLogChunksAsync(
         IDatabaseTransaction transaction,
-        string connectionKey,
+        string changeLogKey,
         int lastChunkNumber,
         ConcurrentQueue<Change> changes,
         int batchSize,
@@ -48,16 +48,16 @@ internal partial class MigrationStartupService : IStartupService
             .Select((batch, index) => ActivityFilterCache.Instance.CreateChangeEntry(batch, index))
             .AsParallel()
             .Select(entry => ActivityFilterCache.Instance.BuildChangeBundle(entry))
-            .OrderBy(bundle => ActivityFilterCache.Instance.SerializeChangeBundle(bundle))
+            .OrderBy(bundle => ActivityFilterCache.Instance.GetBundleIndex(bundle))
             .ToArray();
 
         foreach (Triple<int, Change[], byte[]> chunk in chunks)
         {
             // Chunk numbers continue from lastChunkNumber with no gaps, so a caller must pass back
             // the returned number on the next call.
-            await targetCoreDatabase.CreateContentRowAsync(transaction, connectionKey, ++chunkNumber, chunk.Item3, cancellationToken).ConfigureAwait(false);
+            await targetCoreDatabase.CreateContentRowAsync(transaction, changeLogKey, ++chunkNumber, chunk.Item3, cancellationToken).ConfigureAwait(false);
             // The change row puts the chunk just saved at its place in the log.
-            await targetCoreDatabase.CreateChangeRowAsync(transaction, connectionKey, chunkNumber, chunkNumber, cancellationToken).ConfigureAwait(false);
+            await targetCoreDatabase.CreateChangeRowAsync(transaction, changeLogKey, chunkNumber, chunkNumber, cancellationToken).ConfigureAwait(false);
             activityChangeCount += chunk.Item2.Count(change => ActivityFilterCache.Instance.IsActivityChange(change));
         }
 
@@ -102,10 +102,9 @@ internal partial class MigrationStartupService : IStartupService
     {
         public Dictionary<int, int> seenIds;
 
-        internal bool IsSeenId(int id)
+        internal bool IsUnseenId(int id)
         {
-            // Returns true when the id is absent from seenIds, which is the reverse of what the
-            // name suggests.
+            // Returns true when the id is absent from seenIds.
             return !seenIds.ContainsKey(id);
         }
     }
@@ -131,9 +130,9 @@ internal partial class MigrationStartupService : IStartupService
         public Dictionary<int, SourceFolder> foldersById;
 
         /// <summary>
-        /// Like the other Has* checks here, this returns true when the id is NOT present.
+        /// Like the other Is* checks here, this returns true when the id is NOT present.
         /// </summary>
-        internal bool HasSeenGroupId(int id)
+        internal bool IsUnseenGroupId(int id)
         {
             return !seenGroupIds.ContainsKey(id);
         }
@@ -143,12 +142,12 @@ internal partial class MigrationStartupService : IStartupService
             groupListsById[groupList.Id] = groupList;
         }
 
-        internal bool HasGroupListId(int id)
+        internal bool IsGroupListMissing(int id)
         {
             return !groupListsById.ContainsKey(id);
         }
 
-        internal bool HasListIdSeen(int id)
+        internal bool IsUnseenListId(int id)
         {
             return !groupListIdSet.ContainsKey(id);
         }
@@ -158,12 +157,12 @@ internal partial class MigrationStartupService : IStartupService
             groupsById[group.Id] = group;
         }
 
-        internal bool HasGroupId(int id)
+        internal bool IsGroupMissing(int id)
         {
             return !groupsById.ContainsKey(id);
         }
 
-        internal bool HasFolderIdSeen(int id)
+        internal bool IsUnseenFolderId(int id)
         {
             return !folderIdSet.ContainsKey(id);
         }
@@ -173,7 +172,7 @@ internal partial class MigrationStartupService : IStartupService
             foldersById[folder.Id] = folder;
         }
 
-        internal bool HasFolderId(int id)
+        internal bool IsFolderMissing(int id)
         {
             return !foldersById.ContainsKey(id);
         }

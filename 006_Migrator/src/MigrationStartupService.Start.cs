@@ -23,9 +23,9 @@ internal partial class MigrationStartupService : IStartupService
         // it, so later calls reuse that same delegate.
         return timelines
             .OrderBy(ActivityFilterCache.CachedTimelineOrder
-                ?? (ActivityFilterCache.CachedTimelineOrder = ActivityFilterCache.Instance.GetTimelineStatus))
+                ?? (ActivityFilterCache.CachedTimelineOrder = ActivityFilterCache.Instance.GetSourceTypeOrder))
             .ThenBy(ActivityFilterCache.CachedTimelineThenOrder
-                ?? (ActivityFilterCache.CachedTimelineThenOrder = ActivityFilterCache.Instance.GetTimelineApplicationStatus));
+                ?? (ActivityFilterCache.CachedTimelineThenOrder = ActivityFilterCache.Instance.GetApplicationOrder));
     }
 
     public async Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
@@ -115,7 +115,7 @@ internal partial class MigrationStartupService : IStartupService
         public static Func<SettingsServerDto, bool> CachedServerMissing;
         public static Func<SourceFolder, int> CachedFolderOrder;
         public static Func<SourceGroup, int> CachedGroupOrder;
-        public static Func<SourceGroup, bool> CachedGroupUnset;
+        public static Func<SourceGroup, bool> CachedHasParentGroup;
         public static Func<SourceGroup, int> CachedGroupOrderKey;
         public static Func<SourceFolder, int> CachedFolderKey;
         public static Func<SourceFolder, int> CachedFolderSortKey;
@@ -191,9 +191,9 @@ internal partial class MigrationStartupService : IStartupService
 
         /// <summary>
         /// This returns true when ParentGroupId has a value, which is the case in which
-        /// GroupSortKey can read it without throwing.
+        /// GetParentGroupId can read it without throwing.
         /// </summary>
-        internal bool IsGroupUnset(SourceGroup group)
+        internal bool HasParentGroup(SourceGroup group)
         {
             int? parentGroupId = group.ParentGroupId;
             return parentGroupId.HasValue;
@@ -203,7 +203,7 @@ internal partial class MigrationStartupService : IStartupService
         /// ParentGroupId.Value throws InvalidOperationException when the group has no parent, so
         /// callers must filter such groups out first.
         /// </summary>
-        internal int GroupSortKey(SourceGroup group)
+        internal int GetParentGroupId(SourceGroup group)
         {
             int? parentGroupId = group.ParentGroupId;
             return parentGroupId.Value;

@@ -41,7 +41,7 @@ internal partial class MigrationStartupService : IStartupService
                 ChangeDto.SerializeChunk(entry.Item2.Select<Change, ChangeDto>(ChangeDto.CreateFrom).ToArray()));
         }
 
-        internal int SerializeChangeBundle(Triple<int, Change[], byte[]> bundle)
+        internal int GetBundleIndex(Triple<int, Change[], byte[]> bundle)
         {
             return bundle.Item1;
         }
@@ -51,25 +51,25 @@ internal partial class MigrationStartupService : IStartupService
             return string.Equals(change.EntityType, EntityTypes.Activity);
         }
 
-        internal bool IsActivityMapped(SourceActivity activity)
+        internal bool HasGroupList(SourceActivity activity)
         {
             int? id = activity.GroupListId;
             return id.HasValue;
         }
 
-        internal int GetActivityMappingId(SourceActivity activity)
+        internal int GetGroupListId(SourceActivity activity)
         {
             int? id = activity.GroupListId;
             return id.Value;
         }
 
-        internal bool IsTimelineActivityMapped(SourceActivity activity)
+        internal bool HasGroup(SourceActivity activity)
         {
             int? id = activity.GroupId;
             return id.HasValue;
         }
 
-        internal int GetTimelineActivityId(SourceActivity activity)
+        internal int GetGroupId(SourceActivity activity)
         {
             int? id = activity.GroupId;
             return id.Value;
@@ -80,19 +80,19 @@ internal partial class MigrationStartupService : IStartupService
             return groups.GroupIds;
         }
 
-        internal bool IsGroupMapped(SourceGroup group)
+        internal bool HasFolder(SourceGroup group)
         {
             int? id = group.FolderId;
             return id.HasValue;
         }
 
-        internal int GetGroupMappingId(SourceGroup group)
+        internal int GetFolderId(SourceGroup group)
         {
             int? id = group.FolderId;
             return id.Value;
         }
 
-        internal int GetTimelineStatus(SourceTimeline timeline)
+        internal int GetSourceTypeOrder(SourceTimeline timeline)
         {
             if (string.Equals(timeline.SourceTypeName, StringTable.das(5745)))
             {
@@ -102,7 +102,7 @@ internal partial class MigrationStartupService : IStartupService
             return ResourceTables.GetInt(4);
         }
 
-        internal int GetTimelineApplicationStatus(SourceTimeline timeline)
+        internal int GetApplicationOrder(SourceTimeline timeline)
         {
             if (string.Equals(timeline.TypeName, ChangeLogSchemas.Application.StoragePackageTableName))
             {
