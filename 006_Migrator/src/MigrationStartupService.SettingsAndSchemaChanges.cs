@@ -35,9 +35,9 @@ internal partial class MigrationStartupService : IStartupService
     using (DebugTrace.Scope())
     {
       // Read settings to migrate
-      var setServers = sourceReader.GetSettingsServers(this.sourceContext, migrationInfo, cancellationToken);
-      int? settingsCount = setServers.Item1;
-      SettingsServerDto[] servers = setServers.Item2;
+      var settingsServers = sourceReader.GetSettingsServers(this.sourceTagStore, migrationInfo, cancellationToken);
+      int? settingsCount = settingsServers.Item1;
+      SettingsServerDto[] servers = settingsServers.Item2;
 
       // Skip out if we got nothing
       if (!servers.Any())

@@ -38,7 +38,7 @@ internal partial class MigrationStartupService : IStartupService {
     private readonly SettingsDatabase settingsDatabase;
     private readonly TagSourceInstanceDatabase tagSourceInstanceDatabase;
     private readonly TagCombinationListDatabase tagCombinationListDatabase;
-    private readonly ISourceTagStore sourceContext;
+    private readonly ISourceTagStore sourceTagStore;
     private readonly SourceDatabaseReader sourceReader;
     /// <summary>
     /// Progress threshold, as a percentage out of 100.
@@ -61,7 +61,7 @@ internal partial class MigrationStartupService : IStartupService {
         SettingsDatabase settingsDatabase,
         TagSourceInstanceDatabase tagSourceInstanceDatabase,
         TagCombinationListDatabase tagCombinationListDatabase,
-        ISourceTagStore sourceContext) {
+        ISourceTagStore sourceTagStore) {
 
         this.targetCoreDatabase = targetCoreDatabase;
         this.deviceInfoReader = deviceInfoReader;
@@ -77,12 +77,12 @@ internal partial class MigrationStartupService : IStartupService {
         this.settingsDatabase = settingsDatabase;
         this.tagSourceInstanceDatabase = tagSourceInstanceDatabase;
         this.tagCombinationListDatabase = tagCombinationListDatabase;
-        this.sourceContext = sourceContext;
+        this.sourceTagStore = sourceTagStore;
 
         // The target database connection is built from a setting read out of a snapshot of the
         // global app settings, combined with the resolved migration path, so the settings must
         // already hold that value when this constructor runs.
-        sqlDatabase = SqlDatabaseFactory.Create(sqlDatabaseProvider, ConnectionStringBuilder2.Build(SettingsConverter.GetSnapshot(globalAppSettings).Get<string>(StringTable.GetString(6135)), MigrationPathResolver.Resolve(configuration)));
+        sqlDatabase = SqlDatabaseFactory.Create(sqlDatabaseProvider, TargetConnectionStringBuilder.Build(SettingsConverter.GetSnapshot(globalAppSettings).Get<string>(StringTable.GetString(6135)), MigrationPathResolver.Resolve(configuration)));
         // The source reader opens the old database with the password given for it.
         this.sourceReader = SourceReaderFactory.Create(SourceDatabasePathProvider.GetPath(configuration), configuration.SourceDatabasePassword);
     }

@@ -18,7 +18,7 @@ internal static class SqlDatabaseFactory
 /// The connection string of the target database: the file named by the location setting, taken
 /// relative to the target folder (an absolute setting stands as it is).
 /// </summary>
-internal static class ConnectionStringBuilder2
+internal static class TargetConnectionStringBuilder
 {
     public static string Build(string databaseFile, string targetFolder)
     {
