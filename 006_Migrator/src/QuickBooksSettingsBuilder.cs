@@ -7,10 +7,8 @@ internal class QuickBooksSettingsBuilder
 	public static QuickBooksSettings Create(
 		SourceDatabaseReader sourceDatabaseReader, CancellationToken cancellationToken)
 	{
-		var quickBooksExportSettings =
+		var sourceSettings =
 			sourceDatabaseReader.GetQuickBooksExportSettings(cancellationToken);
-
-		var sourceSettings = quickBooksExportSettings;
 
 		// When the old database has no export settings, null is returned and no settings object is
 		// created.

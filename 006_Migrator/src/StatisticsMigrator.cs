@@ -81,9 +81,9 @@ static class StatisticsMigrator {
                     // folder path, or from null when the group has no folder.
                     var grandGroups = sourceGroups.Select(x => new StatisticsGroupKeyDto(
                         GetGroupKey(basePath, x),
-                        (int)StorageKey.Create(basePath,
-                                               null,
-                                               x.FolderId.HasValue ? folders.GetValueOrDefault(x.FolderId.Value) : null))).ToArray();
+                        StorageKey.Create(basePath,
+                                          null,
+                                          x.FolderId.HasValue ? folders.GetValueOrDefault(x.FolderId.Value) : null))).ToArray();
                     // Parent tokens keep the order of the direct folder ids on the grouping rows,
                     // one entry per id.
                     var parentTokens = folderTokens.Select(x => folders.GetValueOrDefault(x)).ToArray();

@@ -33,14 +33,13 @@ internal static class TimesheetMigration
 
         // A report with no saved date range gets -1 instead of a range type.
         SourceDateRangeType? dateRangeType = dateRangeViewSave == null ? null : (SourceDateRangeType?)dateRangeViewSave.DateRangeType;
-        var selectprintrange = (int?)dateRangeType;
-        conversion.DateRangeType = selectprintrange ?? -1;
+        conversion.DateRangeType = (int?)dateRangeType ?? -1;
 
         conversion.SinceDate = source.DateRangeViewSave?.Since.ToString();
 
         conversion.ToDate = source.DateRangeViewSave?.To.ToString();
 
-        conversion.RoundNearest = (int)source.RoundNearest;
+        conversion.RoundNearest = source.RoundNearest;
         conversion.IncludeAllTimelines = source.TimelinesViewSave.IncludeAllTimelines;
         conversion.ExcludeSelectedTimelines = source.TimelinesViewSave.ExcludeSelectedTimelines;
         conversion.TimelineIds = string.Join(",", source.TimelinesViewSave.Timelines);
@@ -51,7 +50,7 @@ internal static class TimesheetMigration
 
         conversion.ShowOnlySelectedLeafRows = source.DataSelection.ShowOnlySelectedLeafRows;
         conversion.MergeDifferentTimelineTypes = source.DataSelection.MergeDifferentTimelineTypes;
-        conversion.GroupBy = (int)source.DataSelection.GroupBy;
+        conversion.GroupBy = source.DataSelection.GroupBy;
         conversion.TimeScale = source.DataSelection.TimeScale;
 
         conversion.OrderByColumnIdentifier = source.OrderByColumnIdentifier;

@@ -27,9 +27,7 @@ namespace CyveTor.Client.Win.Migrator
             };
 
             // Blocks on the async run; its integer result becomes the process exit code.
-            var exitCode = RunAsync(args, sourceCancellationTokenSource.Token).Result;
-
-            return exitCode;
+            return RunAsync(args, sourceCancellationTokenSource.Token).Result;
         }
 
         private static Assembly HandleAssemblyResolve(object sender, ResolveEventArgs args)

@@ -32,8 +32,8 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
             CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var bufferInt = 16384;
-            var buffer = new byte[bufferInt];
+            var bufferSize = 16384;
+            var buffer = new byte[bufferSize];
             int bytesRead;
 
             var position = 0L;

@@ -90,9 +90,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
                 var changeLogs = await this.coreDocumentDatabase.GetAsync<ChangeLogDto>(transaction, DocumentQuery.All.WithIds(changeLogKey), cancellationToken).ConfigureAwait(false);
                 // Returns null when no change log has this key. Throws if the query yields more
                 // than one, since ids are expected to be unique.
-                var result = changeLogs.SingleOrDefault();
-
-                return result;
+                return changeLogs.SingleOrDefault();
             }
         }
 
@@ -109,9 +107,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
             // argument passed in.
             using (Profiler.Task("UpdateChangeLogAsync"))
             {
-                var updatedChangeLog =
-                    await this.coreDocumentDatabase.UpdateAsync<ChangeLogDto>(transaction, changeLog, cancellationToken).ConfigureAwait(false);
-                return updatedChangeLog;
+                return await this.coreDocumentDatabase.UpdateAsync<ChangeLogDto>(transaction, changeLog, cancellationToken).ConfigureAwait(false);
             }
         }
 

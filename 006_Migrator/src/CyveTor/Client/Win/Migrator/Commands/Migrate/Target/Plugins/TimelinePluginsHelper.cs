@@ -20,8 +20,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins
             out Dictionary<string, object> properties
         )
         {
-            var baseSchemaNameTemp = sourceTimeline.BaseSchemaName;
-
             viewTimelineKey = timelineKey;
             sourceAddress = sourceTimeline.SourceAddress;
             schemaName = sourceTimeline.SchemaName;
@@ -29,7 +27,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins
             // null.
             properties = null;
 
-            switch (baseSchemaNameTemp)
+            switch (sourceTimeline.BaseSchemaName)
             {
                 case "CyveTor.Plugin.OutlookCalendar.CalendarTimeline":
                     {

@@ -17,9 +17,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             var tagSourceInstanceDocuments = sourceDatabaseReader.ReadTagSourceInstanceDocuments(cancellationToken)
                 .SkipDeleted(sourceDatabaseReader, migrationInfo, cancellationToken);
 
-            var dtos = tagSourceInstanceDocuments.Select(x => new Tuple<int, TagSourceInstanceDocument>(x.ID, x.ToTagSourceInstanceDocumentDto())).ToArray();
-
-            return dtos;
+            return tagSourceInstanceDocuments.Select(x => new Tuple<int, TagSourceInstanceDocument>(x.ID, x.ToTagSourceInstanceDocumentDto())).ToArray();
         }
 
         private static IEnumerable<SourceTagSourceInstanceDocument> SkipDeleted(
@@ -79,15 +77,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         {
             var cacheDocuments = sourceDatabaseReader.ReadTagSourceInstanceCacheDocuments(cancellationToken).ToArray();
 
-            var dtos = migratedTagSourceInstanceIdMap.Select(x =>
+            return migratedTagSourceInstanceIdMap.Select(x =>
             {
                 var cacheDocument =
                     cacheDocuments.FirstOrDefault(z => z.TagSourceInstanceId == x.Key);
 
                 return cacheDocument.ToTagCombinationListDto(x.Value);
             }).Where(x => x != null).ToArray();
-
-            return dtos;
         }
 
         private static TagCombinationListDto ToTagCombinationListDto(this SourceTagSourceInstanceCacheDocument document, int tagSourceInstanceId)

@@ -45,11 +45,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             TagSourceInstanceDocument tagSourceInstance,
             CancellationToken cancellationToken)
         {
-            var savedTagSourceInstance = await this.documentDatabase
+            return await this.documentDatabase
                 .CreateAsync(tagSourceInstance, cancellationToken)
                 .ConfigureAwait(false);
-
-            return savedTagSourceInstance;
         }
     }
 }
