@@ -276,7 +276,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public int CountActivities(int timelineId, CancellationToken cancellationToken)
         {
-            const string statistics = @"
+            const string selectStatement = @"
         SELECT COUNT(m.ID) FROM (
             SELECT TOP 1 ID FROM Measurement WHERE TimelineId = @timelineId AND EndTime = '9999-12-31'
             UNION
@@ -286,7 +286,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             using (var connection = OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                return connection.ExecuteScalar<int>(statistics,
+                return connection.ExecuteScalar<int>(selectStatement,
                     new KeyValuePair<string, object>("timelineId", timelineId),
                     new KeyValuePair<string, object>("maxDate", MigrateConfiguration.MaximumDateTime));
             }
@@ -507,10 +507,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             using (var connection = this.OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                const string getLastTimerDurationsStatement = @"
+                const string selectStatement = @"
                 SELECT [Value] FROM ApplicationState WHERE [Key] = 'LastActiveTagController'";
 
-                var value = connection.ExecuteScalar<string>(getLastTimerDurationsStatement);
+                var value = connection.ExecuteScalar<string>(selectStatement);
                 return value == null
                     ? null
                     : JsonConvert.DeserializeObject<SourceLastActiveTagController>(
@@ -527,10 +527,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             using (var connection = this.OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                const string getLastTimerDurationsStatement = @"
+                const string selectStatement = @"
                 SELECT [Value] FROM ApplicationState WHERE [Key] = 'LastStopwatchTag'";
 
-                var value = connection.ExecuteScalar<string>(getLastTimerDurationsStatement);
+                var value = connection.ExecuteScalar<string>(selectStatement);
                 return value == null
                     ? null
                     : JsonConvert.DeserializeObject<SourceLastStopwatchTag>(value, JsonSettingsProvider.GetSettings());
