@@ -14,7 +14,7 @@ using Shared.Storage.Timelines.ChangeLogs.Schema;
 
 internal partial class MigrationStartupService : IStartupService
 {
-    private Change[] BuildChanges(string deviceId, ChangeLogSchema changeLogSchema, SourceActivity[] sourceActivities, Dictionary<int, int> folderIdMap, Dictionary<int, int> groupIdMap, Dictionary<int, int> groupListIdMap, Dictionary<int, string> tagImport, Dictionary<string, int> groupKeyIds, Dictionary<string, int> groupListKeyIds, Dictionary<int, int> activityIdMap, RandomSequence random, int timerId, CancellationToken cancellationToken)
+    private Change[] BuildChanges(string deviceId, ChangeLogSchema changeLogSchema, SourceActivity[] sourceActivities, Dictionary<int, int> folderIdMap, Dictionary<int, int> groupIdMap, Dictionary<int, int> groupListIdMap, Dictionary<int, string> tagImport, Dictionary<string, int> groupKeyIds, Dictionary<string, int> groupListKeyIds, Dictionary<int, int> activityIdMap, RandomSequence random, int lastEntityId, CancellationToken cancellationToken)
     {
       // Cancellation is checked before each source read and not inside the build loop.
       cancellationToken.ThrowIfCancellationRequested();
@@ -126,7 +126,7 @@ internal partial class MigrationStartupService : IStartupService
       {
         if (sourceActivity.GroupId.HasValue == true)
         {
-          var ok = TryAddGroupChange(deviceId, changeLogSchema, sourceActivity.GroupId.Value, folderIdMap, groupIdMap, tagImport, groups, folders, changes, groupKeyIds, ref random, ref timerId);
+          var ok = TryAddGroupChange(deviceId, changeLogSchema, sourceActivity.GroupId.Value, folderIdMap, groupIdMap, tagImport, groups, folders, changes, groupKeyIds, ref random, ref lastEntityId);
 
           // An activity whose group cannot be resolved produces no change at all.
           if (ok == false)
@@ -137,7 +137,7 @@ internal partial class MigrationStartupService : IStartupService
 
         if (sourceActivity.GroupListId.HasValue == true)
         {
-          var ok = this.TryAddGroupChanges(deviceId, changeLogSchema, sourceActivity.GroupListId.Value, folderIdMap, groupIdMap, groupListIdMap, tagImport, groupLists, groups, folders, changes, groupKeyIds, groupListKeyIds, ref random, ref timerId);
+          var ok = this.TryAddGroupChanges(deviceId, changeLogSchema, sourceActivity.GroupListId.Value, folderIdMap, groupIdMap, groupListIdMap, tagImport, groupLists, groups, folders, changes, groupKeyIds, groupListKeyIds, ref random, ref lastEntityId);
 
           if (ok == false)
           {
@@ -154,7 +154,7 @@ internal partial class MigrationStartupService : IStartupService
 
         random = random?.Next() ?? RandomSequence.Create();
 
-        var change = CreateChange(random, EntityTypes.Activity, ++timerId, entityValues);
+        var change = CreateChange(random, EntityTypes.Activity, ++lastEntityId, entityValues);
 
         changes.Add(item: change); // Push to the queue.
 
@@ -174,7 +174,7 @@ internal partial class MigrationStartupService : IStartupService
     /// records the new id in groupListIdMap and groupListKeyIds. Returns false when the list or any
     /// of its groups cannot be resolved.
     /// </summary>
-    private bool TryAddGroupChanges(string deviceId, ChangeLogSchema changeLogSchema, int groupListId, Dictionary<int, int> folderIdMap, Dictionary<int, int> groupIdMap, Dictionary<int, int> groupListIdMap, Dictionary<int, string> tagImport, Dictionary<int, SourceGroupList> groupLists, Dictionary<int, SourceGroup> groups, Dictionary<int, SourceFolder> folders, List<Change> changes, Dictionary<string, int> groupKeyIds, Dictionary<string, int> groupListKeyIds, ref RandomSequence random, ref int timerId)
+    private bool TryAddGroupChanges(string deviceId, ChangeLogSchema changeLogSchema, int groupListId, Dictionary<int, int> folderIdMap, Dictionary<int, int> groupIdMap, Dictionary<int, int> groupListIdMap, Dictionary<int, string> tagImport, Dictionary<int, SourceGroupList> groupLists, Dictionary<int, SourceGroup> groups, Dictionary<int, SourceFolder> folders, List<Change> changes, Dictionary<string, int> groupKeyIds, Dictionary<string, int> groupListKeyIds, ref RandomSequence random, ref int lastEntityId)
     {
       // Migrate the source group list.
       if (groupLists.TryGetValue(key: groupListId, value: out var sourceGroupList) == false)
@@ -185,7 +185,7 @@ internal partial class MigrationStartupService : IStartupService
 
       foreach (var groupId in sourceGroupList.GroupIds)
       {
-        var ok = TryAddGroupChange(deviceId, changeLogSchema, groupId, folderIdMap, groupIdMap, tagImport, groups, folders, changes, groupKeyIds, ref random, ref timerId);
+        var ok = TryAddGroupChange(deviceId, changeLogSchema, groupId, folderIdMap, groupIdMap, tagImport, groups, folders, changes, groupKeyIds, ref random, ref lastEntityId);
 
         if (ok == false)
         {
@@ -213,9 +213,9 @@ internal partial class MigrationStartupService : IStartupService
       // The sequence advances before every change (the first one starts it) and is passed by ref,
       // so the caller continues from the advanced state.
       random = random?.Next() ?? RandomSequence.Create();
-      // The pre-increment gives each change its own timer value, one higher than the last; ref
+      // The pre-increment gives each change its own entity id, one higher than the last; ref
       // carries the counter back to the caller.
-      var change = CreateChange(random, EntityTypes.GroupList, ++timerId, entityValues);
+      var change = CreateChange(random, EntityTypes.GroupList, ++lastEntityId, entityValues);
 
       groupListKeyIds[key: key] = change.EntityId;
       groupListIdMap[key: sourceGroupList.Id] = change.EntityId;
@@ -228,7 +228,7 @@ internal partial class MigrationStartupService : IStartupService
     /// Creates the folder change once. Later calls find the folder removed from folders and fall
     /// back to folderIdMap.
     /// </summary>
-    private static bool TryAddFolderChanges(string deviceId, int sourceFolderId, Dictionary<int, int> folderIdMap, Dictionary<int, SourceFolder> folders, List<Change> changes, ref RandomSequence random, ref int timerId)
+    private static bool TryAddFolderChanges(string deviceId, int sourceFolderId, Dictionary<int, int> folderIdMap, Dictionary<int, SourceFolder> folders, List<Change> changes, ref RandomSequence random, ref int lastEntityId)
     {
       if (folders.TryGetValue(key: sourceFolderId, value: out var sourceFolder) == false)
       {
@@ -238,7 +238,7 @@ internal partial class MigrationStartupService : IStartupService
 
       random = random?.Next() ?? RandomSequence.Create();
 
-      var change = CreateChange(random, EntityTypes.Folder, ++timerId, BuildFolderValues(deviceId, sourceFolder));
+      var change = CreateChange(random, EntityTypes.Folder, ++lastEntityId, BuildFolderValues(deviceId, sourceFolder));
 
       folderIdMap[key: sourceFolder.Id] = change.EntityId;
       changes.Add(item: change); // Push to the queue.
@@ -270,7 +270,7 @@ internal partial class MigrationStartupService : IStartupService
     /// id in groupIdMap and groupKeyIds. Returns false when the group or its folder cannot be
     /// resolved.
     /// </summary>
-    private bool TryAddGroupChange(string deviceId, ChangeLogSchema changeLogSchema, int groupId, Dictionary<int, int> folderIdMap, Dictionary<int, int> groupIdMap, Dictionary<int, string> tagImport, Dictionary<int, SourceGroup> groups, Dictionary<int, SourceFolder> folders, List<Change> changes, Dictionary<string, int> groupKeyIds, ref RandomSequence random, ref int timerId)
+    private bool TryAddGroupChange(string deviceId, ChangeLogSchema changeLogSchema, int groupId, Dictionary<int, int> folderIdMap, Dictionary<int, int> groupIdMap, Dictionary<int, string> tagImport, Dictionary<int, SourceGroup> groups, Dictionary<int, SourceFolder> folders, List<Change> changes, Dictionary<string, int> groupKeyIds, ref RandomSequence random, ref int lastEntityId)
     {
       if (groups.TryGetValue(key: groupId, value: out var sourceGroup) == false)
       {
@@ -278,7 +278,7 @@ internal partial class MigrationStartupService : IStartupService
         return groupIdMap.ContainsKey(key: groupId);
       }
 
-      if (sourceGroup.FolderId.HasValue && TryAddFolderChanges(deviceId, sourceGroup.FolderId.Value, folderIdMap, folders, changes, ref random, ref timerId) == false)
+      if (sourceGroup.FolderId.HasValue && TryAddFolderChanges(deviceId, sourceGroup.FolderId.Value, folderIdMap, folders, changes, ref random, ref lastEntityId) == false)
       {
         return false;
       }
@@ -303,7 +303,7 @@ internal partial class MigrationStartupService : IStartupService
       }
 
       random = random?.Next() ?? RandomSequence.Create();
-      var change = CreateChange(random, EntityTypes.Group, ++timerId, entityValues);
+      var change = CreateChange(random, EntityTypes.Group, ++lastEntityId, entityValues);
 
       groupKeyIds[key: key] = change.EntityId;
       groupIdMap[key: sourceGroup.Id] = change.EntityId;

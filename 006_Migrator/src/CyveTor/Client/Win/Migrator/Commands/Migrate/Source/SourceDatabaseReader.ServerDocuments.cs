@@ -23,7 +23,7 @@ SELECT 1 FROM INFORMATION_SCHEMA.TABLES
 WHERE TABLE_TYPE='BASE TABLE' AND TABLE_NAME='Document';
 ";
             // Declared before the connection, so it is disposed after the connection closes.
-            using var disconnect = CommandFactory.Create(nameof(ReadServerDocuments), null);
+            using var commandScope = CommandFactory.Create(nameof(ReadServerDocuments), null);
             using var connection = OpenConnection(cancellationToken);
             // The probe finds the Document table; its rows are then read, each JSON text with its id.
             if (connection.ExecuteScalar<object>(sql) == null)
@@ -44,7 +44,7 @@ WHERE TABLE_TYPE='BASE TABLE' AND TABLE_NAME='Document';
         {
             cancellationToken.ThrowIfCancellationRequested();
             var sql = @"SELECT Id, UserName, AccessType, ViewModelId, CreationTimeUtc FROM TimelineUserConnection";
-            using var disconnect = CommandFactory.Create(nameof(ReadLegacyServerTimelineShare), null);
+            using var commandScope = CommandFactory.Create(nameof(ReadLegacyServerTimelineShare), null);
             using var connection = OpenConnection(cancellationToken);
             foreach (var row in connection.Query(sql, Array.Empty<KeyValuePair<string, object>>()))
             {
