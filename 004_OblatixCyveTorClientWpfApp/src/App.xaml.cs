@@ -16,6 +16,7 @@ using Oblatix.CyveTor.Client.Main.Views;
 using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Common.AppSettings;
 using Oblatix.CyveTor.Common.ErrorReports;
+using Oblatix.CyveTor.Common.Servers.Repositories;
 using Oblatix.CyveTor.Common.StartupServices;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -188,8 +189,8 @@ namespace Oblatix.CyveTor.Client.WpfApp
             globalAppSettings.SetDefaultSource(defaultMemorySource);
 
             // legacy settings source
-            var cyvetorSettingsSource = new LegacySettingsSource(applicationSettings, serviceLocator.GetInstance<IPw>());
-            // The legacy source needs IPw from the container, so it can only be built after
+            var cyvetorSettingsSource = new LegacySettingsSource(applicationSettings, serviceLocator.GetInstance<IPasswordEncryptor>());
+            // The legacy source needs IPasswordEncryptor from the container, so it can only be built after
             // Configure.
             globalAppSettings.AddSource(cyvetorSettingsSource);
 

@@ -60,7 +60,7 @@ namespace CyveTor.Tests.Client
                 .Configure();
 
             globalAppSettings.SetDefaultSource(new MemorySettingsSource(new DynamicSettings().Update("plugins.cacheDirSuffix", ".UI")));
-            globalAppSettings.AddSource(new LegacySettingsSource(applicationSettings, serviceLocator.GetInstance<IPw>()));
+            globalAppSettings.AddSource(new LegacySettingsSource(applicationSettings, serviceLocator.GetInstance<IPasswordEncryptor>()));
             globalAppSettings.AddSource(new FileSettingsSource(Path.Combine(folder, "CyveTorTrackerSettings.json")));
             globalAppSettings.AddSource(new FileSettingsSource(Path.Combine(applicationSettings.LocalSettingsFolder, "CyveTorTrackerSettings.json")));
             globalAppSettings.AddSource(serviceLocator.GetInstance<MessagingSettingsSource>());

@@ -15,7 +15,7 @@ namespace Oblatix.CyveTor.Common
     {
         protected override void Load(ContainerBuilder builder)
         {
-            builder.RegisterType<PasswordEncryptor>().As<IPw>().As<IPasswordEncryptor>().SingleInstance();
+            builder.RegisterType<PasswordEncryptor>().As<IPasswordEncryptor>().SingleInstance();
             builder.RegisterType<MessagingSettingsSource>().SingleInstance();
             builder.RegisterType<SettingsFile>().SingleInstance();
             builder.RegisterType<ErrorReportSender>().SingleInstance();

@@ -13,7 +13,7 @@ namespace Oblatix.CyveTor.Client.AppSettings
     ///   &lt;Log Level="0..3" /&gt; (LogEntryType: Error, Warning, Info, Debug)
     ///   &lt;LocalSettingsFolder Path="folder, environment variables allowed" /&gt;
     ///   &lt;DataFolder Path="folder, environment variables allowed" /&gt;
-    ///   &lt;Server Id="" Url="" Username="" Password="protected with IPw" /&gt;
+    ///   &lt;Server Id="" Url="" Username="" Password="protected with IPasswordEncryptor" /&gt;
     /// &lt;/CyveTorSettings&gt;
     /// </summary>
     public class CyveTorSettings
@@ -82,7 +82,7 @@ namespace Oblatix.CyveTor.Client.AppSettings
             public string Username { get; set; }
 
             /// <summary>
-            /// The password as IPw protected it.
+            /// The password as IPasswordEncryptor protected it.
             /// </summary>
             public string Password { get; set; }
         }

@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using Oblatix.CyveTor.Common.Servers.Repositories;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 
@@ -15,7 +16,7 @@ namespace Oblatix.CyveTor.Client.AppSettings
         /// </summary>
         public const string ServerSettingKey = "Server";
 
-        public LegacySettingsSource(ApplicationSettings applicationSettings, IPw pw)
+        public LegacySettingsSource(ApplicationSettings applicationSettings, IPasswordEncryptor pw)
         {
             var settings = new DynamicSettings()
                 .With(nameof(IGlobalAppSettingsSnapshot.TimelineDataPath), applicationSettings.DataFolder);

@@ -7,7 +7,7 @@ namespace Oblatix.CyveTor.Common.Servers.Repositories
     /// <summary>
     /// Stores passwords encrypted for the current user (Base64 of the protected UTF-8 bytes).
     /// </summary>
-    public class PasswordEncryptor : IPasswordEncryptor, Oblatix.CyveTor.Shared.IPw
+    public class PasswordEncryptor : IPasswordEncryptor
     {
         public string Encrypt(string password)
         {
