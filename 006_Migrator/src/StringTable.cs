@@ -1,7 +1,7 @@
 using System.Globalization;
 
 /// <summary>
-/// The obfuscator's string table. Its texts are not in the sources: each id stands for a value made from the id
+/// The string table. Its texts are not in the sources: each id stands for a value made from the id
 /// alone, the same id always the same value.
 /// </summary>
 internal static class StringTable
@@ -14,7 +14,7 @@ internal static class StringTable
 }
 
 /// <summary>
-/// The obfuscator's number table: each id stands for a value made from the id alone.
+/// The number table: each id stands for a value made from the id alone.
 /// </summary>
 internal static class ResourceTables
 {
