@@ -1,5 +1,5 @@
-// Replacement of the CyveTor synchronization server that CyveTor.Client (005) talks to. Written from the
-// requests 005 sends (ServerApiV3, ServerApiV2, the ServerHttp* layer): the anonymous home probe answering 401
+// Replacement of the CyveTor synchronization server that CyveTor.Client talks to. Written from the
+// requests CyveTor.Client sends (ServerApiV3, ServerApiV2, the ServerHttp* layer): the anonymous home probe answering 401
 // with a WWW-Authenticate challenge and the home body, the OAuth password grant, timelines with their change
 // logs (the expected-last-change check included), environments, screenshots and the V2 tag combination list
 // and client state. It keeps in memory what it is sent, so what one client pushes another can pull back.
