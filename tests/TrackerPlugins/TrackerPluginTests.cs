@@ -1,4 +1,4 @@
-extern alias AutoCAD007;
+extern alias PluginsAutoCAD;
 extern alias Robot009;
 using System;
 using System.IO;
@@ -80,7 +80,7 @@ namespace CyveTor.Tests.TrackerPlugins
         public void ComRetrieversAnswerNothingForOtherProcessesAndNoRunningApplication()
         {
             var registry = new ServiceRegistry();
-            new AutoCAD007::Plugins.AutoCAD.PluginRegistrator(registry);
+            new PluginsAutoCAD::Plugins.AutoCAD.PluginRegistrator(registry);
             new Robot009::Plugins.AutoCAD.PluginRegistrator(registry);
             var retrievers = registry.GetAll<IDocumentRetreiver>().ToArray();
             Assert.Equal(2, retrievers.Length);
