@@ -1,5 +1,5 @@
 extern alias PluginsAutoCAD;
-extern alias Robot009;
+extern alias AutoCAD;
 using System;
 using System.IO;
 using System.Linq;
@@ -81,7 +81,7 @@ namespace CyveTor.Tests.TrackerPlugins
         {
             var registry = new ServiceRegistry();
             new PluginsAutoCAD::Plugins.AutoCAD.PluginRegistrator(registry);
-            new Robot009::Plugins.AutoCAD.PluginRegistrator(registry);
+            new AutoCAD::Plugins.AutoCAD.PluginRegistrator(registry);
             var retrievers = registry.GetAll<IDocumentRetreiver>().ToArray();
             Assert.Equal(2, retrievers.Length);
             foreach (var name in new[] { "notepad", "acad", "ACAD", "RobotStructProgram" })
